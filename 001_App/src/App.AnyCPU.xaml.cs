@@ -1,0 +1,95 @@
+using tntdrive_ui_wpf;
+
+namespace App
+{
+    /// <summary>
+    /// Wraps one HeaderSetting for the settings screen; edits to Enabled go straight to the wrapped
+    /// object, so other holders of that object see them.
+    /// </summary>
+    internal sealed class HeaderItemViewModel : NotifyBase
+    {
+        private HeaderSetting setting;
+
+        public HeaderItemViewModel(HeaderSetting headerSetting)
+        {
+            this.setting = headerSetting;
+        }
+
+        public HeaderSetting Item
+        {
+            get
+            {
+                return this.setting;
+            }
+        }
+
+        public bool Enabled
+        {
+            get
+            {
+                return this.setting.Enabled;
+            }
+            set
+            {
+                // Returning early on an unchanged value keeps change notification from firing when
+                // nothing changed.
+                if (this.setting.Enabled == value)
+                {
+                    return;
+                }
+                this.setting.Enabled = value;
+                this.RaisePropertyChanged(StringTable.cak(22213));
+            }
+        }
+
+        public string DisplayName
+        {
+            get
+            {
+                // An empty or null name, or one equal to the placeholder string, falls back to
+                // localized default text.
+                if ((!string.IsNullOrEmpty(this.setting.ju) ? 0 : 1) == 0)
+                {
+                    if ((!(StringTable.cak(22225) == this.setting.ju) ? 0 : 1) == 0)
+                    {
+                        return this.setting.ju;
+                    }
+                }
+                return Strings.GetText(StringTable.cak(22237));
+            }
+        }
+
+        public string DisplayDescription
+        {
+            get
+            {
+                // Same fallback as DisplayName: empty, null or the placeholder string yields
+                // localized default text.
+                if ((!string.IsNullOrEmpty(this.setting.jv) ? 0 : 1) == 0)
+                {
+                    if ((!(StringTable.cak(22144) == this.setting.jv) ? 0 : 1) == 0)
+                    {
+                        return this.setting.jv;
+                    }
+                }
+                return Strings.GetText(StringTable.cak(21676));
+            }
+        }
+
+        public string HeaderKey
+        {
+            get
+            {
+                return this.setting.jt.Key;
+            }
+        }
+
+        public string HeaderValue
+        {
+            get
+            {
+                return this.setting.jt.Value;
+            }
+        }
+    }
+}

@@ -1,0 +1,150 @@
+using System;
+using System.CodeDom.Compiler;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Documents;
+using System.Windows.Markup;
+namespace App
+{
+	internal sealed class LoginWindow : DialogWindowBase, IComponentConnector
+	{
+		private readonly ProfileEditorViewModel viewModel;
+		internal Hyperlink HelpLink;
+		internal PasswordBox PasswordInput;
+		internal PasswordBox ConfirmPasswordInput;
+		internal Hyperlink ForgotPasswordLink;
+		internal Button OkButton;
+		private bool contentLoaded;
+		protected override string HelpUrl => viewModel.ProtocolLabel;
+		protected override bool HandlesEnterKey => true;
+		public LoginWindow(ProfileEditorViewModel viewModel)
+		{
+			InitializeComponent();
+			this.viewModel = viewModel;
+			DataContext = viewModel;
+			AttachEvents();
+		}
+		private void AttachEvents()
+		{
+			viewModel.PropertyChanged += OnViewModelPropertyChanged;
+			Loaded += OnLoaded;
+			Closed += OnClosed;
+			PasswordInput.PasswordChanged += OnPasswordChanged;
+			ConfirmPasswordInput.PasswordChanged += OnConfirmPasswordChanged;
+			OkButton.Click += OnOkClick;
+			ForgotPasswordLink.Click += OnForgotPasswordClick;
+		}
+		private void OnViewModelPropertyChanged(object sender, PropertyChangedEventArgs e)
+		{
+			if (StringTable.cak(26748) == e.PropertyName || StringTable.cak(28455) == e.PropertyName || StringTable.cak(28466) == e.PropertyName || StringTable.cak(22422) == e.PropertyName)
+			{
+				UpdateSize();
+			}
+		}
+		protected override void OnAccept()
+		{
+			if (viewModel.CanSave)
+			{
+				viewModel.RefreshProfile();
+				CloseWithResult(true);
+			}
+		}
+		private void UpdateSize()
+		{
+			MinWidth = Math.Min(MinWidth, viewModel.defaultWidth);
+			MinHeight = Math.Min(MinHeight, viewModel.ContentHeight);
+			Width = viewModel.EditorWidth;
+			Height = viewModel.PanelHeight;
+			MinWidth = viewModel.defaultWidth;
+			MinHeight = viewModel.ContentHeight;
+		}
+		[DebuggerNonUserCode]
+		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
+		public void InitializeComponent()
+		{
+			if (!contentLoaded)
+			{
+				contentLoaded = true;
+				Uri resourceLocator = new Uri(StringTable.cak(21745), UriKind.Relative);
+				Application.LoadComponent(this, resourceLocator);
+			}
+		}
+		[DebuggerNonUserCode]
+		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
+		internal Delegate _CreateDelegate(Type delegateType, string handler)
+		{
+			return Delegate.CreateDelegate(delegateType, this, handler);
+		}
+		[DebuggerNonUserCode]
+		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
+		[EditorBrowsable(EditorBrowsableState.Never)]
+		void IComponentConnector.Connect(int connectionId, object target)
+		{
+			switch (connectionId)
+			{
+			case 1:
+				HelpLink = (Hyperlink)target;
+				break;
+			case 2:
+				PasswordInput = (PasswordBox)target;
+				break;
+			case 3:
+				ConfirmPasswordInput = (PasswordBox)target;
+				break;
+			case 4:
+				ForgotPasswordLink = (Hyperlink)target;
+				break;
+			case 5:
+				OkButton = (Button)target;
+				break;
+			default:
+				contentLoaded = true;
+				break;
+			}
+		}
+		private void OnLoaded(object sender, RoutedEventArgs e)
+		{
+			UpdateSize();
+			PasswordBox obj = PasswordInput;
+			string hostAddress = viewModel.HostAddress;
+			if (hostAddress == null)
+			{
+				hostAddress = string.Empty;
+			}
+			obj.Password = hostAddress;
+			PasswordBox obj2 = ConfirmPasswordInput;
+			string alternateAddress = viewModel.AlternateAddress;
+			if (alternateAddress == null)
+			{
+				alternateAddress = string.Empty;
+			}
+			obj2.Password = alternateAddress;
+		}
+		private void OnClosed(object sender, EventArgs e)
+		{
+			viewModel.PropertyChanged -= OnViewModelPropertyChanged;
+		}
+		private void OnPasswordChanged(object sender, RoutedEventArgs e)
+		{
+			if (viewModel.IsLocked)
+			{
+				viewModel.HostAddress = PasswordInput.Password;
+			}
+		}
+		private void OnConfirmPasswordChanged(object sender, RoutedEventArgs e)
+		{
+			viewModel.AlternateAddress = ConfirmPasswordInput.Password;
+		}
+		private void OnOkClick(object sender, RoutedEventArgs e)
+		{
+			OnAccept();
+		}
+		private void OnForgotPasswordClick(object sender, RoutedEventArgs e)
+		{
+			AboutWindow2 dialog = new AboutWindow2(viewModel);
+			dialog.ShowDialog();
+		}
+	}
+}

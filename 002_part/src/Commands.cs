@@ -1,0 +1,203 @@
+using System;
+
+/// <summary>
+/// Prints the service's current code, mapped through CodeLookup, after one round trip with the
+/// service.
+/// </summary>
+internal sealed class ConsoleEntryStep : CommandBase
+{
+    public override string Title => ResourceLookup.LookupString(29323);
+
+    protected override void Initialize()
+    {
+    }
+
+    public override void Execute(string[] args)
+    {
+        var step = new RunOnceStep
+        {
+            Action = (sender, e) => Console.WriteLine(CodeLookup.Instance[e.Settings.Code])
+        };
+        step.Run();
+    }
+}
+
+internal sealed class SetEntryStep : CommandBase
+{
+    public override string Title => ResourceLookup.LookupString(29436);
+
+    /// <summary>
+    /// Lists the accepted code names so the user can pick one before Execute runs.
+    /// </summary>
+    protected override void Initialize()
+    {
+        Console.WriteLine(ResourceLookup.LookupString(29423) + string.Join(ResourceLookup.LookupString(29268), CodeLookup.Instance.Values) + ResourceLookup.LookupString(29275));
+    }
+
+    public override void Execute(string[] args)
+    {
+        // Needs at least three arguments; args[2] holds the new code name.
+        if (!Arg(args, 3))
+            return;
+
+        new RunOnceStep
+        {
+            Action = delegate (object sender, AppConfigEventArgs e)
+            {
+                // Edits the settings the service just sent and sends the whole object back, so
+                // every other setting is resent unchanged.
+                e.Settings.Code = CodeLookup.Instance[args[2]];
+                MessageHub.SendCommand(e.Settings);
+            }
+        }.Run();
+    }
+}
+
+internal sealed class PrintSizeStep : CommandBase
+{
+    public override string Title => ResourceLookup.LookupString(29278);
+
+    protected override void Initialize()
+    {
+    }
+
+    public override void Execute(string[] args)
+    {
+        var step = new RunOnceStep
+        {
+            Action = (sender, e) => Console.WriteLine(string.Concat(
+                SimpleChoice.Instance[e.Settings.SizeLimit.IsEnabled],
+                e.Settings.SizeLimit.IsEnabled ? string.Format(ResourceLookup.LookupString(29684), e.Settings.SizeLimitValue.Display) : null))
+        };
+        step.Run();
+    }
+}
+
+internal sealed class ParseNumberStep : CommandBase
+{
+    public override string Title => ResourceLookup.LookupString(29678);
+
+    protected override void Initialize()
+    {
+        Console.WriteLine(ResourceLookup.LookupString(29650));
+    }
+
+    public override void Execute(string[] args)
+    {
+        // args[2] must parse as an int; otherwise int.Parse throws and Main prints the exception.
+        if (!Arg(args, 3))
+            return;
+
+        new RunOnceStep
+        {
+            Action = delegate (object sender, AppConfigEventArgs e)
+            {
+                int number = int.Parse(args[2]);
+                // Zero or a negative number turns the limit off and keeps the stored value. For
+                // example, 500 turns it on with 500, and 0 turns it off with the old value left in
+                // place.
+                e.Settings.SizeLimit.IsEnabled = number > 0;
+                if (number > 0)
+                    e.Settings.SizeLimitValue.Value = number;
+                MessageHub.SendCommand(e.Settings);
+            }
+        }.Run();
+    }
+}
+
+internal sealed class PrintValueStep : CommandBase
+{
+    public override string Title => ResourceLookup.LookupString(29855);
+
+    protected override void Initialize()
+    {
+    }
+
+    public override void Execute(string[] args)
+    {
+        var step = new RunOnceStep
+        {
+            Action = (sender, e) => Console.WriteLine(e.Settings.Server.Name)
+        };
+        step.Run();
+    }
+}
+
+internal sealed class SetValueStep : CommandBase
+{
+    public override string Title => ResourceLookup.LookupString(29827);
+
+    protected override void Initialize()
+    {
+        Console.WriteLine(ResourceLookup.LookupString(29834));
+    }
+
+    public override void Execute(string[] args)
+    {
+        if (!Arg(args, 3))
+            return;
+
+        new RunOnceStep
+        {
+            Action = delegate (object sender, AppConfigEventArgs e)
+            {
+                // Any text is taken as the name, including an empty string.
+                e.Settings.Server.Name = args[2];
+                MessageHub.SendCommand(e.Settings);
+            }
+        }.Run();
+    }
+}
+
+internal sealed class SetAlFlagStep : CommandBase
+{
+    public override string Title => ResourceLookup.LookupString(29700);
+
+    protected override void Initialize()
+    {
+        Console.WriteLine(ResourceLookup.LookupString(29813));
+    }
+
+    public override void Execute(string[] args)
+    {
+        if (!Arg(args, 3))
+            return;
+
+        new RunOnceStep
+        {
+            Action = delegate (object sender, AppConfigEventArgs e)
+            {
+                // bool.Parse accepts only "true" or "false" in any letter case; any other text
+                // throws before anything is sent.
+                e.Settings.PrimaryOption.IsEnabled = bool.Parse(args[2]);
+                MessageHub.SendCommand(e.Settings);
+            }
+        }.Run();
+    }
+}
+
+internal sealed class SetAmFlagStep : CommandBase
+{
+    public override string Title => ResourceLookup.LookupString(30069);
+
+    protected override void Initialize()
+    {
+        Console.WriteLine(ResourceLookup.LookupString(30036));
+    }
+
+    public override void Execute(string[] args)
+    {
+        if (!Arg(args, 3))
+            return;
+
+        new RunOnceStep
+        {
+            Action = delegate (object sender, AppConfigEventArgs e)
+            {
+                // Same rule as SetAlFlagStep, applied to SecondaryOption.
+                e.Settings.SecondaryOption.IsEnabled = bool.Parse(args[2]);
+                MessageHub.SendCommand(e.Settings);
+            }
+        }.Run();
+    }
+}

@@ -1,0 +1,92 @@
+using System;
+using System.IO;
+using System.Text;
+using System.Security.Cryptography;
+
+//Encrypt/Decrypt data with simple password and fixed salt
+static class DesStringCipher
+    {
+    static readonly byte[] salt = Encoding.ASCII.GetBytes(ResourceLookup.LookupString(18737));
+
+    public static string Encrypt(string text, string key)
+    {
+        if (string.IsNullOrEmpty(text) || string.IsNullOrEmpty(key))
+        {
+            return string.Empty;
+        }
+
+        string result = null;
+        using (var r = new Rfc2898DeriveBytes(key, salt))
+        {
+            using (var rm = new DESCryptoServiceProvider())
+            {
+                rm.Key = r.GetBytes(rm.KeySize / 8);
+
+                using (var encryptor = rm.CreateEncryptor(rm.Key, rm.IV))
+                {
+                    using (var ms = new MemoryStream())
+                    {
+                        ms.Write(BitConverter.GetBytes(rm.IV.Length), 0, 4);
+                        ms.Write(rm.IV, 0, rm.IV.Length);
+
+                        using (var cs = new CryptoStream(ms, encryptor, CryptoStreamMode.Write))
+                        {
+                            var bytes = Encoding.Default.GetBytes(text);
+                            cs.Write(bytes, 0, bytes.Length);
+                            cs.FlushFinalBlock();
+                        }
+
+                        result = Convert.ToBase64String(ms.ToArray());
+                    }
+                }
+            }
+        }
+
+        return result;
+    }
+
+    public static string Decrypt(string text, string key)
+    {
+        if (string.IsNullOrEmpty(text) || string.IsNullOrEmpty(key))
+        {
+            return string.Empty;
+        }
+
+        string result = null;
+        using (var r = new Rfc2898DeriveBytes(key, salt))
+        {
+            using (var ms = new MemoryStream(Convert.FromBase64String(text)))
+            {
+                using (var rm = new DESCryptoServiceProvider())
+                {
+                    rm.Key = r.GetBytes(rm.KeySize / 8);
+                    rm.IV = ReadIv(ms); //Note: init encryptor/decryptor by using ms, not bytes
+
+                    using (var decryptor = rm.CreateDecryptor(rm.Key, rm.IV))
+                    {
+                        result = new StreamReader(new CryptoStream(ms, decryptor, CryptoStreamMode.Read), Encoding.Default).ReadToEnd();
+                    }
+                }
+            }
+        }
+
+        return result;
+    }
+
+    static byte[] ReadIv(Stream stream)
+    {
+        var bytes = new byte[4];
+        if (stream.Read(bytes, 0, bytes.Length) != bytes.Length)
+        {
+            throw new SystemException(ResourceLookup.LookupString(18836));
+        }
+
+        var o = new byte[BitConverter.ToInt32(bytes, 0)];
+        if (stream.Read(o, 0, o.Length) != o.Length)
+        {
+            throw new SystemException(ResourceLookup.LookupString(18896));
+        }
+
+        return o;
+    }
+}

@@ -1,0 +1,20 @@
+abstract partial class IRecord
+{
+    /// <summary>
+    /// Outer slashes are stripped before whitespace, so "/list/" matches "list" but " /list/ " does
+    /// not. The comparison is case-sensitive.
+    /// </summary>
+    public bool HasName(
+    string name
+) =>
+    this.DisplayName == name
+        .Trim(
+            '/'
+        )
+        .Trim()
+        ;
+
+    protected IRecord()
+    {
+    }
+}

@@ -1,0 +1,52 @@
+using System;
+using System.Linq;
+
+class Program
+{
+    /// <summary>
+    /// The order here sets which command wins when more than one accepts args[0], and it is also
+    /// the order shown in the usage text.
+    /// </summary>
+    private static readonly ICommand[] AllCommands = new ICommand[]
+    {
+        new ConsoleCommand5(), new ConsoleCommand6(), new ConsoleCommand7(), new ConsoleCommand4(), new ConsoleCommand3(), new ConsoleCommand2(),
+        new ConsoleCommand(), new ConsoleCommand8()
+    };
+
+    static void Main(string[] args)
+    {
+
+        try
+        {
+            if (Extensions.IsNullOrEmpty(args))
+            {
+                ShowUsage();
+                return;
+            }
+
+            // Only the first argument selects the command; the full array is still passed on, so
+            // commands read their values from args[2] onward.
+            var command = AllCommands.FirstOrDefault((cmd) => ((IRecord)cmd).CheckCmdLine(args[0]));
+
+            if (command == null)
+            {
+                Console.WriteLine(ResourceLookup.LookupString(30615));
+                return;
+            }
+
+            command.Execute(args);
+        }
+        catch (Exception e)
+        {
+            Console.Write(e);
+        }
+    }
+
+    private static void ShowUsage()
+    {
+        string usagePhrase = ResourceLookup.LookupString(30691);
+        string separator = ResourceLookup.LookupString(30582);
+
+        Console.WriteLine(usagePhrase + string.Join(separator, AllCommands.Select(cmd => ((IRecord)cmd).Title)) + ResourceLookup.LookupString(30587));
+    }
+}
