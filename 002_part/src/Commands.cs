@@ -6,9 +6,9 @@ using System;
 /// </summary>
 internal sealed class ConsoleEntryStep : CommandBase
 {
-    public override string Title => ResourceLookup.LookupString(29323);
+    public override string DisplayName => ResourceLookup.LookupString(29323);
 
-    protected override void Initialize()
+    protected override void PrintDetails()
     {
     }
 
@@ -16,7 +16,7 @@ internal sealed class ConsoleEntryStep : CommandBase
     {
         var step = new RunOnceStep
         {
-            Action = (sender, e) => Console.WriteLine(CodeLookup.Instance[e.Settings.Code])
+            Action = (sender, e) => Console.WriteLine(CodeLookup.Instance[e.Settings.LogLevel.IntValue])
         };
         step.Run();
     }
@@ -24,12 +24,12 @@ internal sealed class ConsoleEntryStep : CommandBase
 
 internal sealed class SetEntryStep : CommandBase
 {
-    public override string Title => ResourceLookup.LookupString(29436);
+    public override string DisplayName => ResourceLookup.LookupString(29436);
 
     /// <summary>
     /// Lists the accepted code names so the user can pick one before Execute runs.
     /// </summary>
-    protected override void Initialize()
+    protected override void PrintDetails()
     {
         Console.WriteLine(ResourceLookup.LookupString(29423) + string.Join(ResourceLookup.LookupString(29268), CodeLookup.Instance.Values) + ResourceLookup.LookupString(29275));
     }
@@ -37,7 +37,7 @@ internal sealed class SetEntryStep : CommandBase
     public override void Execute(string[] args)
     {
         // Needs at least three arguments; args[2] holds the new code name.
-        if (!Arg(args, 3))
+        if (!RequireArgs(args, 3))
             return;
 
         new RunOnceStep
@@ -46,7 +46,7 @@ internal sealed class SetEntryStep : CommandBase
             {
                 // Edits the settings the service just sent and sends the whole object back, so
                 // every other setting is resent unchanged.
-                e.Settings.Code = CodeLookup.Instance[args[2]];
+                e.Settings.LogLevel.IntValue = CodeLookup.Instance[args[2]];
                 MessageHub.SendCommand(e.Settings);
             }
         }.Run();
@@ -55,9 +55,9 @@ internal sealed class SetEntryStep : CommandBase
 
 internal sealed class PrintSizeStep : CommandBase
 {
-    public override string Title => ResourceLookup.LookupString(29278);
+    public override string DisplayName => ResourceLookup.LookupString(29278);
 
-    protected override void Initialize()
+    protected override void PrintDetails()
     {
     }
 
@@ -66,8 +66,8 @@ internal sealed class PrintSizeStep : CommandBase
         var step = new RunOnceStep
         {
             Action = (sender, e) => Console.WriteLine(string.Concat(
-                SimpleChoice.Instance[e.Settings.SizeLimit.IsEnabled],
-                e.Settings.SizeLimit.IsEnabled ? string.Format(ResourceLookup.LookupString(29684), e.Settings.SizeLimitValue.Display) : null))
+                SimpleChoice.Instance[e.Settings.AutoSave.BoolValue],
+                e.Settings.AutoSave.BoolValue ? string.Format(ResourceLookup.LookupString(29684), e.Settings.AutoSaveInterval.Value) : null))
         };
         step.Run();
     }
@@ -75,9 +75,9 @@ internal sealed class PrintSizeStep : CommandBase
 
 internal sealed class ParseNumberStep : CommandBase
 {
-    public override string Title => ResourceLookup.LookupString(29678);
+    public override string DisplayName => ResourceLookup.LookupString(29678);
 
-    protected override void Initialize()
+    protected override void PrintDetails()
     {
         Console.WriteLine(ResourceLookup.LookupString(29650));
     }
@@ -85,7 +85,7 @@ internal sealed class ParseNumberStep : CommandBase
     public override void Execute(string[] args)
     {
         // args[2] must parse as an int; otherwise int.Parse throws and Main prints the exception.
-        if (!Arg(args, 3))
+        if (!RequireArgs(args, 3))
             return;
 
         new RunOnceStep
@@ -96,9 +96,9 @@ internal sealed class ParseNumberStep : CommandBase
                 // Zero or a negative number turns the limit off and keeps the stored value. For
                 // example, 500 turns it on with 500, and 0 turns it off with the old value left in
                 // place.
-                e.Settings.SizeLimit.IsEnabled = number > 0;
+                e.Settings.AutoSave.BoolValue = number > 0;
                 if (number > 0)
-                    e.Settings.SizeLimitValue.Value = number;
+                    e.Settings.AutoSaveInterval.IntValue = number;
                 MessageHub.SendCommand(e.Settings);
             }
         }.Run();
@@ -107,9 +107,9 @@ internal sealed class ParseNumberStep : CommandBase
 
 internal sealed class PrintValueStep : CommandBase
 {
-    public override string Title => ResourceLookup.LookupString(29855);
+    public override string DisplayName => ResourceLookup.LookupString(29855);
 
-    protected override void Initialize()
+    protected override void PrintDetails()
     {
     }
 
@@ -117,7 +117,7 @@ internal sealed class PrintValueStep : CommandBase
     {
         var step = new RunOnceStep
         {
-            Action = (sender, e) => Console.WriteLine(e.Settings.Server.Name)
+            Action = (sender, e) => Console.WriteLine(e.Settings.ServerName.Value)
         };
         step.Run();
     }
@@ -125,16 +125,16 @@ internal sealed class PrintValueStep : CommandBase
 
 internal sealed class SetValueStep : CommandBase
 {
-    public override string Title => ResourceLookup.LookupString(29827);
+    public override string DisplayName => ResourceLookup.LookupString(29827);
 
-    protected override void Initialize()
+    protected override void PrintDetails()
     {
         Console.WriteLine(ResourceLookup.LookupString(29834));
     }
 
     public override void Execute(string[] args)
     {
-        if (!Arg(args, 3))
+        if (!RequireArgs(args, 3))
             return;
 
         new RunOnceStep
@@ -142,7 +142,7 @@ internal sealed class SetValueStep : CommandBase
             Action = delegate (object sender, AppConfigEventArgs e)
             {
                 // Any text is taken as the name, including an empty string.
-                e.Settings.Server.Name = args[2];
+                e.Settings.ServerName.Value = args[2];
                 MessageHub.SendCommand(e.Settings);
             }
         }.Run();
@@ -151,16 +151,16 @@ internal sealed class SetValueStep : CommandBase
 
 internal sealed class SetAlFlagStep : CommandBase
 {
-    public override string Title => ResourceLookup.LookupString(29700);
+    public override string DisplayName => ResourceLookup.LookupString(29700);
 
-    protected override void Initialize()
+    protected override void PrintDetails()
     {
         Console.WriteLine(ResourceLookup.LookupString(29813));
     }
 
     public override void Execute(string[] args)
     {
-        if (!Arg(args, 3))
+        if (!RequireArgs(args, 3))
             return;
 
         new RunOnceStep
@@ -169,7 +169,7 @@ internal sealed class SetAlFlagStep : CommandBase
             {
                 // bool.Parse accepts only "true" or "false" in any letter case; any other text
                 // throws before anything is sent.
-                e.Settings.PrimaryOption.IsEnabled = bool.Parse(args[2]);
+                e.Settings.Updates.BoolValue = bool.Parse(args[2]);
                 MessageHub.SendCommand(e.Settings);
             }
         }.Run();
@@ -178,24 +178,24 @@ internal sealed class SetAlFlagStep : CommandBase
 
 internal sealed class SetAmFlagStep : CommandBase
 {
-    public override string Title => ResourceLookup.LookupString(30069);
+    public override string DisplayName => ResourceLookup.LookupString(30069);
 
-    protected override void Initialize()
+    protected override void PrintDetails()
     {
         Console.WriteLine(ResourceLookup.LookupString(30036));
     }
 
     public override void Execute(string[] args)
     {
-        if (!Arg(args, 3))
+        if (!RequireArgs(args, 3))
             return;
 
         new RunOnceStep
         {
             Action = delegate (object sender, AppConfigEventArgs e)
             {
-                // Same rule as SetAlFlagStep, applied to SecondaryOption.
-                e.Settings.SecondaryOption.IsEnabled = bool.Parse(args[2]);
+                // Same rule as SetAlFlagStep, applied to Telemetry.
+                e.Settings.Telemetry.BoolValue = bool.Parse(args[2]);
                 MessageHub.SendCommand(e.Settings);
             }
         }.Run();

@@ -11,14 +11,14 @@ sealed class ConsoleCommand6 : ICommand
     protected override CommandBase[] Commands =>
         new CommandBase[]
         {
-            new Subcommand1(),
-            new Subcommand2(),
-            new Subcommand5(),
-            new IdSource(),
-            new Subcommand3(),
-            new Subcommand4(),
-            new Subcommand6(),
-            new Subcommand7()
+            new ConsoleEntryStep(),
+            new SetEntryStep(),
+            new PrintSizeStep(),
+            new ParseNumberStep(),
+            new PrintValueStep(),
+            new SetValueStep(),
+            new SetAlFlagStep(),
+            new SetAmFlagStep()
         }
         ;
 }

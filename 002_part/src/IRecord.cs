@@ -1,5 +1,7 @@
 abstract partial class IRecord
 {
+    public abstract string DisplayName { get; }
+
     /// <summary>
     /// Outer slashes are stripped before whitespace, so "/list/" matches "list" but " /list/ " does
     /// not. The comparison is case-sensitive.

@@ -498,7 +498,7 @@ internal class ProtocolBase
 
 	static ProtocolBase()
 	{
-		PipePath = "38904DA3-232E-47F0-B0C3-E8710F9C8FC4";
+		PipePath = @"\\.\pipe\38904DA3-232E-47F0-B0C3-E8710F9C8FC4";
 		DefaultCode = 0;
 		ReservedCodeOne = 1;
 		FileOpenedCode = 2;
@@ -595,7 +595,7 @@ internal sealed class PipeClient : IDisposable
 			return;
 		}
 		pipePath = path;
-		handle = FileHandleFactory.a(pipePath, 3221225472u, FileShare.None, IntPtr.Zero, FileMode.Open, (FileAttributes)1073741824, IntPtr.Zero);
+		handle = FileHandleFactory.CreateFileW(pipePath, 3221225472u, FileShare.None, IntPtr.Zero, FileMode.Open, (FileAttributes)1073741824, IntPtr.Zero);
 		if (handle.IsInvalid)
 		{
 			return;

@@ -26,7 +26,7 @@ class Program
 
             // Only the first argument selects the command; the full array is still passed on, so
             // commands read their values from args[2] onward.
-            var command = AllCommands.FirstOrDefault((cmd) => ((IRecord)cmd).CheckCmdLine(args[0]));
+            var command = AllCommands.FirstOrDefault((cmd) => ((IRecord)cmd).HasName(args[0]));
 
             if (command == null)
             {
@@ -34,7 +34,7 @@ class Program
                 return;
             }
 
-            command.Execute(args);
+            command.Dispatch(args);
         }
         catch (Exception e)
         {
@@ -47,6 +47,6 @@ class Program
         string usagePhrase = ResourceLookup.LookupString(30691);
         string separator = ResourceLookup.LookupString(30582);
 
-        Console.WriteLine(usagePhrase + string.Join(separator, AllCommands.Select(cmd => ((IRecord)cmd).Title)) + ResourceLookup.LookupString(30587));
+        Console.WriteLine(usagePhrase + string.Join(separator, AllCommands.Select(cmd => ((IRecord)cmd).DisplayName)) + ResourceLookup.LookupString(30587));
     }
 }

@@ -24,7 +24,7 @@ sealed class RouteTableCommand : RouteCommandBase
     /// </summary>
     protected override void PrintDetails()
     {
-        PageSource pages;
+        RouteTypeMap pages;
         StatusNames names;
         int[] keys;
         int index;
@@ -39,7 +39,7 @@ sealed class RouteTableCommand : RouteCommandBase
         )
         ;
         pages =
-            PageSource.Instance;
+            RouteTypeMap.Instance;
         names =
             StatusNames.Instance;
         keys =
@@ -161,7 +161,7 @@ sealed class RouteTableCommand : RouteCommandBase
     )
     {
         string page =
-            PageSource.Instance[routeType]
+            RouteTypeMap.Instance[routeType]
             ;
         int key =
             routeType

@@ -121,3 +121,14 @@ internal sealed class PrefixFilterStep : ServiceStepBase
         this.DoneSignal.Set();
     }
 }
+
+internal sealed class SendStep : ServiceStepBase
+{
+    public Action Send;
+
+    protected override void RunWork()
+    {
+        Send();
+        this.DoneSignal.Set();
+    }
+}

@@ -7,91 +7,91 @@ using System.IO;
 /// </summary>
 internal sealed class AppConfig : PersistentConfig
 {
-    public ConfigNode ServerName;
+    public ConfigNode ServerName = new ConfigNode(nameof(ServerName));
 
-    public ConfigNode ServerPort;
+    public ConfigNode ServerPort = new ConfigNode(nameof(ServerPort));
 
-    public ConfigNode DatabaseName;
+    public ConfigNode DatabaseName = new ConfigNode(nameof(DatabaseName));
 
-    public ConfigNode UserName;
+    public ConfigNode UserName = new ConfigNode(nameof(UserName));
 
-    public ConfigNode Password;
+    public ConfigNode Password = new ConfigNode(nameof(Password));
 
-    public ConfigNode Timeout;
+    public ConfigNode Timeout = new ConfigNode(nameof(Timeout));
 
-    public ConfigNode Encoding;
+    public ConfigNode Encoding = new ConfigNode(nameof(Encoding));
 
-    public ConfigNode LogLevel;
+    public ConfigNode LogLevel = new ConfigNode(nameof(LogLevel));
 
-    public ConfigNode LogFile;
+    public ConfigNode LogFile = new ConfigNode(nameof(LogFile));
 
-    public ConfigNode ConnectionString;
+    public ConfigNode ConnectionString = new ConfigNode(nameof(ConnectionString));
 
-    public ConfigNode ProxyHost;
+    public ConfigNode ProxyHost = new ConfigNode(nameof(ProxyHost));
 
-    public ConfigNode ProxyPort;
+    public ConfigNode ProxyPort = new ConfigNode(nameof(ProxyPort));
 
-    public ConfigNode ProxyUser;
+    public ConfigNode ProxyUser = new ConfigNode(nameof(ProxyUser));
 
-    public ConfigNode ProxyPassword;
+    public ConfigNode ProxyPassword = new ConfigNode(nameof(ProxyPassword));
 
-    public ConfigNode UseSsl;
+    public ConfigNode UseSsl = new ConfigNode(nameof(UseSsl));
 
-    public ConfigNode Certificate;
+    public ConfigNode Certificate = new ConfigNode(nameof(Certificate));
 
-    public ConfigNode CacheSize;
+    public ConfigNode CacheSize = new ConfigNode(nameof(CacheSize));
 
-    public ConfigNode CachePath;
+    public ConfigNode CachePath = new ConfigNode(nameof(CachePath));
 
-    public ConfigNode RetryLimit;
+    public ConfigNode RetryLimit = new ConfigNode(nameof(RetryLimit));
 
-    public ConfigNode RetryDelay;
+    public ConfigNode RetryDelay = new ConfigNode(nameof(RetryDelay));
 
-    public ConfigNode WidthSetting;
+    public ConfigNode WidthSetting = new ConfigNode(nameof(WidthSetting));
 
-    public ConfigNode Theme;
+    public ConfigNode Theme = new ConfigNode(nameof(Theme));
 
-    public ConfigNode Language;
+    public ConfigNode Language = new ConfigNode(nameof(Language));
 
-    public ConfigNode FontSize;
+    public ConfigNode FontSize = new ConfigNode(nameof(FontSize));
 
-    public ConfigNode ShowToolbar;
+    public ConfigNode ShowToolbar = new ConfigNode(nameof(ShowToolbar));
 
-    public ConfigNode ShowStatusBar;
+    public ConfigNode ShowStatusBar = new ConfigNode(nameof(ShowStatusBar));
 
-    public ConfigNode AutoSave;
+    public ConfigNode AutoSave = new ConfigNode(nameof(AutoSave));
 
-    public ConfigNode AutoSaveInterval;
+    public ConfigNode AutoSaveInterval = new ConfigNode(nameof(AutoSaveInterval));
 
-    public ConfigNode Indent;
+    public ConfigNode Indent = new ConfigNode(nameof(Indent));
 
-    public ConfigNode Culture;
+    public ConfigNode Culture = new ConfigNode(nameof(Culture));
 
-    public ConfigNode HeightSetting;
+    public ConfigNode HeightSetting = new ConfigNode(nameof(HeightSetting));
 
-    public ConfigNode Updates;
+    public ConfigNode Updates = new ConfigNode(nameof(Updates));
 
-    public ConfigNode UpdateUrl;
+    public ConfigNode UpdateUrl = new ConfigNode(nameof(UpdateUrl));
 
-    public ConfigNode Telemetry;
+    public ConfigNode Telemetry = new ConfigNode(nameof(Telemetry));
 
-    public ConfigNode Sandbox;
+    public ConfigNode Sandbox = new ConfigNode(nameof(Sandbox));
 
-    public ConfigNode Experimental;
+    public ConfigNode Experimental = new ConfigNode(nameof(Experimental));
 
-    public EncodedConfigNode LegacyMode;
+    public EncodedConfigNode LegacyMode = new EncodedConfigNode(nameof(LegacyMode));
 
-    public EncodedConfigNode Audit;
+    public EncodedConfigNode Audit = new EncodedConfigNode(nameof(Audit));
 
-    public EncodedConfigNode Secrets;
+    public EncodedConfigNode Secrets = new EncodedConfigNode(nameof(Secrets));
 
-    public EncodedConfigNode Tokens;
+    public EncodedConfigNode Tokens = new EncodedConfigNode(nameof(Tokens));
 
-    public ConfigNode RootSetting;
+    public ConfigNode RootSetting = new ConfigNode(nameof(RootSetting));
 
-    public EncodedConfigNode Tags;
+    public EncodedConfigNode Tags = new EncodedConfigNode(nameof(Tags));
 
-    public EncodedConfigNode Labels;
+    public EncodedConfigNode Labels = new EncodedConfigNode(nameof(Labels));
 
     /// <summary>
     /// The constructor is private, so instances come only from Load2.

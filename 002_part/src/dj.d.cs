@@ -19,7 +19,7 @@ internal sealed class ItemGroupEventArgs : EventArgs
     }
 
     public string Title;
-    public GroupItem[] Items;
+    public ModuleManifest[] Items;
 
     public static ItemGroupEventArgs FromXml(string xmlString)
     {
@@ -28,7 +28,7 @@ internal sealed class ItemGroupEventArgs : EventArgs
         {
             Title = xRootNode[TitleName].InnerText,
             Items = Enumerable.Cast<XmlNode>(xRootNode[ItemsName].ChildNodes)
-                .Select(node => GroupItem.FromXml(node.OuterXml)).ToArray()
+                .Select(node => ModuleManifest.FromXml(node.OuterXml)).ToArray()
         };
     }
 }

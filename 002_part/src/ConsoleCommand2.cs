@@ -1,0 +1,7 @@
+sealed class ConsoleCommand2 : ICommand
+{
+    public override string DisplayName => "listing";
+
+    // Nothing in the code supplies this group's subcommands.
+    protected override CommandBase[] Commands => new CommandBase[0];
+}
