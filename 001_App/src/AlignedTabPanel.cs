@@ -10,6 +10,11 @@ namespace App
 	{
 		public bool ThrowOnMissing;
 
+		public AlignedTabPanel(Dictionary<TKey, string> entries, TKey defaultKey, string defaultValue)
+			: base(entries, defaultKey, defaultValue)
+		{
+		}
+
 		public bool IgnoreCase;
 
 		public override string GetValue(TKey key)

@@ -15,6 +15,15 @@ namespace App
             this.setting = headerSetting;
         }
 
+        /// <summary>
+        /// Wraps another setting in place of the current one; every property may have changed.
+        /// </summary>
+        public void Initialize(HeaderSetting headerSetting)
+        {
+            this.setting = headerSetting;
+            this.RaisePropertyChanged(null);
+        }
+
         public HeaderSetting Item
         {
             get

@@ -1105,7 +1105,7 @@ namespace App
 
 		private static System.Reflection.Assembly OnAssemblyResolve(object sender, System.ResolveEventArgs args)
 		{
-			System.Reflection.Assembly assembly = typeof(fi).Assembly;
+			System.Reflection.Assembly assembly = typeof(TypeResolver).Assembly;
 			// Only an exact full-name match is answered. Returning null lets other handlers or
 			// normal probing deal with every other request.
 			if (args.Name == assembly.FullName)

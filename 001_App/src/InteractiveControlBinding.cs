@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Security;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -408,6 +409,28 @@ namespace App {
         /// Starts as an empty array rather than null, so callers can enumerate without a check.
         /// </summary>
         public string[] Tags = new string[0];
+        public bool IsActive;
+
+
+        /* Methods
+         */
+        public static EntryDescriptor Parse(string xml) {
+            XmlElement e = SecureXmlDocument.Create(xml).RootElement;
+
+            // Every element is required, as in the other replies; Tags holds one Tag element per
+            // tag.
+            return new EntryDescriptor() {
+                Index = int.Parse(e["Index"].InnerText),
+                Priority = uint.Parse(e["Priority"].InnerText),
+                Revision = uint.Parse(e["Revision"].InnerText),
+                IsHidden = bool.Parse(e["Hidden"].InnerText),
+                IsActive = bool.Parse(e["Active"].InnerText),
+                Name = e["Name"].InnerText,
+                Path = e["Path"].InnerText,
+                Arguments = e["Arguments"].InnerText,
+                Tags = e["Tags"].ChildNodes.Cast<XmlNode>().Select(node => node.InnerText).ToArray()
+            };
+        }
     }
     #endregion
 

@@ -57,14 +57,14 @@ namespace App
 
 		private static void DeleteOldLogs()
 		{
-			if (!AppSettings.Instance.ProxyHost.gj)
+			if (!AppSettings.Instance.ProxyHost.BoolValue)
 			{
 				return;
 			}
 			try
 			{
 				// At least 1 day, so a zero or negative setting cannot delete today's files.
-				int maxAgeDays = Math.Max(1, AppSettings.Instance.ProxyPort.ae);
+				int maxAgeDays = Math.Max(1, AppSettings.Instance.ProxyPort.IntValue);
 				// Duration makes the age absolute, so files with a future timestamp are also
 				// deleted once old enough.
 				Enumerable.Where(LogDirectory.GetFiles(), (FileInfo f) => (DateTime.Now - f.LastWriteTime).Duration().TotalDays > maxAgeDays).ForEach(delegate(FileInfo f)
@@ -142,7 +142,7 @@ namespace App
 		{
 			try
 			{
-				if (!AppSettings.Instance.IdleTimeout.gj)
+				if (!AppSettings.Instance.IdleTimeout.BoolValue)
 				{
 					return;
 				}

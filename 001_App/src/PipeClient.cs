@@ -135,7 +135,7 @@ namespace App
             }
         }
 
-         protected void Dispose(bool disposing)
+         private void Dispose(bool disposing)
         {
             if (disposing)
             {

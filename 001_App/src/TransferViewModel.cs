@@ -32,7 +32,7 @@ namespace App
     /// </summary>
     public string DisplayName => Strings.GetFormattedText(StringTable.cak(19270), new object[2]
     {
-      (object) this.drive.Source.fb,
+      (object) this.drive.Source.FullPath,
       (object) TransferViewModel.GetDriveLabel(this.drive)
     });
     public string Status
@@ -93,9 +93,9 @@ namespace App
     {
       if (connections == null)
         connections = new ConnectionInfo[0];
-      // Entries whose Extras.oo is set are left out of the list but still count toward the status
+      // Entries whose Extras.Enabled is set are left out of the list but still count toward the status
       // and the enabled state.
-      ConnectionInfo[] array = ((IEnumerable<ConnectionInfo>) connections).Where<ConnectionInfo>((Func<ConnectionInfo, bool>) (info => !info.Extras.oo)).OrderBy<ConnectionInfo, int>((Func<ConnectionInfo, int>) (info => info.Extras.op)).ToArray<ConnectionInfo>();
+      ConnectionInfo[] array = ((IEnumerable<ConnectionInfo>) connections).Where<ConnectionInfo>((Func<ConnectionInfo, bool>) (info => !info.Extras.Enabled)).OrderBy<ConnectionInfo, int>((Func<ConnectionInfo, int>) (info => info.Extras.StatusCode)).ToArray<ConnectionInfo>();
       this.Items.Clear();
       int index = 0;
       while (index < array.Length)
@@ -119,7 +119,7 @@ namespace App
         return string.Empty;
       long total = ((IEnumerable<ConnectionInfo>) connections).Sum<ConnectionInfo>((Func<ConnectionInfo, long>) (info => info.Capacity));
       long done = ((IEnumerable<ConnectionInfo>) connections).Sum<ConnectionInfo>((Func<ConnectionInfo, long>) (info => info.Used));
-      long rate = ((IEnumerable<ConnectionInfo>) connections).Sum<ConnectionInfo>((Func<ConnectionInfo, long>) (info => !info.Extras.oo ? info.Available : 0L));
+      long rate = ((IEnumerable<ConnectionInfo>) connections).Sum<ConnectionInfo>((Func<ConnectionInfo, long>) (info => !info.Extras.Enabled ? info.Available : 0L));
       // Negative when used exceeds capacity, which then carries into the time and byte texts.
       long remaining = total - done;
       // Integer division truncates, so 750 / 100 gives 7 seconds rather than 7.5; a zero rate

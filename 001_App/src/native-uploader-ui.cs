@@ -1047,11 +1047,11 @@ namespace App
             {
                 // If there is no file name, the account is shown instead. Both null and empty
                 // count as missing.
-                if (string.IsNullOrEmpty(this.info.Extras.FileName))
+                if (string.IsNullOrEmpty(this.info.Extras.Name))
                 {
                     return this.info.Account;
                 }
-                return this.info.Extras.FileName;
+                return this.info.Extras.Name;
             }
         }
 
@@ -1090,12 +1090,12 @@ namespace App
         {
             get
             {
-                string text = DisplayLabels.GetRecoveryActionText(this.info.Extras.State);
+                string text = DisplayLabels.GetRecoveryActionText(this.info.Extras.StatusCode);
                 // The reason is appended only when it is flagged as present and is non-empty, so
                 // an empty reason never adds a dangling separator.
-                if (this.info.Extras.HasReason && string.IsNullOrEmpty(this.info.Extras.Reason) == false)
+                if (this.info.Extras.Enabled && string.IsNullOrEmpty(this.info.Extras.Description) == false)
                 {
-                    return text + StringTable.Get(19380) + this.info.Extras.Reason;
+                    return text + StringTable.Get(19380) + this.info.Extras.Description;
                 }
                 return text;
             }

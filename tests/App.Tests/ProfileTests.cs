@@ -1,0 +1,51 @@
+using System.Linq;
+using App;
+using Xunit;
+
+public class ProfileTests
+{
+    static T Reparse<T>(T item) where T : BatchItem
+    {
+        return Assert.IsType<T>(BatchItem.FromXml(item.ToXml()));
+    }
+
+    [Fact]
+    public void EveryOfferedCodeMakesItsKindAndComesBackFromXml()
+    {
+        int[] codes = { 0, 7, 1, 4, 44, 5, 6, 3, 33, 34, 35, 36, 37, 2, 8 };
+        foreach (int code in codes)
+        {
+            BatchItem item = BatchItem.Create(code);
+            item.ProfileId = "id" + code;
+            item.Name = "a <&> b";
+            item.HostAddress = "host";
+            item.IsEnabled = false;
+            BatchItem parsed = BatchItem.FromXml(item.ToXml());
+            Assert.Equal((code, item.GetType(), "id" + code, "a <&> b", "host", null, false),
+                (parsed.Order, parsed.GetType(), parsed.ProfileId, parsed.Name, parsed.HostAddress, parsed.AlternateAddress, parsed.IsEnabled));
+        }
+        Assert.IsType<DefaultProfile>(BatchItem.Create(8));
+        Assert.IsAssignableFrom<AccountSettings>(BatchItem.Create(35));
+    }
+
+    [Fact]
+    public void EachKindKeepsItsOwnFields()
+    {
+        var protocol = Reparse(new ProtocolProfile { AccessToken = "t", AuthMode = 2, SourceMode = 1, Settings = new ProtocolSettings { RootPath = "/r" } });
+        Assert.Equal(("t", 2, 1, "/r"), (protocol.AccessToken, protocol.AuthMode, protocol.SourceMode, protocol.Settings.RootPath));
+        Assert.Null(Reparse(new ProtocolProfile { AccessToken = "t" }).Settings);
+        var account = Reparse(new SharedAccountSettings { Username = "u", Host = "p", Token = "other" });
+        Assert.Equal((35, "u", "p", "other"), (account.Order, account.Username, account.Host, account.Token));
+        var host = Reparse(new FallbackSettings { Host = "log", Address = "cache" });
+        Assert.Equal((37, "log", "cache"), (host.Order, host.Host, host.Address));
+    }
+
+    [Fact]
+    public void ImportedProfilesTakeTheirTitleAsName()
+    {
+        var imported = new DefaultProfile { Title = "section", HostAddress = "h", AlternateAddress = "a", ProfileId = "p" };
+        Assert.Equal(("section", "p", true), (imported.Name, imported.Label, imported.IsActive));
+        Assert.Equal("HostAddress=h", imported.Describe(false));
+        Assert.Equal("HostAddress=h, AlternateAddress=a", imported.Describe(true));
+    }
+}
