@@ -1,6 +1,6 @@
 namespace App {
 
-    internal sealed class ActivationWindow : DialogWindowBase, global::System.Windows.Markup.IComponentConnector {
+    internal sealed partial class ActivationWindow : DialogWindowBase {
         
         private static readonly global::System.TimeSpan CountdownInterval = global::System.TimeSpan.FromSeconds(1);
 
@@ -30,80 +30,6 @@ namespace App {
 
         private global::System.Windows.Visibility savedExpiryWarningVisibility;
 
-        #pragma warning disable 649
-
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        internal global::System.Windows.Controls.StackPanel busyPanel;
-        
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        internal global::System.Windows.Controls.TextBlock statusText;
-
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        internal global::System.Windows.Controls.TextBlock expiryText;
-
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        internal global::System.Windows.Documents.Hyperlink purchaseLink;
-
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        internal global::System.Windows.Documents.Run expiryRun;
-        
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        internal global::System.Windows.Controls.TextBlock expiryWarningText;
-        
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        internal global::System.Windows.Documents.Hyperlink extendLink;
-
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        internal global::System.Windows.Controls.TextBlock statusHintText;
-
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        internal global::System.Windows.Documents.Hyperlink supportLink;
-        
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        internal global::System.Windows.Controls.Button submitButton;
-
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        internal global::System.Windows.Controls.Image primaryIcon;
-
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        internal global::System.Windows.Controls.Button cancelButton;
-
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        internal global::System.Windows.Controls.Image secondaryIcon;
-
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        internal global::System.Windows.Controls.TextBlock messageText;
-        
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        internal global::System.Windows.Controls.Image licenseIcon;
-        
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        internal global::System.Windows.Controls.TextBlock titleText;
-        
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        internal global::System.Windows.Controls.TextBlock subtitleText;
-
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        internal global::System.Windows.Controls.TextBox serialKeyBox;
-
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        internal global::System.Windows.Controls.Button copyButton;
-
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        internal global::System.Windows.Controls.Grid activationGrid;
-        
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        internal global::System.Windows.Controls.TextBox activationKeyBox;
-        
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        internal global::System.Windows.Controls.StackPanel detailsPanel;
-        
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        internal global::System.Windows.Documents.Hyperlink requestLink;
-        
-        #pragma warning restore 649
-
-        private bool contentLoaded;
 
         public ActivationWindow(EventRelay relay) {
             entry = new EntryDescriptor();
@@ -602,102 +528,6 @@ namespace App {
             }
             StopCountdown();
             CloseWithResult(true);
-        }
-
-        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        public void InitializeComponent() {
-            if (this.contentLoaded) {
-                return;
-            }
-            this.contentLoaded = true;
-            global::System.Uri resourceLocater = new global::System.Uri(global::StringTable.cak(24203), global::System.UriKind.Relative);
-            global::System.Windows.Application.LoadComponent(this, resourceLocater);
-        }
-        
-        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        internal global::System.Delegate _CreateDelegate(global::System.Type delegateType, string handler) {
-            return global::System.Delegate.CreateDelegate(delegateType, this, handler);
-        }
-        
-        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Never)]
-        void global::System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target) {
-            switch (connectionId) {
-            case 1:
-                this.busyPanel = ((global::System.Windows.Controls.StackPanel)(target));
-                return;
-            case 2:
-                this.statusText = ((global::System.Windows.Controls.TextBlock)(target));
-                return;
-            case 3:
-                this.expiryText = ((global::System.Windows.Controls.TextBlock)(target));
-                return;
-            case 4:
-                this.purchaseLink = ((global::System.Windows.Documents.Hyperlink)(target));
-                return;
-            case 5:
-                this.expiryRun = ((global::System.Windows.Documents.Run)(target));
-                return;
-            case 6:
-                this.expiryWarningText = ((global::System.Windows.Controls.TextBlock)(target));
-                return;
-            case 7:
-                this.extendLink = ((global::System.Windows.Documents.Hyperlink)(target));
-                return;
-            case 8:
-                this.statusHintText = ((global::System.Windows.Controls.TextBlock)(target));
-                return;
-            case 9:
-                this.supportLink = ((global::System.Windows.Documents.Hyperlink)(target));
-                return;
-            case 10:
-                this.submitButton = ((global::System.Windows.Controls.Button)(target));
-                return;
-            case 11:
-                this.primaryIcon = ((global::System.Windows.Controls.Image)(target));
-                return;
-            case 12:
-                this.cancelButton = ((global::System.Windows.Controls.Button)(target));
-                return;
-            case 13:
-                this.secondaryIcon = ((global::System.Windows.Controls.Image)(target));
-                return;
-            case 14:
-                this.messageText = ((global::System.Windows.Controls.TextBlock)(target));
-                return;
-            case 15:
-                this.licenseIcon = ((global::System.Windows.Controls.Image)(target));
-                return;
-            case 16:
-                this.titleText = ((global::System.Windows.Controls.TextBlock)(target));
-                return;
-            case 17:
-                this.subtitleText = ((global::System.Windows.Controls.TextBlock)(target));
-                return;
-            case 18:
-                this.serialKeyBox = ((global::System.Windows.Controls.TextBox)(target));
-                return;
-            case 19:
-                this.copyButton = ((global::System.Windows.Controls.Button)(target));
-                return;
-            case 20:
-                this.activationGrid = ((global::System.Windows.Controls.Grid)(target));
-                return;
-            case 21:
-                this.activationKeyBox = ((global::System.Windows.Controls.TextBox)(target));
-                return;
-            case 22:
-                this.detailsPanel = ((global::System.Windows.Controls.StackPanel)(target));
-                return;
-            case 23:
-                this.requestLink = ((global::System.Windows.Documents.Hyperlink)(target));
-                return;
-            }
-            // Reached only for an unknown connection id; every known id returns earlier.
-            this.contentLoaded = true;
         }
 
         /// <summary>

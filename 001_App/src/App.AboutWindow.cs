@@ -9,14 +9,8 @@ using System.Windows.Markup;
 using tntdrive_ui_wpf;
 namespace App
 {
-	internal sealed class AboutWindow : DialogWindowBase, IComponentConnector
+	internal sealed partial class AboutWindow : DialogWindowBase
 	{
-		internal TextBlock HeaderText;
-		internal TextBlock BodyText;
-		internal Hyperlink HomeLink;
-		internal Hyperlink SupportLink;
-		internal Hyperlink ContactLink;
-		private bool contentLoaded;
 		public AboutWindow()
 		{
 			InitializeComponent();
@@ -34,50 +28,6 @@ namespace App
 			HomeLink.Click += OnHomeClick;
 			SupportLink.Click += OnSupportClick;
 			ContactLink.Click += OnContactClick;
-		}
-		[DebuggerNonUserCode]
-		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-		public void InitializeComponent()
-		{
-			if (!contentLoaded)
-			{
-				contentLoaded = true;
-				Uri resourceLocator = new Uri(StringTable.cak(26650), UriKind.Relative);
-				Application.LoadComponent(this, resourceLocator);
-			}
-		}
-		[DebuggerNonUserCode]
-		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-		internal Delegate _CreateDelegate(Type delegateType, string handler)
-		{
-			return Delegate.CreateDelegate(delegateType, this, handler);
-		}
-		[DebuggerNonUserCode]
-		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-		[EditorBrowsable(EditorBrowsableState.Never)]
-		void IComponentConnector.Connect(int connectionId, object target)
-		{
-			switch (connectionId)
-			{
-			case 1:
-				HeaderText = (TextBlock)target;
-				break;
-			case 2:
-				BodyText = (TextBlock)target;
-				break;
-			case 3:
-				HomeLink = (Hyperlink)target;
-				break;
-			case 4:
-				SupportLink = (Hyperlink)target;
-				break;
-			case 5:
-				ContactLink = (Hyperlink)target;
-				break;
-			default:
-				contentLoaded = true;
-				break;
-			}
 		}
 		private void OnHomeClick(object sender, RoutedEventArgs e)
 		{

@@ -8,15 +8,9 @@ using System.Windows.Documents;
 using System.Windows.Markup;
 namespace App
 {
-	internal sealed class LoginWindow : DialogWindowBase, IComponentConnector
+	internal sealed partial class LoginWindow : DialogWindowBase
 	{
 		private readonly ProfileEditorViewModel viewModel;
-		internal Hyperlink HelpLink;
-		internal PasswordBox PasswordInput;
-		internal PasswordBox ConfirmPasswordInput;
-		internal Hyperlink ForgotPasswordLink;
-		internal Button OkButton;
-		private bool contentLoaded;
 		protected override string HelpUrl => viewModel.ProtocolLabel;
 		protected override bool HandlesEnterKey => true;
 		public LoginWindow(ProfileEditorViewModel viewModel)
@@ -59,50 +53,6 @@ namespace App
 			Height = viewModel.PanelHeight;
 			MinWidth = viewModel.defaultWidth;
 			MinHeight = viewModel.ContentHeight;
-		}
-		[DebuggerNonUserCode]
-		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-		public void InitializeComponent()
-		{
-			if (!contentLoaded)
-			{
-				contentLoaded = true;
-				Uri resourceLocator = new Uri(StringTable.cak(21745), UriKind.Relative);
-				Application.LoadComponent(this, resourceLocator);
-			}
-		}
-		[DebuggerNonUserCode]
-		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-		internal Delegate _CreateDelegate(Type delegateType, string handler)
-		{
-			return Delegate.CreateDelegate(delegateType, this, handler);
-		}
-		[DebuggerNonUserCode]
-		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-		[EditorBrowsable(EditorBrowsableState.Never)]
-		void IComponentConnector.Connect(int connectionId, object target)
-		{
-			switch (connectionId)
-			{
-			case 1:
-				HelpLink = (Hyperlink)target;
-				break;
-			case 2:
-				PasswordInput = (PasswordBox)target;
-				break;
-			case 3:
-				ConfirmPasswordInput = (PasswordBox)target;
-				break;
-			case 4:
-				ForgotPasswordLink = (Hyperlink)target;
-				break;
-			case 5:
-				OkButton = (Button)target;
-				break;
-			default:
-				contentLoaded = true;
-				break;
-			}
 		}
 		private void OnLoaded(object sender, RoutedEventArgs e)
 		{

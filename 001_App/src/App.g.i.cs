@@ -4,15 +4,14 @@ namespace App {
     /// <summary>
     /// App
     /// </summary>
-    internal sealed class ShellApplication : System.Windows.Application {
-        private bool contentLoaded;
+    internal sealed partial class ShellApplication : System.Windows.Application {
         public ShellApplication() {
             ErrorReporter.Instance.Register();
         }
         protected override void OnStartup(System.Windows.StartupEventArgs e) {
             try {
                 ProcessRestarter.WaitForParentExit(e.Args);
-                if (!CommandLineHandler.HandleArguments(e.Args)) {
+                if (CommandLineHandler.HandleArguments(e.Args)) {
                     Shutdown();
                     return;
                 }
@@ -46,31 +45,6 @@ namespace App {
             if (ThemeManager.IsActive) {
                 this.Dispatcher.BeginInvoke(new System.Action(ThemeManager.ApplyStoredTheme));
             }
-        }
-        
-        /// <summary>
-        /// InitializeComponent
-        /// </summary>
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        public void InitializeComponent() {
-            if (contentLoaded) {
-                return;
-            }
-            contentLoaded = true;
-            this.StartupUri = new System.Uri("wnd_mnu.xaml", System.UriKind.Relative);
-            System.Uri resourceLocater = new System.Uri("/tntdrive_wpf;component/app.xaml", System.UriKind.Relative);
-            System.Windows.Application.LoadComponent(this, resourceLocater);
-        }
-        
-        /// <summary>
-        /// Application Entry Point.
-        /// </summary>
-        [System.STAThreadAttribute()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        public static void Main() {
-            ShellApplication app = new ShellApplication();
-            app.InitializeComponent();
-            app.Run();
         }
     }
 }

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Security;
 using System.Threading;
+using System.Xml;
 using Microsoft.Win32.SafeHandles;
 
 namespace App
@@ -45,6 +46,14 @@ namespace App
         public event EventHandler<SessionEventArgs> Saved;
 
         public event EventHandler<CodeTableC> Synced;
+
+        public event EventHandler<BatchItem[]> ProfilesListed;
+
+        public event EventHandler<MappedDrivesArgs> DrivesListed;
+
+        public event EventHandler<AppSettings> SettingsRead;
+
+        public event EventHandler<ConnectionSet> TransfersListed;
 
         public static event EventHandler<ManifestEventArgs> GlobalNotice;
 
@@ -105,6 +114,14 @@ namespace App
                     Saved?.Invoke(this, new SessionEventArgs { Data = ServerStatus.FromXml(text) });
                 else if (code == FrameByte43)
                     Synced?.Invoke(this, CodeTableC.FromXml(text));
+                else if (code == FrameByte54)
+                    ProfilesListed?.Invoke(this, SecureXmlDocument.Create(text).RootChildNodes.OfType<XmlElement>().Select(node => BatchItem.FromXml(node.OuterXml)).ToArray());
+                else if (code == FrameByte13)
+                    DrivesListed?.Invoke(this, MappedDrivesArgs.FromXml(text));
+                else if (code == FrameByte25)
+                    SettingsRead?.Invoke(this, AppSettings.Load(text));
+                else if (code == FrameByte26)
+                    TransfersListed?.Invoke(this, ConnectionSet.FromXml(text));
             }
             catch (Exception ex)
             {
@@ -179,6 +196,23 @@ namespace App
         public void Refresh() => Send(FrameByte44);
 
         public void Import(HeaderSetting[] settings) => Send(FrameByte45, CodeTableC.ToXml(settings));
+
+        /// <summary>
+        /// The profiles; answered by ProfilesListed.
+        /// </summary>
+        public void ListProfiles() => Send(FrameByte52);
+
+        /// <summary>
+        /// The drive mappings; answered by DrivesListed.
+        /// </summary>
+        public void ListDrives() => Send(FrameByte12);
+
+        /// <summary>
+        /// The service's settings; answered by SettingsRead.
+        /// </summary>
+        public void ReadSettings() => Send(FrameByte23);
+
+        public void WriteSettings(AppSettings settings) => Send(FrameByte24, settings.ToXml());
 
         public void SubmitAll(BatchItem[] items) => Send(FrameByte53, "<Profiles>" + string.Concat(items.Select(item => item.ToXml())) + "</Profiles>");
 

@@ -15,6 +15,15 @@ namespace App
 	{
 		private static EventHandler<EntriesEventArgs> entriesFlushed;
 
+		/// <summary>
+		/// Raised on the flush thread with each batch of entries, before they are written.
+		/// </summary>
+		public static event EventHandler<EntriesEventArgs> EntriesFlushed
+		{
+			add { entriesFlushed += value; }
+			remove { entriesFlushed -= value; }
+		}
+
 		private static readonly object writeLock;
 
 		private static readonly List<PageEntry> pending;

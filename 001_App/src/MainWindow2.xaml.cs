@@ -130,7 +130,7 @@ internal sealed partial class MainWindow2 : DialogWindowBase {
   private void ToggleStatusBar() {
     // This section's value controls whether the status bar is shown. It is saved at once so the
     // choice survives a restart.
-    AppConfig.Instance.LoggingSection.Value = !AppConfig.Instance.LoggingSection.Value;
+    AppConfig.Instance.LoggingSection.BoolValue = !AppConfig.Instance.LoggingSection.BoolValue;
 
     AppConfig.Instance.Save();
 
@@ -138,13 +138,13 @@ internal sealed partial class MainWindow2 : DialogWindowBase {
   }
 
   private void UpdateOptionsMenu() {
-    bool visible = AppConfig.Instance.LoggingSection.Value;
+    bool visible = AppConfig.Instance.LoggingSection.BoolValue;
 
     statusBarMenuItem.IsChecked = visible;
 
     statusBar.Visibility = visible ? Visibility.Visible : Visibility.Collapsed;
 
-    logMenuItem.IsChecked = AppConfig.Instance.GeneralSection.Value;
+    logMenuItem.IsChecked = AppConfig.Instance.GeneralSection.BoolValue;
   }
 
   private void UpdateLanguageChecks() {
@@ -237,7 +237,7 @@ internal sealed partial class MainWindow2 : DialogWindowBase {
 
   private void MinimizeToTray() {
     // Without this setting, minimizing leaves the window on the taskbar and creates no tray icon.
-    if (!AppConfig.Instance.NetworkSection.Value) return;
+    if (!AppConfig.Instance.NetworkSection.BoolValue) return;
 
     hiddenToTray = true;
 
@@ -252,7 +252,7 @@ internal sealed partial class MainWindow2 : DialogWindowBase {
   /// hidden to the tray.
   /// </summary>
   private void UpdateTrayIcon() {
-    if (AppConfig.Instance.UpdateSection.Value) {
+    if (AppConfig.Instance.UpdateSection.BoolValue) {
       TrayIcon.Visible = true;
 
       return;

@@ -11,7 +11,7 @@ namespace App
     /// </summary>
     public static ProcessStartInfo CreateRestartInfo()
     {
-      return new ProcessStartInfo(typeof (ShellApplication).Assembly.Location)
+      return new ProcessStartInfo(Environment.ProcessPath)
       {
         Arguments = StringTable.cak(18786) + Process.GetCurrentProcess().Id.ToString((IFormatProvider) CultureInfo.InvariantCulture),
         UseShellExecute = true

@@ -148,7 +148,7 @@ namespace App
             {
                 using Process process = Process.Start(new ProcessStartInfo
                 {
-                    FileName = Assembly.GetExecutingAssembly().Location,
+                    FileName = Environment.ProcessPath,
                     Arguments = action,
                     UseShellExecute = true,
                     Verb = "runas",

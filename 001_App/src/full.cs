@@ -343,13 +343,11 @@ namespace App
 		}
 	}
 
-	internal sealed class ShellWindow : DialogWindowBase, IComponentConnector
+	internal sealed partial class ShellWindow : DialogWindowBase
 	{
 		private readonly TransferViewModel viewModel;
 
 		private bool forceClosing;
-
-		private bool _contentLoaded;
 
 		protected override bool CloseOnEscape => true;
 
@@ -384,29 +382,6 @@ namespace App
 			}
 		}
 
-		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-		public void InitializeComponent()
-		{
-			if (!_contentLoaded)
-			{
-				_contentLoaded = true;
-				Uri resourceLocator = new Uri(StringTable.cak(24496), UriKind.Relative);
-				Application.LoadComponent(this, resourceLocator);
-			}
-		}
-
-		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-		internal Delegate _CreateDelegate(Type delegateType, string handler)
-		{
-			return Delegate.CreateDelegate(delegateType, this, handler);
-		}
-
-		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-		[EditorBrowsable(EditorBrowsableState.Never)]
-		void IComponentConnector.Connect(int connectionId, object target)
-		{
-			_contentLoaded = true;
-		}
 	}
 
 	internal static class MessageBoxHelper

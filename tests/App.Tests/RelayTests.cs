@@ -18,7 +18,7 @@ public class RelayTests
     /// <summary>
     /// Hands the relay one frame as the pipe's reader would.
     /// </summary>
-    static void Receive(EventRelay relay, byte code, string text)
+    internal static void Receive(EventRelay relay, byte code, string text)
     {
         typeof(EventRelay).GetMethod("OnDataReceived", BindingFlags.Instance | BindingFlags.NonPublic)
             .Invoke(relay, new object[] { null, new DataReceivedEventArgs(Frames.Make(code, text)) });

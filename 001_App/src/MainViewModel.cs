@@ -1,0 +1,311 @@
+using System;
+using System.Collections.ObjectModel;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Input;
+
+namespace App
+{
+    /// <summary>
+    /// The main window's view model. It owns the link to the service and keeps what the service
+    /// last sent: the profiles, the drive mappings, its settings and its transfers, asked for again
+    /// each time the link opens. Replies arrive on the pipe's thread and are applied on the thread
+    /// that made the view model. It opens the windows that the main window's menus name.
+    /// </summary>
+    internal sealed class MainViewModel : IDisposable
+    {
+        private readonly EventRelay relay = new EventRelay();
+
+        private readonly SynchronizationContext context = SynchronizationContext.Current;
+
+        private readonly TransferViewModel transfers;
+
+        private AppSettings settings = AppSettings.Instance;
+
+        private ShellWindow transferWindow;
+
+        private LogWindow logWindow;
+
+        public event EventHandler StateChanged;
+
+        public MainViewModel()
+        {
+            transfers = new TransferViewModel(relay, null);
+            StartCommand = new RelayCommand(parameter => StartServiceAsync(), parameter => CanStartService);
+            relay.Opened += (sender, e) => OnUiThread(SyncProfiles);
+            relay.ProfilesListed += (sender, e) => OnUiThread(() => Profiles = e);
+            relay.DrivesListed += (sender, e) => OnUiThread(() => ShowDrives(e.Drives));
+            relay.SettingsRead += (sender, e) => OnUiThread(() => settings = e);
+            relay.TransfersListed += (sender, e) => OnUiThread(() => transfers.UpdateItems(e.Connections));
+        }
+
+        public BatchItem[] Profiles { get; private set; } = new BatchItem[0];
+
+        public ObservableCollection<DriveViewModel> Items { get; } = new ObservableCollection<DriveViewModel>();
+
+        public ICommand StartCommand { get; }
+
+        public bool CanUseService => relay.IsReady;
+
+        public bool CanSignIn => relay.IsReady;
+
+        public bool CanStartService => !relay.IsReady;
+
+        private static Window Owner => Application.Current.MainWindow;
+
+        private void OnUiThread(Action action)
+        {
+            if (null == context)
+                action();
+            else
+                context.Post(state => action(), null);
+        }
+
+        private void ShowDrives(MappedDrive[] drives)
+        {
+            Items.Clear();
+            foreach (MappedDrive drive in drives)
+                Items.Add(new DriveViewModel(drive));
+            StateChanged?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// Asks the service for its profiles, drive mappings and settings.
+        /// </summary>
+        public void SyncProfiles()
+        {
+            relay.ListProfiles();
+            relay.ListDrives();
+            relay.ReadSettings();
+            StateChanged?.Invoke(this, EventArgs.Empty);
+        }
+
+        private void SubmitProfiles(BatchItem[] profiles)
+        {
+            Profiles = profiles;
+            relay.SubmitAll(profiles);
+        }
+
+        public void EditProfile(BatchItem profile, Window owner)
+        {
+            ProfileEditorViewModel editor = new ProfileEditorViewModel(profile, Profiles, false);
+            if (new LoginWindow(editor) { Owner = owner }.ShowDialog() == true)
+                SubmitProfiles(Profiles.Select(item => item == profile ? editor.Profile : item).ToArray());
+        }
+
+        public void AddProfile(Window owner)
+        {
+            ProfileEditorViewModel editor = new ProfileEditorViewModel(null, Profiles, false);
+            if (new LoginWindow(editor) { Owner = owner }.ShowDialog() == true)
+                SubmitProfiles(Profiles.Concat(new[] { editor.Profile }).ToArray());
+        }
+
+        /// <summary>
+        /// The profile list sends its profiles itself when it is saved; null when it is cancelled.
+        /// </summary>
+        private BatchItem[] EditProfiles(Window owner)
+        {
+            EntryListViewModel list = new EntryListViewModel(relay, Profiles, false);
+            if (new ItemListWindow(list) { Owner = owner }.ShowDialog() != true)
+                return null;
+            return Profiles = list.Entries;
+        }
+
+        public void ChooseProfiles(Window owner)
+        {
+            EditProfiles(owner);
+        }
+
+        /// <summary>
+        /// The mount dialog: mode 0 makes a new mapping, 1 opens the given one and 2 lists them.
+        /// </summary>
+        private void MountDrive(int mode, MappedDrive request)
+        {
+            LabeledValue mount = new LabeledValue(relay, mode, request, Profiles, Items.Select(item => item.Drive).ToArray(), EditProfiles, false);
+            if (new ConfirmDialog(mount) { Owner = Owner }.ShowDialog() == true)
+                relay.ListDrives();
+        }
+
+        public bool IsEntryAvailable(DriveViewModel drive) => relay.IsReady;
+
+        public bool IsEntryEnabled(DriveViewModel drive) => relay.IsReady && drive.Enabled;
+
+        public void OpenEntryLink(DriveViewModel drive) => MountDrive(1, drive.Drive);
+
+        public void ApplyEntryFromProfile(DriveViewModel drive) => MountDrive(0, MappedDrive.Duplicate(drive.Drive));
+
+        public void ResetEntry(DriveViewModel drive) => MountDrive(2, drive.Drive);
+
+        public void OpenSelectedItem() => MountDrive(0, null);
+
+        public void ResetAll() => MountDrive(2, null);
+
+        /// <summary>
+        /// Unmounts the drive; the service answers with Loaded, and the list is asked for again.
+        /// </summary>
+        public void ApplyEntry(DriveViewModel drive)
+        {
+            relay.Insert(drive.Drive.Server, drive.Drive.Source);
+            relay.ListDrives();
+        }
+
+        /// <summary>
+        /// Unmounts the drive and takes it off the list.
+        /// </summary>
+        public void RemoveEntry(DriveViewModel drive)
+        {
+            relay.Insert(drive.Drive.Server, drive.Drive.Source);
+            Items.Remove(drive);
+            StateChanged?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// Picks another folder of the drive's share and mounts the drive there.
+        /// </summary>
+        public void ConfigureSelectedEntry(DriveViewModel drive)
+        {
+            FolderBrowserWindow browser = new FolderBrowserWindow(relay, drive.Drive.Server, drive.Drive.Source) { Owner = Owner };
+            if (browser.ShowDialog() != true)
+                return;
+            drive.Drive.Source = browser.PathFromText;
+            relay.Commit(drive.Drive);
+            relay.ListDrives();
+        }
+
+        public void ToggleEntry(DriveViewModel drive)
+        {
+            drive.Drive.Enabled = !drive.Drive.Enabled;
+            relay.Commit(drive.Drive);
+            relay.ListDrives();
+        }
+
+        /// <summary>
+        /// The transfer window of the drive; it hides when closed and is fed from the service's
+        /// transfer replies.
+        /// </summary>
+        public void TrackEntry(DriveViewModel drive)
+        {
+            if (null == transferWindow)
+                transferWindow = new ShellWindow(transfers) { Owner = Owner };
+            transfers.SetSelectedDrive(drive.Drive);
+            transferWindow.BringToFront();
+        }
+
+        /// <summary>
+        /// The settings window edits a copy of the service's settings; the saved copy is sent to
+        /// the service.
+        /// </summary>
+        public void OpenSettings()
+        {
+            OptionItem options = new OptionItem(settings);
+            if (new SettingsWindow(options) { Owner = Owner }.ShowDialog() != true)
+                return;
+            settings = options.Config;
+            relay.WriteSettings(settings);
+        }
+
+        public void OpenAccount()
+        {
+            new ActivationWindow(relay) { Owner = Owner }.ShowDialog();
+        }
+
+        /// <summary>
+        /// The header rules.
+        /// </summary>
+        public void RunPrimaryAction()
+        {
+            new ItemListWindow2(relay) { Owner = Owner }.ShowDialog();
+        }
+
+        public Task StartServiceAsync() => RunService(ServiceManager.StartOrElevate);
+
+        public Task StopServiceAsync() => RunService(ServiceManager.StopOrElevate);
+
+        public Task RunSecondaryAction() => RunService(ServiceManager.RestartOrElevate);
+
+        private async Task RunService(Action action)
+        {
+            try
+            {
+                await Task.Run(action);
+            }
+            catch (Exception ex)
+            {
+                MessageBoxHelper.ShowMessage(Owner, ex.Message, AppInfo.ProductId, MessageBoxButton.OK, MessageBoxImage.Exclamation);
+            }
+            StateChanged?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// At start the log window opens if the Show Log setting says so.
+        /// </summary>
+        public void ToggleLog()
+        {
+            if (AppConfig.Instance.GeneralSection.BoolValue)
+                ShowLog();
+        }
+
+        public void ShowLog()
+        {
+            if (null == logWindow)
+            {
+                logWindow = new LogWindow();
+                logWindow.Closed += delegate { logWindow = null; };
+            }
+            logWindow.BringToFront();
+        }
+
+        public void SetLogVisible(bool visible)
+        {
+            AppConfig.Instance.GeneralSection.BoolValue = visible;
+            AppConfig.Instance.Save();
+            if (visible)
+                ShowLog();
+            else
+                logWindow?.Close();
+        }
+
+        /// <summary>
+        /// A log window left open when the main window closes comes to the front.
+        /// </summary>
+        public void FocusLogWindow()
+        {
+            logWindow?.Activate();
+        }
+
+        public void OpenHelp() => OpenLink(Messages.BaseMessage);
+
+        public void OpenSupport() => OpenLink(Messages.ItemFormats.FormatTarget(StringTable.cak(27018)));
+
+        private static void OpenLink(string url)
+        {
+            Process.Start(new ProcessStartInfo(UrlHelper.Localize(url, Localization.Culture.Name)) { UseShellExecute = true });
+        }
+
+        public void Dispose()
+        {
+            transferWindow?.ForceClose();
+            relay.Dispose();
+        }
+    }
+
+    /// <summary>
+    /// One drive mapping in the drives menu.
+    /// </summary>
+    internal sealed class DriveViewModel
+    {
+        public readonly MappedDrive Drive;
+
+        public DriveViewModel(MappedDrive drive)
+        {
+            Drive = drive;
+        }
+
+        public string DisplayPath => Drive.Label + " " + Drive.Source.FullPath;
+
+        public bool Enabled => Drive.Enabled;
+    }
+}
