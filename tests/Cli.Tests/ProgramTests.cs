@@ -36,3 +36,26 @@ public class ProgramTests
         Assert.Contains("str28451extendedstr29317" + Environment.NewLine + "str29431str28188str28668str28173str29250", usage);
     }
 }
+
+/// <summary>
+/// Reaches the framing, which the protocol keeps to its derived classes.
+/// </summary>
+class Frames : ProtocolBase
+{
+    public static byte[] Make(byte code, string data) => BuildMessage(code, data);
+
+    public static bool TryRead(byte[] message, out byte code, out string data) => TryParseMessage(new RawMessageEventArgs(message), out code, out data);
+}
+
+public class FramingTests
+{
+    [Fact]
+    public void MessagesAreTheCodeThenTheText()
+    {
+        Assert.Equal(new byte[] { 139, 0x61, 0x62 }, Frames.Make(139, "ab"));
+        Assert.Equal(new byte[] { 154 }, Frames.Make(154, null));
+        Assert.True(Frames.TryRead(Frames.Make(156, "<Entries />é"), out byte code, out string data));
+        Assert.Equal((156, "<Entries />é"), (code, data));
+        Assert.False(Frames.TryRead(new byte[0], out code, out data));
+    }
+}
