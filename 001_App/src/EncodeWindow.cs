@@ -41,6 +41,7 @@ namespace App
             WindowStartupLocation = WindowStartupLocation.CenterOwner;
             Button sendButton = new Button { Content = Strings.GetText("Activate"), IsDefault = true, HorizontalAlignment = HorizontalAlignment.Right, Margin = new Thickness(0, 8, 0, 0) };
             sendButton.Click += delegate { OnAccept(); };
+            Closed += delegate { relay.Left -= OnAnswer; };
             Content = new StackPanel
             {
                 Margin = new Thickness(12),
