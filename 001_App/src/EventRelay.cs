@@ -129,9 +129,13 @@ namespace App
             }
         }
 
+        /// <summary>
+        /// Throws when the pipe refuses the frame, as it does while the link is down.
+        /// </summary>
         private void Send(byte code, string text = null)
         {
-            pipe.Send(Frame(code, text));
+            if (!pipe.Send(Frame(code, text)))
+                throw new IOException("The service's pipe refused the request.");
         }
 
         private static string PathRequest(string id, KeyValuePath path)

@@ -6,6 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
+using tntdrive_ui_wpf;
 
 namespace App
 {
@@ -40,6 +41,9 @@ namespace App
             relay.DrivesListed += (sender, e) => OnUiThread(() => ShowDrives(e.Drives));
             relay.SettingsRead += (sender, e) => OnUiThread(() => settings = e);
             relay.TransfersListed += (sender, e) => OnUiThread(() => transfers.UpdateItems(e.Connections));
+            // The link may have opened before Opened had this subscriber.
+            if (relay.IsReady)
+                OnUiThread(SyncProfiles);
         }
 
         public BatchItem[] Profiles { get; private set; } = new BatchItem[0];
@@ -144,12 +148,68 @@ namespace App
         public void ResetAll() => MountDrive(2, null);
 
         /// <summary>
-        /// Unmounts the drive; the service answers with Loaded, and the list is asked for again.
+        /// Sends a drive request and takes the service's next answer of its kind: a failure that
+        /// the answer tells of, or a send failure, is shown, and after the answer the list is asked
+        /// for again.
+        /// </summary>
+        private void SendDriveRequest<T>(Action<EventHandler<T>> subscribe, Action<EventHandler<T>> unsubscribe, Action send, Func<T, string> failure)
+        {
+            EventHandler<T> answered = null;
+            answered = (sender, e) =>
+            {
+                unsubscribe(answered);
+                string message = failure(e);
+                OnUiThread(() =>
+                {
+                    if (null != message)
+                        ShowDriveFailure(message);
+                    relay.ListDrives();
+                });
+            };
+            subscribe(answered);
+            try
+            {
+                send();
+            }
+            catch (Exception ex)
+            {
+                unsubscribe(answered);
+                ShowDriveFailure(ex.Message);
+            }
+        }
+
+        private static void ShowDriveFailure(string message)
+        {
+            MessageBoxHelper.ShowMessage(Owner, message, AppInfo.ProductId, MessageBoxButton.OK, MessageBoxImage.Exclamation);
+        }
+
+        /// <summary>
+        /// Unmounts the drive; the service answers with Loaded.
+        /// </summary>
+        private void Unmount(MappedDrive drive)
+        {
+            SendDriveRequest<SessionEventArgs>(handler => relay.Loaded += handler, handler => relay.Loaded -= handler, () => relay.Insert(drive.Server, drive.Source),
+                e => e.Data.Enabled ? null : Strings.GetFormattedText("DisconnectFailed", new object[] { drive.Source.Head, e.Data.Description }));
+        }
+
+        /// <summary>
+        /// Mounts the drive; the service answers with Cleared, 0 for success and 2 for a drive
+        /// letter in use.
+        /// </summary>
+        private void Mount(MappedDrive drive)
+        {
+            SendDriveRequest<ErrorEventArgs>(handler => relay.Cleared += handler, handler => relay.Cleared -= handler, () => relay.Commit(drive), e =>
+                0 == e.Diagnostics.ErrorCode ? null
+                : 2 == e.Diagnostics.ErrorCode ? Strings.GetFormattedText("DriveInUse", new object[] { drive.Source.Head })
+                : string.Concat(Strings.GetFormattedText("ConnectFailed", new object[] { drive.Source.Head }), Strings.GetFormattedText("ErrorCreatingDrive", new object[] { e.Diagnostics.ErrorMessage })));
+        }
+
+        /// <summary>
+        /// Unmounts the drive.
         /// </summary>
         public void ApplyEntry(DriveViewModel drive)
         {
-            relay.Insert(drive.Drive.Server, drive.Drive.Source);
-            relay.ListDrives();
+            Unmount(drive.Drive);
         }
 
         /// <summary>
@@ -157,7 +217,7 @@ namespace App
         /// </summary>
         public void RemoveEntry(DriveViewModel drive)
         {
-            relay.Insert(drive.Drive.Server, drive.Drive.Source);
+            Unmount(drive.Drive);
             Items.Remove(drive);
             StateChanged?.Invoke(this, EventArgs.Empty);
         }
@@ -171,15 +231,13 @@ namespace App
             if (browser.ShowDialog() != true)
                 return;
             drive.Drive.Source = browser.PathFromText;
-            relay.Commit(drive.Drive);
-            relay.ListDrives();
+            Mount(drive.Drive);
         }
 
         public void ToggleEntry(DriveViewModel drive)
         {
             drive.Drive.Enabled = !drive.Drive.Enabled;
-            relay.Commit(drive.Drive);
-            relay.ListDrives();
+            Mount(drive.Drive);
         }
 
         /// <summary>
@@ -188,9 +246,9 @@ namespace App
         /// </summary>
         public void TrackEntry(DriveViewModel drive)
         {
+            transfers.SetSelectedDrive(drive.Drive);
             if (null == transferWindow)
                 transferWindow = new ShellWindow(transfers) { Owner = Owner };
-            transfers.SetSelectedDrive(drive.Drive);
             transferWindow.BringToFront();
         }
 
@@ -288,6 +346,7 @@ namespace App
         public void Dispose()
         {
             transferWindow?.ForceClose();
+            logWindow?.Close();
             relay.Dispose();
         }
     }

@@ -114,8 +114,8 @@ namespace App
 
     /// <summary>
     /// Restores a window's last position, size and state, kept per window (or per key) in the
-    /// program's data folder, and keeps them again when it closes. The flags choose which of the
-    /// three are restored.
+    /// program's data folder, and keeps them again when it closes, unless it was never shown. The
+    /// flags choose which of the three are restored.
     /// </summary>
     internal static class WindowPlacement
     {
@@ -142,6 +142,8 @@ namespace App
             window.Closing += delegate
             {
                 Rect bounds = window.RestoreBounds;
+                if (bounds.IsEmpty)
+                    return;
                 Directory.CreateDirectory(AppConfig.Instance.StorageDirectory);
                 File.WriteAllText(path, string.Join(" ", new[] { bounds.Left, bounds.Top, bounds.Width, bounds.Height, (double)window.WindowState }.Select(value => value.ToString(CultureInfo.InvariantCulture))));
             };

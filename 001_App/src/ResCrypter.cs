@@ -140,6 +140,8 @@ namespace App
             // window's default and cancel buttons do not also react.
             if (HandlesEnterKey && ComboBoxKeyHelper.ShouldCommitOnEnter(e))
             {
+                // A text box bound to update on LostFocus hands on its last edit before accepting.
+                (Keyboard.FocusedElement as TextBox)?.GetBindingExpression(TextBox.TextProperty)?.UpdateSource();
                 OnAccept();
                 e.Handled = true;
                 return;

@@ -1,6 +1,8 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using App;
 using Xunit;
 
@@ -9,6 +11,16 @@ public class MainViewModelTests
     static T Field<T>(object owner, string name)
     {
         return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
+    }
+
+    /// <summary>
+    /// The view model applies replies on the thread that made it; made with no context, as here,
+    /// it applies them at once.
+    /// </summary>
+    static MainViewModel NewModel()
+    {
+        SynchronizationContext.SetSynchronizationContext(null);
+        return new MainViewModel();
     }
 
     static string Drive(string letter, string path, bool enabled)
@@ -23,7 +35,7 @@ public class MainViewModelTests
     [Fact]
     public void TheServicesRepliesBecomeTheMenusState()
     {
-        var model = new MainViewModel();
+        var model = NewModel();
         var relay = Field<EventRelay>(model, "relay");
         int changes = 0;
         model.StateChanged += (sender, e) => changes++;
@@ -43,6 +55,41 @@ public class MainViewModelTests
         // Not connected: the service can be started, and nothing that needs it is offered.
         Assert.Equal((false, false, true, false), (model.CanUseService, model.CanSignIn, model.CanStartService, model.IsEntryAvailable(model.Items[0])));
         Assert.True(model.StartCommand.CanExecute(null));
+    }
+
+    /// <summary>
+    /// The codes of the frames that the pipe wrote to the file.
+    /// </summary>
+    static byte[] Sent(string path)
+    {
+        byte[] bytes = File.ReadAllBytes(path);
+        var codes = new System.Collections.Generic.List<byte>();
+        for (int i = 0; i < bytes.Length; i += 4 + BitConverter.ToInt32(bytes, i))
+            codes.Add(bytes[i + 4]);
+        return codes.ToArray();
+    }
+
+    [Fact]
+    public void TheDriveListIsAskedForOnlyAfterTheServicesAnswer()
+    {
+        var model = NewModel();
+        var relay = Field<EventRelay>(model, "relay");
+        var pipe = Field<PipeClient>(relay, "pipe");
+        string path = Path.GetTempFileName();
+        typeof(PipeClient).GetField("pipeStream", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(pipe, new FileStream(path, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite));
+        pipe.IsConnected = true;
+        RelayTests.Receive(relay, 101, "<Drives>" + Drive("X:", "/bucket/docs/", true) + "</Drives>");
+
+        model.ApplyEntry(model.Items[0]);
+        Assert.Equal(new byte[] { 133 }, Sent(path));
+        RelayTests.Receive(relay, 134, "<BasicInformation><Updated>true</Updated><Status>0</Status><UpdatedVersion/><UpdateChangeList/></BasicInformation>");
+        model.ToggleEntry(model.Items[0]);
+        Assert.Equal(new byte[] { 133, 100, 131 }, Sent(path));
+        RelayTests.Receive(relay, 132, "<r><ErrorCode>0</ErrorCode><ErrorMessage/></r>");
+        RelayTests.Receive(relay, 132, "<r><ErrorCode>0</ErrorCode><ErrorMessage/></r>");
+        Assert.Equal(new byte[] { 133, 100, 131, 100 }, Sent(path));
+        relay.Dispose();
+        File.Delete(path);
     }
 
     [Fact]

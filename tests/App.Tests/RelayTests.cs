@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Reflection;
 using App;
 using Xunit;
@@ -69,6 +70,13 @@ public class RelayTests
         Assert.Equal((false, "denied"), (status.Enabled, status.Description));
         Assert.Equal(("n", "d", "Cache-Control", "no-cache", false), (headers[0].ju, headers[0].jv, headers[0].jt.Key, headers[0].jt.Value, headers[0].Enabled));
         Assert.Equal("6.5", manifest.Version);
+    }
+
+    [Fact]
+    public void ARequestWhileThePipeIsDownThrows()
+    {
+        using var relay = new EventRelay();
+        Assert.Throws<IOException>(() => relay.ListDrives());
     }
 
     [Fact]
