@@ -162,7 +162,7 @@ namespace App
                 OnUiThread(() =>
                 {
                     if (null != message)
-                        ShowDriveFailure(message);
+                        ShowFailure(message);
                     relay.ListDrives();
                 });
             };
@@ -174,11 +174,11 @@ namespace App
             catch (Exception ex)
             {
                 unsubscribe(answered);
-                ShowDriveFailure(ex.Message);
+                ShowFailure(ex.Message);
             }
         }
 
-        private static void ShowDriveFailure(string message)
+        private static void ShowFailure(string message)
         {
             MessageBoxHelper.ShowMessage(Owner, message, AppInfo.ProductId, MessageBoxButton.OK, MessageBoxImage.Exclamation);
         }
@@ -292,7 +292,7 @@ namespace App
             }
             catch (Exception ex)
             {
-                MessageBoxHelper.ShowMessage(Owner, ex.Message, AppInfo.ProductId, MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                ShowFailure(ex.Message);
             }
             StateChanged?.Invoke(this, EventArgs.Empty);
         }
