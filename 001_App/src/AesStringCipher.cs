@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 
@@ -75,6 +76,12 @@ namespace App
 
 		private static byte[] PasswordToBytes(string passphrase)
 		{
+			// A character up to U+00FF gives its one byte, as before; a password with any
+			// character above that is taken as UTF-8.
+			if (passphrase.Any(c => c > 255))
+			{
+				return Encoding.UTF8.GetBytes(passphrase);
+			}
 			var bytes = new byte[passphrase.Length];
 			for (int i = 0; i < passphrase.Length; i++)
 			{

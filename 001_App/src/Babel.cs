@@ -34,7 +34,7 @@ namespace App
 			for (int i = 0; i < match.Length; i++)
 			{
 				System.Reflection.FieldInfo fieldInfo = match[i];
-				if (fieldInfo.GetType().Equals(value.GetType()))
+				if (fieldInfo.FieldType.Equals(value.GetType()))
 				{
 					return fieldInfo;
 				}
@@ -52,8 +52,8 @@ namespace App
 				{
 					System.Reflection.ParameterInfo[] parameters = methodBase.GetParameters();
 					// Arguments are matched by their exact runtime type, so a derived-type
-					// argument does not select a base-type parameter. A null entry in args throws
-					// NullReferenceException.
+					// argument does not select a base-type parameter. A null entry in args matches
+					// any parameter that can hold null.
 					if (this.ArgumentsMatch(parameters, args))
 					{
 						return methodBase;
@@ -140,7 +140,7 @@ namespace App
 			for (int i = 0; i < match.Length; i++)
 			{
 				System.Reflection.PropertyInfo propertyInfo = match[i];
-				if (propertyInfo.GetType().Equals(returnType) && ParameterTypesMatch(propertyInfo.GetIndexParameters(), indexes))
+				if (propertyInfo.PropertyType.Equals(returnType) && ParameterTypesMatch(propertyInfo.GetIndexParameters(), indexes))
 				{
 					return propertyInfo;
 				}
@@ -156,7 +156,8 @@ namespace App
 			}
 			for (int i = 0; i < parameters.Length; i++)
 			{
-				if (!parameters[i].ParameterType.Equals(args[i].GetType()))
+				System.Type parameterType = parameters[i].ParameterType;
+				if (args[i] == null ? parameterType.IsValueType && System.Nullable.GetUnderlyingType(parameterType) == null : !parameterType.Equals(args[i].GetType()))
 				{
 					return false;
 				}

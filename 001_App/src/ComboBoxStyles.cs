@@ -15,7 +15,7 @@ namespace App {
 		public static void SetIsScrollEnabled( DependencyObject obj, bool value ) {
 			obj.SetValue(IsScrollEnabledProperty, value);
 		}
-		public static readonly DependencyProperty IsScrollEnabledProperty = DependencyProperty.RegisterAttached("AllowMouseWheel", typeof(bool), typeof(ComboBoxScrollBehavior), new PropertyMetadata(false, new PropertyChangedCallback(IsScrollEnabled_PropertyChanged)));
+		public static readonly DependencyProperty IsScrollEnabledProperty = DependencyProperty.RegisterAttached("IsScrollEnabled", typeof(bool), typeof(ComboBoxScrollBehavior), new PropertyMetadata(false, new PropertyChangedCallback(IsScrollEnabled_PropertyChanged)));
 		private static readonly DependencyProperty ActiveComboBoxProperty = DependencyProperty.RegisterAttached("ActiveComboBox", typeof(ComboBox), typeof(ComboBoxScrollBehavior));
 		private static ComboBox GetActiveComboBox( DependencyObject obj ) {
 			return obj.GetValue(ActiveComboBoxProperty) as ComboBox;

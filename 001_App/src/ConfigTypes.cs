@@ -74,11 +74,10 @@ namespace App
         #region Methods
         override public string Describe(bool isSecretValueProjection)
         {
-            // Every field is printed whatever isSecretValueProjection says, so this text carries
-            // the token and host in clear.
+            // The password and token are printed only for a secret projection.
             return "User=" + Username 
-                + ", UserPassword=" + Host 
-                + ", UserDisplayName=" + Token;
+                + (isSecretValueProjection ? ", UserPassword=" + Host 
+                + ", UserDisplayName=" + Token : string.Empty);
         }
 
 

@@ -28,8 +28,9 @@ namespace App
 
 		public static string ComputeShortHash(string text)
 		{
-			// Throws for empty input, because the hex string is then empty.
-			return ComputeHashHex(text).Substring(0, 8);
+			// Null and empty input have no hash and give an empty text.
+			string hex = ComputeHashHex(text);
+			return hex.Length == 0 ? hex : hex.Substring(0, 8);
 		}
 	}
 }

@@ -89,8 +89,8 @@ namespace App
 			HeaderValueTextBox.Text = val.jt.Value;
 			EnabledCheckBox.IsChecked = val.Enabled;
 			// Called after the key and value are filled in so the date picker and OK state reflect
-			// them.
-			UpdateValueEditor();
+			// them; no suggestion list opens on load.
+			UpdateValueControls();
 			UpdateOkButton();
 		}
 

@@ -288,7 +288,7 @@ internal sealed partial class ItemListWindow : DialogWindowBase
         if (HandleShortcut(e, Key.S, ModifierKeys.Control, SaveCommand))
             return;
 
-        HandleShortcut(e, Key.Escape, ModifierKeys.Control, CancelCommand);
+        HandleShortcut(e, Key.Escape, ModifierKeys.None, CancelCommand);
     }
 
     /// <summary>

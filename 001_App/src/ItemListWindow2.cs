@@ -321,6 +321,13 @@ namespace App
 
 		private void Save()
 		{
+			// Held to the Save button's condition, so the shortcut never saves a list that has not
+			// loaded.
+			if( this.CanAdd == false )
+			{
+				return;
+			}
+
 			if( this.eventRelay.IsReady == false )
 			{
 				MessageBoxHelper.ShowMessage( this, Strings.GetText( StringTable.cak( 22384 ) ), this.Title, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Exclamation );
@@ -440,7 +447,7 @@ namespace App
 				return;
 			}
 
-			if( TryHandleShortcut( e, System.Windows.Input.Key.Escape, System.Windows.Input.ModifierKeys.Control, this.Cancel ) == true )
+			if( TryHandleShortcut( e, System.Windows.Input.Key.Escape, System.Windows.Input.ModifierKeys.None, this.Cancel ) == true )
 			{
 				return;
 			}

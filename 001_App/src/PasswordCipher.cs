@@ -48,7 +48,12 @@ internal static class PasswordCipher
 				{
 					CryptoStream cryptoStream = new CryptoStream(memoryStream, cryptoTransform, CryptoStreamMode.Read);
 					byte[] buffer = new byte[data.Length];
-					int count = cryptoStream.Read(buffer, 0, buffer.Length);
+					// Read may return less than asked for, so it is called until the stream ends.
+					int count = 0, read;
+					while ((read = cryptoStream.Read(buffer, count, buffer.Length - count)) > 0)
+					{
+						count += read;
+					}
 					if (count > 0)
 					{
 						result = Encoding.Unicode.GetString(buffer, 0, count);

@@ -338,9 +338,9 @@ namespace App
       var fullPath = PathHelper.TrimSeparators(mInitialPath.FullPath);
       foreach (var child in parent.Children.OfType<FolderNode>())
       {
-        // Prefix match on the label picks the child lying on the initial path, for example "a/b"
-        // for the path "a/b/c".
-        if (StringExtensions.StartsWithIgnoreCase(fullPath, child.Label))
+        // Prefix match on the label up to a separator picks the child lying on the initial path,
+        // for example "a/b" for the path "a/b/c" but not for "a/bc".
+        if (StringExtensions.StartsWithIgnoreCase(fullPath + PathHelper.PathSeparator, child.Label + PathHelper.PathSeparator))
         {
           SelectNode(child);
           break;

@@ -481,14 +481,14 @@ namespace App {
 			string text = StringTable.Get(31765);
 			text += string.Format(StringTable.Get(31787), StringTable.Get(31800), this.Id);
 			text += string.Format(StringTable.Get(31787), StringTable.Get(32133), this.Uid);
-			text += string.Format(StringTable.Get(31787), StringTable.Get(32144), this.Server);
-			text += string.Format(StringTable.Get(31787), StringTable.Get(25272), this.Source.FullPath);
+			text += string.Format(StringTable.Get(31787), StringTable.Get(32144), SecurityElement.Escape(this.Server));
+			text += string.Format(StringTable.Get(31787), StringTable.Get(25272), SecurityElement.Escape(this.Source.FullPath));
 			text += this.Mapping.Describe();
 			text += string.Format(StringTable.Get(31787), StringTable.Get(26123), this.Reconnect);
 			text += string.Format(StringTable.Get(31787), StringTable.Get(26517), (int)this.DriveKind);
 			text += string.Format(StringTable.Get(31787), StringTable.Get(26528), this.IsHidden);
-			// Label and DisplayName are escaped because they are free text; the other values are
-			// written unescaped.
+			// Label and DisplayName are escaped because they are free text, as are the server and
+			// source path above; the other values are written unescaped.
 			text += string.Format(StringTable.Get(31787), StringTable.Get(26546), SecurityElement.Escape(this.Label));
 			// The computed display name is written, so after a reload a fallback name becomes an
 			// explicit one.

@@ -307,7 +307,7 @@ namespace App
                         if (items.Keys.Count <= 0)
                             continue;
 
-                        string[] keyValuePair = StringExtensions.SplitTrimmed(line, KEY_VALUE_DELIMITER);
+                        string[] keyValuePair = line.Split(new string[1] { KEY_VALUE_DELIMITER }, StringSplitOptions.None);
                         string valueName = null;
                         string valueText = null;
 
@@ -364,11 +364,11 @@ namespace App
 
         private static bool IsKey(string text)
         {
-            // Tested on the untrimmed line, so a header with leading or trailing spaces is read as
-            // a key-value line.
-            if (!text.StartsWith(ITEM_START))
+            // Tested on the trimmed line, so a header with leading or trailing spaces is still a
+            // header.
+            if (!text.Trim().StartsWith(ITEM_START))
                 return false;
-            if (!text.EndsWith(ITEM_END))
+            if (!text.Trim().EndsWith(ITEM_END))
                 return false;
 
             return true;

@@ -119,7 +119,7 @@ namespace App
         return string.Empty;
       long total = ((IEnumerable<ConnectionInfo>) connections).Sum<ConnectionInfo>((Func<ConnectionInfo, long>) (info => info.Capacity));
       long done = ((IEnumerable<ConnectionInfo>) connections).Sum<ConnectionInfo>((Func<ConnectionInfo, long>) (info => info.Used));
-      long rate = ((IEnumerable<ConnectionInfo>) connections).Sum<ConnectionInfo>((Func<ConnectionInfo, long>) (info => !info.Extras.Enabled ? info.Available : 0L));
+      long rate = ((IEnumerable<ConnectionInfo>) connections).Sum<ConnectionInfo>((Func<ConnectionInfo, long>) (info => info.Available));
       // Negative when used exceeds capacity, which then carries into the time and byte texts.
       long remaining = total - done;
       // Integer division truncates, so 750 / 100 gives 7 seconds rather than 7.5; a zero rate

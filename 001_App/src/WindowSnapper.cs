@@ -179,6 +179,13 @@ namespace App
                     handled = true;                                     // 已处理
                     return IntPtr.Zero;                                 // 返回
                 }
+                if (533 == msg && lParam != handle)                     // 鼠标独占被夺走
+                {
+                    // Capture taken by another window ends the gesture; it is already gone, so
+                    // the flags are cleared first and ResetState releases nothing.
+                    isDragging = isResizing = false;
+                    ResetState();
+                }
             }
             if (161 == msg)                                             // 检查消息为在非客户区按下鼠标左键
             {
@@ -236,11 +243,12 @@ namespace App
             {                                                           // 拖动模式：
 
                 isDragging = true;                                      // 开始拖动
-                // Cursor offset from the window's top-left corner, kept for the whole drag.
-                // Example: left 100, cursor X 130 gives offset 30; a later cursor X of 200 places
-                // the left edge at 170.
-                dragOffset = new ScreenPoint() { X = cursor.X - initialRect.Left, Y = cursor.Y - initialRect.Top };
             }
+
+            // Cursor offset from the window's top-left corner, kept for the whole gesture.
+            // Example: left 100, cursor X 130 gives offset 30; a later cursor X of 200 places
+            // the left edge at 170.
+            dragOffset = new ScreenPoint() { X = cursor.X - initialRect.Left, Y = cursor.Y - initialRect.Top };
 
             // Capture keeps mouse-move and button-up messages coming to this window while the
             // cursor is outside it; under capture they arrive as the client-area codes checked
@@ -288,27 +296,31 @@ namespace App
         private void ResizeWindow(ScreenPoint cursor)
         {
             WindowRect rect = initialRect;                              // 以窗口矩形为参考
+            // Each edge moves as far as the cursor has moved since the press, so an edge grabbed
+            // a few pixels off does not jump to the cursor.
+            int dx = cursor.X - dragOffset.X - initialRect.Left;
+            int dy = cursor.Y - dragOffset.Y - initialRect.Top;
 
             // Resize flags form a bit mask: 1 left, 2 right, 4 top, 8 bottom. A corner sets one
             // horizontal and one vertical bit, for example 5 is left plus top and 10 is right plus
             // bottom.
             if (HasResizeFlag(1))
             {
-                rect.Left = cursor.X;                                   // 调整左边
+                rect.Left += dx;                                        // 调整左边
             }
             if (HasResizeFlag(2))
             {
-                rect.Right = cursor.X;                                  // 调整右边
+                rect.Right += dx;                                       // 调整右边
             }
 
             if (HasResizeFlag(4))
             {
-                rect.Top = cursor.Y;                                    // 调整上边
+                rect.Top += dy;                                         // 调整上边
             }
 
             if (HasResizeFlag(8))
             {
-                rect.Bottom = cursor.Y;                                 // 调整下边
+                rect.Bottom += dy;                                      // 调整下边
             }
 
             // Limits are applied before snapping so the snap measures the edge the window will

@@ -42,11 +42,11 @@ namespace App {
 		{
 			// Collapsed or hidden tabs take no part in row grouping or flagging.
 			List<TabItem> tabs = InternalChildren.OfType<TabItem>().Where(tab => tab.Visibility == Visibility.Visible).ToList();
-			// Every flag is cleared first so tabs that moved to another row lose stale values.
-			foreach (TabItem tab in tabs) {
-				SetFlagIfChanged(tab, RowEndProperty, false);
-				SetFlagIfChanged(tab, InSelectedRowProperty, false);
-			}
+			// The flags that end up set are gathered first and each tab's flags are then set once,
+			// so a flag that keeps its value never flips and tabs that moved to another row lose
+			// stale values.
+			HashSet<TabItem> rowEnds = new HashSet<TabItem>();
+			HashSet<TabItem> selectedRow = new HashSet<TabItem>();
 			if (tabs.Count == 0) {
 				return;
 			}
@@ -55,16 +55,17 @@ namespace App {
 				// flag.
 				TabItem last = row.OrderBy(tab => GetLeftOffset(tab)).LastOrDefault();
 				if (last != null) {
-					SetFlagIfChanged(last, RowEndProperty, true);
+					rowEnds.Add(last);
 				}
 			}
 			TabItem selected = tabs.FirstOrDefault(tab => tab.IsSelected);
-			if (selected == null) {
-				return;
+			if (selected != null) {
+				double selectedTop = GetTopOffset(selected);
+				selectedRow.UnionWith(tabs.Where(tab => AreNearlyEqual(GetTopOffset(tab), selectedTop)));
 			}
-			double selectedTop = GetTopOffset(selected);
-			foreach (TabItem tab in tabs.Where(tab => AreNearlyEqual(GetTopOffset(tab), selectedTop))) {
-				SetFlagIfChanged(tab, InSelectedRowProperty, true);
+			foreach (TabItem tab in tabs) {
+				SetFlagIfChanged(tab, RowEndProperty, rowEnds.Contains(tab));
+				SetFlagIfChanged(tab, InSelectedRowProperty, selectedRow.Contains(tab));
 			}
 		}
 		private List<List<TabItem>> GroupIntoRows(List<TabItem> tabs)

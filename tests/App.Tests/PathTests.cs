@@ -12,6 +12,8 @@ public class PathTests
         Assert.Equal(("bucket", "", "bucket"), (path.Head, path.Tail, path.FullPath));
         Assert.Equal("", KeyValuePath.Parse(null).FullPath);
         Assert.Equal("", KeyValuePath.Empty.FullPath);
+        // A drive with no name, no share and no id has an empty name.
+        Assert.Equal("", new MappedDrive { Id = "" }.DisplayName);
     }
 
     [Fact]

@@ -47,5 +47,19 @@ public class ProfileTests
         Assert.Equal(("section", "p", true), (imported.Name, imported.Label, imported.IsActive));
         Assert.Equal("HostAddress=h", imported.Describe(false));
         Assert.Equal("HostAddress=h, AlternateAddress=a", imported.Describe(true));
+        var account = new AccountSettings { Username = "u", Host = "p", Token = "t" };
+        Assert.Equal("User=u", account.Describe(false));
+        Assert.Equal("User=u, UserPassword=p, UserDisplayName=t", account.Describe(true));
+    }
+
+    [Fact]
+    public void IniSectionsHoldTheirPairsWhateverTheSpacesAroundTheirHeaders()
+    {
+        string path = System.IO.Path.GetTempFileName();
+        System.IO.File.WriteAllLines(path, new[] { "[a]", "host = h1", "  [b]  ", "host = h2" });
+        var ini = new IniParser(path);
+        Assert.Equal(new[] { "a", "b" }, ini.SectionNames);
+        Assert.Equal(("h1", "h2"), (ini.GetValue("a", "host"), ini.GetValue("b", "host")));
+        System.IO.File.Delete(path);
     }
 }

@@ -1,0 +1,13 @@
+using App;
+using Xunit;
+
+public class CipherTests
+{
+    [Fact]
+    public void EncryptedTextComesBackWholeWhateverThePassword()
+    {
+        const string text = "fifteen chars!!";
+        Assert.Equal(text, PasswordCipher.DecryptWithPassword(PasswordCipher.EncryptWithPassword(text, "key"), "key"));
+        Assert.Equal(text, AesStringCipher.Decrypt(AesStringCipher.Encrypt(text, "ключ"), "ключ"));
+    }
+}
