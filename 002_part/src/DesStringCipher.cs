@@ -64,7 +64,10 @@ static class DesStringCipher
 
                     using (var decryptor = rm.CreateDecryptor(rm.Key, rm.IV))
                     {
-                        result = new StreamReader(new CryptoStream(ms, decryptor, CryptoStreamMode.Read), Encoding.Default).ReadToEnd();
+                        using (var reader = new StreamReader(new CryptoStream(ms, decryptor, CryptoStreamMode.Read), Encoding.Default))
+                        {
+                            result = reader.ReadToEnd();
+                        }
                     }
                 }
             }

@@ -280,7 +280,9 @@ internal static class HashUtil {
     }
 
     public static string ComputeShortHash(string input) {
-        // The first 8 hex characters cover the first 4 bytes of the hash.
-        return ComputeHexHash(input).Substring(0, 8);
+        // The first 8 hex characters cover the first 4 bytes of the hash; null and empty input
+        // have no hash and give an empty text.
+        string hex = ComputeHexHash(input);
+        return hex.Length == 0 ? hex : hex.Substring(0, 8);
     }
 }

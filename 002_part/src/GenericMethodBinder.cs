@@ -32,7 +32,7 @@ sealed class GenericMethodBinder : Binder {
 	public override FieldInfo BindToField (BindingFlags bindingAttr, FieldInfo [] match, object value, System.Globalization.CultureInfo culture)
 	{
 		for (int i = 0; i < match.Length; i++)
-			if (match [i].GetType ().Equals (value.GetType ()))
+			if (match [i].FieldType.Equals (value.GetType ()))
 				return match [i];
 
 		return null;
@@ -119,7 +119,7 @@ sealed class GenericMethodBinder : Binder {
 	{
 		for (int i = 0; i < match.Length; i++) {
 			PropertyInfo property = match [i];
-			if (property.GetType ().Equals (returnType))
+			if (property.PropertyType.Equals (returnType))
 				if (MatchesSignature (property.GetIndexParameters (), indexes))
 					return property;
 		}
@@ -139,9 +139,12 @@ sealed class GenericMethodBinder : Binder {
 		if (parameters.Length != arguments.Length)
 			return false;
 
-		for (int i = 0; i < parameters.Length; i++)
-			if (!parameters [i].ParameterType.Equals (arguments [i].GetType ()))
+		for (int i = 0; i < parameters.Length; i++) {
+			Type type = parameters [i].ParameterType;
+			// A null argument matches any parameter that can hold null.
+			if (arguments [i] == null ? type.IsValueType && Nullable.GetUnderlyingType (type) == null : !type.Equals (arguments [i].GetType ()))
 				return false;
+		}
 
 		return true;
 	}

@@ -638,6 +638,11 @@ internal sealed class PipeClient : IDisposable
 						// reached; a 10000-byte message takes three reads of 4096, 4096 and 1808
 						// bytes.
 						int num3 = stream.Read(array, 0, Math.Min(num2 - num, 4096));
+						// The pipe closed before the announced bytes arrived.
+						if (num3 == 0)
+						{
+							throw new EndOfStreamException();
+						}
 						memoryStream.Write(array, 0, num3);
 						num += num3;
 					}

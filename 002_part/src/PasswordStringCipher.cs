@@ -60,7 +60,13 @@ static class PasswordStringCipher
                         {
                             var s = new CryptoStream(ms, rm, CryptoStreamMode.Read);
                             var buffer2 = new byte[buffer.Length];
-                            var count = s.Read(buffer2, 0, buffer2.Length);
+                            // Read may return less than asked for, so it is called until the
+                            // stream ends.
+                            int count = 0, read;
+                            while ((read = s.Read(buffer2, count, buffer2.Length - count)) > 0)
+                            {
+                                count += read;
+                            }
                             if (count > 0)
                             {
                                 result = Encoding.Unicode.GetString(buffer2, 0, count);

@@ -281,7 +281,7 @@ class TypeRef : MetadataEntry {
 	}
 
 	public override string Name {
-		get { return base.Name; }
+		get { return base.Name + GetArgumentsText (); }
 	}
 
 	public virtual string QualifiedName {
@@ -289,9 +289,9 @@ class TypeRef : MetadataEntry {
 			// Computed once; a later change to Name or AssemblyInfo is not reflected.
 			if (qualified_name == null) {
 				if (AssemblyInfo == null)
-					qualified_name = base.Name;
+					qualified_name = Name;
 				else
-					qualified_name = base.Name + ", " + AssemblyInfo.AssemblyName;
+					qualified_name = Name + ", " + AssemblyInfo.AssemblyName;
 			}
 			return qualified_name;
 		}

@@ -64,15 +64,15 @@ internal sealed class Profile
         xSB.Append(ResourceLookup.LookupString(20382));
         xSB.AppendFormat(ResourceLookup.LookupString(20269), ResourceLookup.LookupString(20252), Name);
         xSB.AppendFormat(ResourceLookup.LookupString(20269), ResourceLookup.LookupString(20233), Id);
-        xSB.AppendFormat(ResourceLookup.LookupString(20269), ResourceLookup.LookupString(20346), Description);
-        xSB.AppendFormat(ResourceLookup.LookupString(20269), ResourceLookup.LookupString(20327), Location.Text);
+        xSB.AppendFormat(ResourceLookup.LookupString(20269), ResourceLookup.LookupString(20346), SecurityElement.Escape(Description));
+        xSB.AppendFormat(ResourceLookup.LookupString(20269), ResourceLookup.LookupString(20327), SecurityElement.Escape(Location.Text));
         xSB.Append(Flags.Describe());
         xSB.AppendFormat(ResourceLookup.LookupString(20269), ResourceLookup.LookupString(20304), IsActive);
         // Drive is written as its integer, which matches the int parse and cast in FromXml.
         xSB.AppendFormat(ResourceLookup.LookupString(20269), ResourceLookup.LookupString(20317), (int)Drive);
         xSB.AppendFormat(ResourceLookup.LookupString(20269), ResourceLookup.LookupString(20302), IsHidden);
-        // Command and Path are escaped here, and FromXml gets them back unescaped through
-        // InnerText.
+        // Description, Location, Command and Path are escaped here, and FromXml gets them back
+        // unescaped through InnerText.
         xSB.AppendFormat(ResourceLookup.LookupString(20269), ResourceLookup.LookupString(20667), SecurityElement.Escape(Command));
         xSB.AppendFormat(ResourceLookup.LookupString(20269), ResourceLookup.LookupString(20644), SecurityElement.Escape(Path));
         xSB.AppendFormat(ResourceLookup.LookupString(20269), ResourceLookup.LookupString(20704), IsEnabled);

@@ -58,4 +58,21 @@ public class FramingTests
         Assert.Equal((156, "<Entries />é"), (code, data));
         Assert.False(Frames.TryRead(new byte[0], out code, out data));
     }
+
+    [Fact]
+    public void TheReaderStopsWhenThePipeClosesInsideAMessage()
+    {
+        string path = System.IO.Path.GetTempFileName();
+        System.IO.File.WriteAllBytes(path, new byte[] { 10, 0, 0, 0, 1, 2, 3 });
+        var pipe = new PipeClient { IsOpen = true };
+        typeof(PipeClient).GetField("stream", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+            .SetValue(pipe, new System.IO.FileStream(path, System.IO.FileMode.Open));
+        bool received = false;
+        pipe.MessageReceived += (sender, e) => received = true;
+        var reader = new System.Threading.Thread(() => Probe.Call(pipe, "ReadLoop")) { IsBackground = true };
+        reader.Start();
+        Assert.True(reader.Join(5000));
+        Assert.False(pipe.IsOpen || received);
+        System.IO.File.Delete(path);
+    }
 }

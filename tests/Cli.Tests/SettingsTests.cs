@@ -37,5 +37,6 @@ public class SettingsTests
         Assert.Equal("<s/>", HashDispatch.TryHash(encrypted, "key", 3));
         Assert.Equal("<s/>", HashDispatch.TryHash("<s/>", "key", 3));
         Assert.Equal(encrypted, HashDispatch.TryHash(encrypted, "other", 3));
+        Assert.Equal("fifteen chars!!", HashDispatch.TryHash(PasswordStringCipher.Encrypt("fifteen chars!!", "key"), "key", 4));
     }
 }

@@ -1,0 +1,10 @@
+using Xunit;
+
+public class DriveTests
+{
+    [Fact]
+    public void ADriveWithNoNameOrLocationHasAnEmptyPath()
+    {
+        Assert.Equal("", new Profile { Name = "" }.Path);
+    }
+}
