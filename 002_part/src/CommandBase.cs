@@ -1,4 +1,4 @@
-abstract class CommandBase : IRecord
+abstract class CommandBase : NamedCommand
 {
     protected static readonly string UsageText =
         ResourceLookup.LookupString(24990)

@@ -7,10 +7,10 @@ class Program
     /// The order here sets which command wins when more than one accepts args[0], and it is also
     /// the order shown in the usage text.
     /// </summary>
-    private static readonly ICommand[] AllCommands = new ICommand[]
+    private static readonly CommandGroup[] AllCommands = new CommandGroup[]
     {
-        new ConsoleCommand5(), new ConsoleCommand6(), new ConsoleCommand7(), new ConsoleCommand4(), new ConsoleCommand3(), new ConsoleCommand2(),
-        new ConsoleCommand(), new ConsoleCommand8()
+        new EntriesGroup(), new SettingsGroup(), new DrivesGroup(), new SendGroup(), new RulesGroup(), new ListingGroup(),
+        new StatusGroup(), new EndpointGroup()
     };
 
     static void Main(string[] args)
@@ -26,7 +26,7 @@ class Program
 
             // Only the first argument selects the command; the full array is still passed on, so
             // commands read their values from args[2] onward.
-            var command = AllCommands.FirstOrDefault((cmd) => ((IRecord)cmd).HasName(args[0]));
+            var command = AllCommands.FirstOrDefault((cmd) => cmd.HasName(args[0]));
 
             if (command == null)
             {
@@ -47,6 +47,6 @@ class Program
         string usagePhrase = ResourceLookup.LookupString(30691);
         string separator = ResourceLookup.LookupString(30582);
 
-        Console.WriteLine(usagePhrase + string.Join(separator, AllCommands.Select(cmd => ((IRecord)cmd).DisplayName)) + ResourceLookup.LookupString(30587));
+        Console.WriteLine(usagePhrase + string.Join(separator, AllCommands.Select(cmd => cmd.DisplayName)) + ResourceLookup.LookupString(30587));
     }
 }

@@ -1,6 +1,6 @@
 using System;
 
-sealed class ConsoleCommand7 : ICommand
+sealed class DrivesGroup : CommandGroup
 {
     public override string DisplayName => "drives";
 

@@ -1,6 +1,6 @@
 using System;
 
-sealed class ConsoleCommand4 : ICommand
+sealed class SendGroup : CommandGroup
 {
     public override string DisplayName => "send";
 

@@ -1,4 +1,4 @@
-sealed class ConsoleCommand : ICommand
+sealed class StatusGroup : CommandGroup
 {
     public override string DisplayName => "status";
 

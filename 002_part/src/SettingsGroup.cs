@@ -1,4 +1,4 @@
-sealed class ConsoleCommand6 : ICommand
+sealed class SettingsGroup : CommandGroup
 {
     public override string DisplayName =>
         ResourceLookup.LookupString(25784)

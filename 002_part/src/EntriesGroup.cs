@@ -1,4 +1,4 @@
-sealed class ConsoleCommand5 : ICommand
+sealed class EntriesGroup : CommandGroup
 {
     public override string DisplayName =>
         ResourceLookup.LookupString(24804)

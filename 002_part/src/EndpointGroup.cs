@@ -1,6 +1,6 @@
-sealed class ConsoleCommand3 : ICommand
+sealed class EndpointGroup : CommandGroup
 {
-    public override string DisplayName => "rules";
+    public override string DisplayName => "endpoint";
 
     // Nothing in the code supplies this group's subcommands.
     protected override CommandBase[] Commands => new CommandBase[0];

@@ -4,7 +4,7 @@ using System.Linq;
 /// <summary>
 /// Groups subcommands under one name. Args[0] selects the group and args[1] the subcommand.
 /// </summary>
-abstract class ICommand : IRecord
+abstract class CommandGroup : NamedCommand
 {
     protected abstract CommandBase[] Commands
     {

@@ -1,4 +1,4 @@
-abstract partial class IRecord
+abstract partial class NamedCommand
 {
     public abstract string DisplayName { get; }
 
@@ -16,7 +16,7 @@ abstract partial class IRecord
         .Trim()
         ;
 
-    protected IRecord()
+    protected NamedCommand()
     {
     }
 }
