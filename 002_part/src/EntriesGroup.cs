@@ -11,10 +11,10 @@ sealed class EntriesGroup : CommandGroup
     protected override CommandBase[] Commands =>
         new CommandBase[]
         {
-            new RouteTableCommand(),
+            new AddCommand(),
             new UpdateCommand(),
             new ListCommand(),
-            new ExceptCommand(),
+            new RemoveCommand(),
             new ResolveCommand()
         }
         ;

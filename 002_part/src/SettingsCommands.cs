@@ -4,7 +4,7 @@ using System;
 /// Prints the service's current code, mapped through CodeLookup, after one round trip with the
 /// service.
 /// </summary>
-internal sealed class ConsoleEntryStep : CommandBase
+internal sealed class ShowLogLevelCommand : CommandBase
 {
     public override string DisplayName => ResourceLookup.LookupString(29323);
 
@@ -22,7 +22,7 @@ internal sealed class ConsoleEntryStep : CommandBase
     }
 }
 
-internal sealed class SetEntryStep : CommandBase
+internal sealed class SetLogLevelCommand : CommandBase
 {
     public override string DisplayName => ResourceLookup.LookupString(29436);
 
@@ -53,7 +53,7 @@ internal sealed class SetEntryStep : CommandBase
     }
 }
 
-internal sealed class PrintSizeStep : CommandBase
+internal sealed class ShowAutoSaveCommand : CommandBase
 {
     public override string DisplayName => ResourceLookup.LookupString(29278);
 
@@ -73,7 +73,7 @@ internal sealed class PrintSizeStep : CommandBase
     }
 }
 
-internal sealed class ParseNumberStep : CommandBase
+internal sealed class SetAutoSaveCommand : CommandBase
 {
     public override string DisplayName => ResourceLookup.LookupString(29678);
 
@@ -105,7 +105,7 @@ internal sealed class ParseNumberStep : CommandBase
     }
 }
 
-internal sealed class PrintValueStep : CommandBase
+internal sealed class ShowServerNameCommand : CommandBase
 {
     public override string DisplayName => ResourceLookup.LookupString(29855);
 
@@ -123,7 +123,7 @@ internal sealed class PrintValueStep : CommandBase
     }
 }
 
-internal sealed class SetValueStep : CommandBase
+internal sealed class SetServerNameCommand : CommandBase
 {
     public override string DisplayName => ResourceLookup.LookupString(29827);
 
@@ -149,7 +149,7 @@ internal sealed class SetValueStep : CommandBase
     }
 }
 
-internal sealed class SetAlFlagStep : CommandBase
+internal sealed class SetUpdatesCommand : CommandBase
 {
     public override string DisplayName => ResourceLookup.LookupString(29700);
 
@@ -176,7 +176,7 @@ internal sealed class SetAlFlagStep : CommandBase
     }
 }
 
-internal sealed class SetAmFlagStep : CommandBase
+internal sealed class SetTelemetryCommand : CommandBase
 {
     public override string DisplayName => ResourceLookup.LookupString(30069);
 
@@ -194,7 +194,7 @@ internal sealed class SetAmFlagStep : CommandBase
         {
             Action = delegate (object sender, AppConfigEventArgs e)
             {
-                // Same rule as SetAlFlagStep, applied to Telemetry.
+                // Same rule as SetUpdatesCommand, applied to Telemetry.
                 e.Settings.Telemetry.BoolValue = bool.Parse(args[2]);
                 MessageHub.SendCommand(e.Settings);
             }

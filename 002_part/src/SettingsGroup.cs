@@ -11,14 +11,14 @@ sealed class SettingsGroup : CommandGroup
     protected override CommandBase[] Commands =>
         new CommandBase[]
         {
-            new ConsoleEntryStep(),
-            new SetEntryStep(),
-            new PrintSizeStep(),
-            new ParseNumberStep(),
-            new PrintValueStep(),
-            new SetValueStep(),
-            new SetAlFlagStep(),
-            new SetAmFlagStep()
+            new ShowLogLevelCommand(),
+            new SetLogLevelCommand(),
+            new ShowAutoSaveCommand(),
+            new SetAutoSaveCommand(),
+            new ShowServerNameCommand(),
+            new SetServerNameCommand(),
+            new SetUpdatesCommand(),
+            new SetTelemetryCommand()
         }
         ;
 }

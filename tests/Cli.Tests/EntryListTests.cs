@@ -10,7 +10,7 @@ public class EntryListTests
     static BatchItem Build(params string[] args)
     {
         var values = new object[] { args, null };
-        var route = (BatchItem)Probe.Call(new RouteTableCommand(), "BuildRoute", values);
+        var route = (BatchItem)Probe.Call(new AddCommand(), "BuildRoute", values);
         Assert.Equal(RouteTypeMap.Instance[args[3]], values[1]);
         return route;
     }

@@ -5,7 +5,7 @@ using System.Linq;
 /// Removes every entry that matches args[2] and sends the remainder. When nothing matches, nothing
 /// is sent.
 /// </summary>
-sealed class ExceptCommand : RouteCommandBase
+sealed class RemoveCommand : RouteCommandBase
 {
     public override string DisplayName =>
         ResourceLookup.LookupString(25020)

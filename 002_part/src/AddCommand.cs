@@ -5,7 +5,7 @@ using System.Linq;
 /// Adds a new entry built from args[2] (name), args[3] (type name) and any type-specific values. If
 /// too few arguments are given, it prints the table of types and fields instead.
 /// </summary>
-sealed class RouteTableCommand : RouteCommandBase
+sealed class AddCommand : RouteCommandBase
 {
     /// <summary>
     /// Four placeholders, shared by the header and PrintRoute. The header passes null first, which
