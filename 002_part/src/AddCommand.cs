@@ -337,7 +337,7 @@ sealed class AddCommand : RouteCommandBase
         )
         {
             return
-                new FlowNumbers
+                new FlowRoute
                 {
                     Name =
                         args[2],

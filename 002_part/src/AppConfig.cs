@@ -94,7 +94,7 @@ internal sealed class AppConfig : PersistentConfig
     public EncodedConfigNode Labels = new EncodedConfigNode(nameof(Labels));
 
     /// <summary>
-    /// The constructor is private, so instances come only from Load2.
+    /// The constructor is private, so instances come only from FromXml.
     /// </summary>
     private AppConfig() : base(1, string.Concat(ResourceLookup.LookupString(21062).ToLower(), ResourceLookup.LookupString(21071)))
     {
@@ -104,7 +104,7 @@ internal sealed class AppConfig : PersistentConfig
     /// Builds a fresh config and fills it from the given XML string. Errors from Load propagate to
     /// the caller.
     /// </summary>
-    public static AppConfig Load2(string xmlString)
+    public static AppConfig FromXml(string xmlString)
     {
         var xConfig = new AppConfig();
         xConfig.Load(xmlString);
@@ -147,6 +147,6 @@ internal sealed class AppConfigEventArgs : EventArgs
     {
         // Parsing happens in the constructor, so malformed XML fails when the event args are
         // created.
-        Settings = AppConfig.Load2(xmlString);
+        Settings = AppConfig.FromXml(xmlString);
     }
 }

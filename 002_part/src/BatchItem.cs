@@ -61,7 +61,7 @@ internal abstract class BatchItem
             case 4: return new SimpleRoute();
             case 5: return new ConfigRoute();
             case 6: return new ExtendedRoute();
-            case 7: return new FlowNumbers();
+            case 7: return new FlowRoute();
             case 8: return new ListRoute();
             case 33: return new StreamRoute();
             case 44: return new FilterRoute();
@@ -124,7 +124,7 @@ internal sealed class ConfigRoute : BatchItem
     public override int RouteType => 5;
 }
 
-internal sealed class FlowNumbers : BatchItem
+internal sealed class FlowRoute : BatchItem
 {
     public override int RouteType => 7;
 }
@@ -215,8 +215,8 @@ internal sealed class RouteTypeMap : StrictLookup<int>
 }
 
 /// <summary>
-/// The service's entry list: one root element with a child element per entry. a() writes what
-/// b() reads.
+/// The service's entry list: one root element with a child element per entry. ToXml writes what
+/// FromXml reads.
 /// </summary>
 internal sealed class BatchRequest : EventArgs
 {
@@ -227,7 +227,7 @@ internal sealed class BatchRequest : EventArgs
         Items = items;
     }
 
-    public string a()
+    public string ToXml()
     {
         var document = new XmlDocument();
         XmlNode root = document.AppendChild(document.CreateElement("Entries"));
@@ -235,7 +235,7 @@ internal sealed class BatchRequest : EventArgs
         return document.OuterXml;
     }
 
-    public static BatchRequest b(string xml)
+    public static BatchRequest FromXml(string xml)
     {
         return new BatchRequest(SecureXmlDocument.Parse(xml).Children.OfType<XmlElement>().Select(BatchItem.FromXml).ToArray());
     }

@@ -37,7 +37,7 @@ internal sealed class ErrorEventArgs : EventArgs
     /// <summary>
     /// The service's error reply carries the text of one error.
     /// </summary>
-    public static ErrorEventArgs a(string text)
+    public static ErrorEventArgs FromText(string text)
     {
         return new ErrorEventArgs(new ErrorInfo(CommandResult.Error, text));
     }

@@ -164,7 +164,7 @@ internal sealed class MessageHub : ProtocolBase
 			}
 			else if (command == ErrorCode)
 			{
-				ErrorLogged?.Invoke(null, ErrorEventArgs.a(data));
+				ErrorLogged?.Invoke(null, ErrorEventArgs.FromText(data));
 			}
 			else if (command == ReservedCode128)
 			{
@@ -219,7 +219,7 @@ internal sealed class MessageHub : ProtocolBase
 			}
 			else if (command == BlobCode)
 			{
-				BlobReceived?.Invoke(null, BatchRequest.b(data));
+				BlobReceived?.Invoke(null, BatchRequest.FromXml(data));
 			}
 			else
 			{
@@ -322,7 +322,7 @@ internal sealed class MessageHub : ProtocolBase
 
 	public static void SendBatch(BatchItem[] items)
 	{
-		Send(BatchCode, new BatchRequest(items).a());
+		Send(BatchCode, new BatchRequest(items).ToXml());
 	}
 }
 

@@ -107,9 +107,9 @@ abstract class PersistentConfig
 	{
 		lock (syncRoot)
 		{
-			// The file content passes through HashDispatch with the fixed key before parsing; a
+			// The file content passes through CipherDispatch with the fixed key before parsing; a
 			// missing file leaves the defaults.
-			if (File.Exists(FilePath)) Load(HashDispatch.TryHash(File.ReadAllText(FilePath), FileKey, 3));
+			if (File.Exists(FilePath)) Load(CipherDispatch.TryDecrypt(File.ReadAllText(FilePath), FileKey, 3));
 		}
 	}
 }

@@ -1,12 +1,12 @@
 internal sealed class SourceEventArgs : System.EventArgs
 {
-	public SourceInfo Parse;
+	public SourceInfo Source;
 	
 	/// <summary>
 	/// The text is parsed once here, so handlers share one parsed result.
 	/// </summary>
 	public SourceEventArgs(string text)
 	{
-		this.Parse = SourceInfo.Parse(text);
+		this.Source = SourceInfo.Parse(text);
 	}
 }

@@ -17,7 +17,7 @@ public class EntryListTests
 
     static BatchRequest Reparse(params BatchItem[] items)
     {
-        return BatchRequest.b(new BatchRequest(items).a());
+        return BatchRequest.FromXml(new BatchRequest(items).ToXml());
     }
 
     [Fact]
@@ -44,7 +44,7 @@ public class EntryListTests
             new DirectRoute { Name = "a", Id = "1", Login = "l", Password = "p", Token = "t" },
             new UrlRoute { Name = "b", Id = "2", Host = "h:1", Port = 21, Version = 1, UseSsl = true },
             new ProxyRoute(), new PatternRoute(), new SimpleRoute(), new ConfigRoute(),
-            new FlowNumbers(), new ListRoute(), new StreamRoute(),
+            new FlowRoute(), new ListRoute(), new StreamRoute(),
             new FilterRoute { Name = "f", Pattern = "x*", Prefix = "p<&>", TargetId = "1" },
             new ExtendedRoute { Name = "e", SourcePath = "/c", ProfileName = "work" }
         };

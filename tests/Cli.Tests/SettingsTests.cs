@@ -34,9 +34,9 @@ public class SettingsTests
     public void SettingsFileIsDecryptedWithItsKeyOrReadAsIs()
     {
         string encrypted = DesStringCipher.Encrypt("<s/>", "key");
-        Assert.Equal("<s/>", HashDispatch.TryHash(encrypted, "key", 3));
-        Assert.Equal("<s/>", HashDispatch.TryHash("<s/>", "key", 3));
-        Assert.Equal(encrypted, HashDispatch.TryHash(encrypted, "other", 3));
-        Assert.Equal("fifteen chars!!", HashDispatch.TryHash(PasswordStringCipher.Encrypt("fifteen chars!!", "key"), "key", 4));
+        Assert.Equal("<s/>", CipherDispatch.TryDecrypt(encrypted, "key", 3));
+        Assert.Equal("<s/>", CipherDispatch.TryDecrypt("<s/>", "key", 3));
+        Assert.Equal(encrypted, CipherDispatch.TryDecrypt(encrypted, "other", 3));
+        Assert.Equal("fifteen chars!!", CipherDispatch.TryDecrypt(PasswordStringCipher.Encrypt("fifteen chars!!", "key"), "key", 4));
     }
 }

@@ -5,14 +5,14 @@ using System.Text;
 /// Decrypts the settings file with the given key through one of the tool's ciphers, chosen by
 /// mode. A text that the cipher cannot decrypt, such as a plain file, comes back unchanged.
 /// </summary>
-internal static class HashDispatch
+internal static class CipherDispatch
 {
-    public static string TryHash(string text, string key, int mode)
+    public static string TryDecrypt(string text, string key, int mode)
     {
         Func<string, string, string> decrypt = mode switch
         {
             0 => StringCipher.Decrypt,
-            1 => StringCipher2.DecryptString,
+            1 => AesGcmStringCipher.DecryptString,
             2 => RijndaelStringCipher.Decrypt,
             3 => DesStringCipher.Decrypt,
             4 => PasswordStringCipher.Decrypt,

@@ -7,7 +7,7 @@ using System.Linq;
     /// <summary>
     /// AES-GCM 加密工具类。
     /// </summary>
-    internal static class StringCipher2
+    internal static class AesGcmStringCipher
     {
         /// <summary>
         /// 使用 AES-GCM 加密文本。
