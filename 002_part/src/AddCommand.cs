@@ -276,7 +276,7 @@ sealed class AddCommand : RouteCommandBase
         ;
         // The service receives the whole list each time, so the new entry is appended to what
         // already exists.
-        MessageHub.SendBatch(
+        MessageHub.WriteEntries(
             Enumerable.ToArray(
                 Enumerable.Concat(
                     existing,

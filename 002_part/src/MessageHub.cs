@@ -11,11 +11,11 @@ internal sealed class MessageHub : ProtocolBase
 {
 	internal delegate void TextCallback(string text);
 
-	public static EventHandler<EventArgs> ConnectionLost;
+	public static EventHandler<EventArgs> Opened;
 
 	public static EventHandler<ErrorEventArgs> ErrorLogged;
 
-	public static EventHandler<ProfileListEventArgs> TextReceived;
+	public static EventHandler<ProfileListEventArgs> DrivesListed;
 
 	public static EventHandler SignalReceived;
 
@@ -35,13 +35,13 @@ internal sealed class MessageHub : ProtocolBase
 
 	public static EventHandler<SourceEventArgs> FileChanged;
 
-	public static EventHandler<AppConfigEventArgs> FolderReceived;
+	public static EventHandler<AppConfigEventArgs> SettingsRead;
 
 	public static EventHandler<ItemEventArgs> ItemAdded;
 
 	public static EventHandler<ItemEventArgs> ItemRemoved;
 
-	public static EventHandler<RecordEventArgs> ListReceived;
+	public static EventHandler<RecordEventArgs> EndpointReceived;
 
 	public static EventHandler<PageEventArgs> DetailAdded;
 
@@ -49,13 +49,13 @@ internal sealed class MessageHub : ProtocolBase
 
 	public static EventHandler<ItemGroupEventArgs> MetadataReceived;
 
-	public static EventHandler<RouteEventArgs> ValueReceived;
+	public static EventHandler<RouteEventArgs> RulesReceived;
 
 	public static TextCallback TextHandler;
 
 	public static PayloadEventHandler PayloadHandler;
 
-	public static EventHandler<BatchRequest> BlobReceived;
+	public static EventHandler<BatchRequest> EntriesListed;
 
 	private static PipeClient pipe;
 
@@ -98,7 +98,7 @@ internal sealed class MessageHub : ProtocolBase
 				// state after a reconnect.
 				if (pipe.IsOpen)
 				{
-					ConnectionLost?.Invoke(null, EventArgs.Empty);
+					Opened?.Invoke(null, EventArgs.Empty);
 				}
 			}
 		}
@@ -118,9 +118,9 @@ internal sealed class MessageHub : ProtocolBase
 			{
 				LogError("Invalid message received");
 			}
-			else if (command == TextCode)
+			else if (command == DrivesCode)
 			{
-				TextReceived?.Invoke(null, ProfileListEventArgs.FromXml(data));
+				DrivesListed?.Invoke(null, ProfileListEventArgs.FromXml(data));
 			}
 			else if (command == FileOpenedCode)
 			{
@@ -146,9 +146,9 @@ internal sealed class MessageHub : ProtocolBase
 			{
 				SignalReceived?.Invoke(null, EventArgs.Empty);
 			}
-			else if (command == FolderCode)
+			else if (command == SettingsCode)
 			{
-				FolderReceived?.Invoke(null, new AppConfigEventArgs(data));
+				SettingsRead?.Invoke(null, new AppConfigEventArgs(data));
 			}
 			else if (command == StatusCode)
 			{
@@ -166,7 +166,7 @@ internal sealed class MessageHub : ProtocolBase
 			{
 				ErrorLogged?.Invoke(null, ErrorEventArgs.FromText(data));
 			}
-			else if (command == ReservedCode128)
+			else if (command == ItemAddedCode)
 			{
 				ItemAdded?.Invoke(null, new ItemEventArgs
 				{
@@ -180,9 +180,9 @@ internal sealed class MessageHub : ProtocolBase
 					Item = ParsedDocument.ParseDocument(data)
 				});
 			}
-			else if (command == ListCode)
+			else if (command == EndpointCode)
 			{
-				ListReceived?.Invoke(null, new RecordEventArgs
+				EndpointReceived?.Invoke(null, new RecordEventArgs
 				{
 					Record = EndpointInfo.FromXml(data)
 				});
@@ -205,9 +205,9 @@ internal sealed class MessageHub : ProtocolBase
 			{
 				MetadataReceived?.Invoke(null, ItemGroupEventArgs.FromXml(data));
 			}
-			else if (command == ValueCode)
+			else if (command == RulesCode)
 			{
-				ValueReceived?.Invoke(null, RouteEventArgs.Load(data));
+				RulesReceived?.Invoke(null, RouteEventArgs.Load(data));
 			}
 			else if (command == TextHandlerCode)
 			{
@@ -217,9 +217,9 @@ internal sealed class MessageHub : ProtocolBase
 			{
 				PayloadHandler?.Invoke(null, new PayloadEventArgs(data));
 			}
-			else if (command == BlobCode)
+			else if (command == EntriesCode)
 			{
-				BlobReceived?.Invoke(null, BatchRequest.FromXml(data));
+				EntriesListed?.Invoke(null, BatchRequest.FromXml(data));
 			}
 			else
 			{
@@ -255,9 +255,9 @@ internal sealed class MessageHub : ProtocolBase
 		}
 	}
 
-	public static void SendRefresh()
+	public static void ListDrives()
 	{
-		Send(RefreshCode, null);
+		Send(ListDrivesCode, null);
 	}
 
 	public static void ShowDefault()
@@ -275,14 +275,14 @@ internal sealed class MessageHub : ProtocolBase
 		DialogService.Show(2217289u, null, null, null);
 	}
 
-	public static void SendStop()
+	public static void ReadSettings()
 	{
-		Send(StopCode, null);
+		Send(ReadSettingsCode, null);
 	}
 
-	public static void SendCommand(AppConfig config)
+	public static void WriteSettings(AppConfig config)
 	{
-		Send(CommandCode, config.Serialize());
+		Send(WriteSettingsCode, config.Serialize());
 	}
 
 	public static void SendOpenItem(Profile profile)
@@ -315,14 +315,14 @@ internal sealed class MessageHub : ProtocolBase
 		Send(TagCode, text);
 	}
 
-	public static void SendClose()
+	public static void ListEntries()
 	{
-		Send(CloseCode, null);
+		Send(ListEntriesCode, null);
 	}
 
-	public static void SendBatch(BatchItem[] items)
+	public static void WriteEntries(BatchItem[] items)
 	{
-		Send(BatchCode, new BatchRequest(items).ToXml());
+		Send(WriteEntriesCode, new BatchRequest(items).ToXml());
 	}
 }
 
@@ -374,9 +374,9 @@ internal class ProtocolBase
 
 	protected static readonly byte FileChangedCode;
 
-	protected static readonly byte RefreshCode;
+	protected static readonly byte ListDrivesCode;
 
-	protected static readonly byte TextCode;
+	protected static readonly byte DrivesCode;
 
 	protected static readonly byte ReservedCode112;
 
@@ -396,17 +396,17 @@ internal class ProtocolBase
 
 	protected static readonly byte StatusCode;
 
-	protected static readonly byte StopCode;
+	protected static readonly byte ReadSettingsCode;
 
-	protected static readonly byte CommandCode;
+	protected static readonly byte WriteSettingsCode;
 
-	protected static readonly byte FolderCode;
+	protected static readonly byte SettingsCode;
 
 	protected static readonly byte MetadataCode;
 
 	protected static readonly byte ReservedCode127;
 
-	protected static readonly byte ReservedCode128;
+	protected static readonly byte ItemAddedCode;
 
 	protected static readonly byte ReservedCode129;
 
@@ -414,7 +414,7 @@ internal class ProtocolBase
 
 	protected static readonly byte ReservedCode131;
 
-	protected static readonly byte ListCode;
+	protected static readonly byte EndpointCode;
 
 	protected static readonly byte ReservedCode133;
 
@@ -436,7 +436,7 @@ internal class ProtocolBase
 
 	protected static readonly byte TagCode;
 
-	protected static readonly byte ValueCode;
+	protected static readonly byte RulesCode;
 
 	protected static readonly byte ReservedCode144;
 
@@ -454,11 +454,11 @@ internal class ProtocolBase
 
 	protected static readonly byte PayloadCode;
 
-	protected static readonly byte CloseCode;
+	protected static readonly byte ListEntriesCode;
 
-	protected static readonly byte BatchCode;
+	protected static readonly byte WriteEntriesCode;
 
-	protected static readonly byte BlobCode;
+	protected static readonly byte EntriesCode;
 
 	protected static readonly byte ReservedCode255;
 
@@ -511,8 +511,8 @@ internal class ProtocolBase
 		ReservedCodeEleven = 11;
 		ReservedCodeTwelve = 12;
 		FileChangedCode = 13;
-		RefreshCode = 100;
-		TextCode = 101;
+		ListDrivesCode = 100;
+		DrivesCode = 101;
 		ReservedCode112 = 112;
 		SignalCode = 113;
 		ErrorCode = 114;
@@ -522,16 +522,16 @@ internal class ProtocolBase
 		ProgressCode = 118;
 		NotificationCode = 119;
 		StatusCode = 120;
-		StopCode = 121;
-		CommandCode = 122;
-		FolderCode = 123;
+		ReadSettingsCode = 121;
+		WriteSettingsCode = 122;
+		SettingsCode = 123;
 		MetadataCode = 124;
 		ReservedCode127 = 127;
-		ReservedCode128 = 128;
+		ItemAddedCode = 128;
 		ReservedCode129 = 129;
 		ItemRemovedCode = 130;
 		ReservedCode131 = 131;
-		ListCode = 132;
+		EndpointCode = 132;
 		ReservedCode133 = 133;
 		DetailAddedCode = 134;
 		ReservedCode135 = 135;
@@ -542,7 +542,7 @@ internal class ProtocolBase
 		FilterCode = 140;
 		LabelCode = 141;
 		TagCode = 142;
-		ValueCode = 143;
+		RulesCode = 143;
 		ReservedCode144 = 144;
 		ReservedCode145 = 145;
 		ReservedCode146 = 146;
@@ -551,9 +551,9 @@ internal class ProtocolBase
 		TextHandlerCode = 151;
 		ReservedCode152 = 152;
 		PayloadCode = 153;
-		CloseCode = 154;
-		BatchCode = 155;
-		BlobCode = 156;
+		ListEntriesCode = 154;
+		WriteEntriesCode = 155;
+		EntriesCode = 156;
 		ReservedCode255 = byte.MaxValue;
 	}
 }

@@ -67,7 +67,7 @@ sealed class RemoveCommand : RouteCommandBase
             {
                 // Except compares with BatchItem's default equality and also drops duplicates from
                 // the result.
-                MessageHub.SendBatch(
+                MessageHub.WriteEntries(
                     Enumerable.ToArray(
                         Enumerable.Except(
                             routes,

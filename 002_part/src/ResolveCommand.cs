@@ -67,7 +67,7 @@ sealed class ResolveCommand : RouteCommandBase
             return;
         }
 
-        MessageHub.SendBatch(
+        MessageHub.WriteEntries(
             Enumerable.ToArray(
                 from
                     item

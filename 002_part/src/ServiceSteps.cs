@@ -59,14 +59,14 @@ internal sealed class FilterEntriesStep : ServiceStepBase
 
     protected override void RunWork()
     {
-        MessageHub.BlobReceived += OnBlobReceived;
-        MessageHub.SendClose();
+        MessageHub.EntriesListed += OnEntriesListed;
+        MessageHub.ListEntries();
     }
 
-    private void OnBlobReceived(object sender, BatchRequest e)
+    private void OnEntriesListed(object sender, BatchRequest e)
     {
         // Unsubscribes at once so only the first reply is handled.
-        MessageHub.BlobReceived -= OnBlobReceived;
+        MessageHub.EntriesListed -= OnEntriesListed;
         var matcher = new PatternMatcher(pattern, RegexOptions.IgnoreCase);
         // An item is kept when its name matches the pattern or its Id equals the pattern text
         // exactly.
@@ -76,19 +76,19 @@ internal sealed class FilterEntriesStep : ServiceStepBase
     }
 }
 
-internal sealed class RunOnceStep : ServiceStepBase
+internal sealed class ReadSettingsStep : ServiceStepBase
 {
     public EventHandler<AppConfigEventArgs> Action;
 
     protected override void RunWork()
     {
-        MessageHub.FolderReceived += OnFolderReceived;
-        MessageHub.SendStop();
+        MessageHub.SettingsRead += OnSettingsRead;
+        MessageHub.ReadSettings();
     }
 
-    private void OnFolderReceived(object sender, AppConfigEventArgs e)
+    private void OnSettingsRead(object sender, AppConfigEventArgs e)
     {
-        MessageHub.FolderReceived -= OnFolderReceived;
+        MessageHub.SettingsRead -= OnSettingsRead;
         this.Action?.Invoke(null, e);
         this.DoneSignal.Set();
     }
@@ -108,13 +108,13 @@ internal sealed class PrefixFilterStep : ServiceStepBase
 
     protected override void RunWork()
     {
-        MessageHub.TextReceived += OnTextReceived;
-        MessageHub.SendRefresh();
+        MessageHub.DrivesListed += OnDrivesListed;
+        MessageHub.ListDrives();
     }
 
-    private void OnTextReceived(object sender, ProfileListEventArgs e)
+    private void OnDrivesListed(object sender, ProfileListEventArgs e)
     {
-        MessageHub.TextReceived -= OnTextReceived;
+        MessageHub.DrivesListed -= OnDrivesListed;
         var matcher = new PatternMatcher(this.pattern, RegexOptions.IgnoreCase);
         IEnumerable<Profile> profiles = e.Profiles.Where(profile => matcher.IsMatch(profile.Command));
         Filtered?.Invoke(null, new ProfileListEventArgs(profiles.ToArray()));

@@ -14,7 +14,7 @@ internal sealed class ShowLogLevelCommand : CommandBase
 
     public override void Execute(string[] args)
     {
-        var step = new RunOnceStep
+        var step = new ReadSettingsStep
         {
             Action = (sender, e) => Console.WriteLine(CodeLookup.Instance[e.Settings.LogLevel.IntValue])
         };
@@ -40,14 +40,14 @@ internal sealed class SetLogLevelCommand : CommandBase
         if (!RequireArgs(args, 3))
             return;
 
-        new RunOnceStep
+        new ReadSettingsStep
         {
             Action = delegate (object sender, AppConfigEventArgs e)
             {
                 // Edits the settings the service just sent and sends the whole object back, so
                 // every other setting is resent unchanged.
                 e.Settings.LogLevel.IntValue = CodeLookup.Instance[args[2]];
-                MessageHub.SendCommand(e.Settings);
+                MessageHub.WriteSettings(e.Settings);
             }
         }.Run();
     }
@@ -63,7 +63,7 @@ internal sealed class ShowAutoSaveCommand : CommandBase
 
     public override void Execute(string[] args)
     {
-        var step = new RunOnceStep
+        var step = new ReadSettingsStep
         {
             Action = (sender, e) => Console.WriteLine(string.Concat(
                 SimpleChoice.Instance[e.Settings.AutoSave.BoolValue],
@@ -88,7 +88,7 @@ internal sealed class SetAutoSaveCommand : CommandBase
         if (!RequireArgs(args, 3))
             return;
 
-        new RunOnceStep
+        new ReadSettingsStep
         {
             Action = delegate (object sender, AppConfigEventArgs e)
             {
@@ -99,7 +99,7 @@ internal sealed class SetAutoSaveCommand : CommandBase
                 e.Settings.AutoSave.BoolValue = number > 0;
                 if (number > 0)
                     e.Settings.AutoSaveInterval.IntValue = number;
-                MessageHub.SendCommand(e.Settings);
+                MessageHub.WriteSettings(e.Settings);
             }
         }.Run();
     }
@@ -115,7 +115,7 @@ internal sealed class ShowServerNameCommand : CommandBase
 
     public override void Execute(string[] args)
     {
-        var step = new RunOnceStep
+        var step = new ReadSettingsStep
         {
             Action = (sender, e) => Console.WriteLine(e.Settings.ServerName.Value)
         };
@@ -137,13 +137,13 @@ internal sealed class SetServerNameCommand : CommandBase
         if (!RequireArgs(args, 3))
             return;
 
-        new RunOnceStep
+        new ReadSettingsStep
         {
             Action = delegate (object sender, AppConfigEventArgs e)
             {
                 // Any text is taken as the name, including an empty string.
                 e.Settings.ServerName.Value = args[2];
-                MessageHub.SendCommand(e.Settings);
+                MessageHub.WriteSettings(e.Settings);
             }
         }.Run();
     }
@@ -163,14 +163,14 @@ internal sealed class SetUpdatesCommand : CommandBase
         if (!RequireArgs(args, 3))
             return;
 
-        new RunOnceStep
+        new ReadSettingsStep
         {
             Action = delegate (object sender, AppConfigEventArgs e)
             {
                 // bool.Parse accepts only "true" or "false" in any letter case; any other text
                 // throws before anything is sent.
                 e.Settings.Updates.BoolValue = bool.Parse(args[2]);
-                MessageHub.SendCommand(e.Settings);
+                MessageHub.WriteSettings(e.Settings);
             }
         }.Run();
     }
@@ -190,13 +190,13 @@ internal sealed class SetTelemetryCommand : CommandBase
         if (!RequireArgs(args, 3))
             return;
 
-        new RunOnceStep
+        new ReadSettingsStep
         {
             Action = delegate (object sender, AppConfigEventArgs e)
             {
                 // Same rule as SetUpdatesCommand, applied to Telemetry.
                 e.Settings.Telemetry.BoolValue = bool.Parse(args[2]);
-                MessageHub.SendCommand(e.Settings);
+                MessageHub.WriteSettings(e.Settings);
             }
         }.Run();
     }

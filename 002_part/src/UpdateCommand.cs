@@ -94,7 +94,7 @@ sealed class UpdateCommand : RouteCommandBase
             return;
         }
 
-        MessageHub.SendBatch(
+        MessageHub.WriteEntries(
             Enumerable.ToArray(
                 from
                     item

@@ -61,7 +61,7 @@ public class EntryListTests
         BatchItem[] kept = null;
         var step = new FilterEntriesStep(pattern) { Filtered = (sender, e) => kept = e.Items };
         typeof(ServiceStepBase).GetField("DoneSignal", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(step, new AutoResetEvent(false));
-        Probe.Call(step, "OnBlobReceived", null, Reparse(items));
+        Probe.Call(step, "OnEntriesListed", null, Reparse(items));
         return kept;
     }
 

@@ -25,9 +25,9 @@ public class SettingsTests
     public void PrintStepsReadTheReplysNodes()
     {
         var reply = new AppConfigEventArgs("<s><LogLevel value=\"1\"/><AutoSave value=\"False\"/><ServerName value=\"srv\"/></s>");
-        var step = new RunOnceStep { Action = (sender, e) => Console.Write(CodeLookup.Instance[e.Settings.LogLevel.IntValue] + SimpleChoice.Instance[e.Settings.AutoSave.BoolValue] + e.Settings.ServerName.Value) };
+        var step = new ReadSettingsStep { Action = (sender, e) => Console.Write(CodeLookup.Instance[e.Settings.LogLevel.IntValue] + SimpleChoice.Instance[e.Settings.AutoSave.BoolValue] + e.Settings.ServerName.Value) };
         typeof(ServiceStepBase).GetField("DoneSignal", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(step, new System.Threading.AutoResetEvent(false));
-        Assert.Equal("str18635str18640srv", Probe.Output(() => Probe.Call(step, "OnFolderReceived", null, reply)));
+        Assert.Equal("str18635str18640srv", Probe.Output(() => Probe.Call(step, "OnSettingsRead", null, reply)));
     }
 
     [Fact]
