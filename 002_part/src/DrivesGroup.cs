@@ -7,7 +7,7 @@ sealed class DrivesGroup : CommandGroup
     protected override CommandBase[] Commands =>
         new CommandBase[]
         {
-            new RequestCommand("show", "drive letter", letter => ForEachDrive(letter, profile => Console.Write(profile.ToSummary()))),
+            new RequestCommand("show", "drive letter", letter => ForEachDrive(letter, drive => Console.Write(drive.ToSummary()))),
             new RequestCommand("open", "drive letter", letter => ForEachDrive(letter, MessageHub.SendOpenItem)),
             new RequestCommand("close", "drive letter", letter => ForEachDrive(letter, MessageHub.SendCloseItem))
         };
@@ -16,11 +16,11 @@ sealed class DrivesGroup : CommandGroup
     /// Runs the action on each of the service's drive mappings whose command starts with the
     /// letter.
     /// </summary>
-    static void ForEachDrive(string letter, Action<Profile> action)
+    static void ForEachDrive(string letter, Action<MappedDrive> action)
     {
         new PrefixFilterStep(letter)
         {
-            Filtered = (sender, e) => e.Profiles.ForEach(action)
+            Filtered = (sender, e) => e.Drives.ForEach(action)
         }.Run();
     }
 }

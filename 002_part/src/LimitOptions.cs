@@ -1,7 +1,7 @@
 using System.Xml;
 
 /// <summary>
-/// These defaults apply only to profiles created in code. FromXml overwrites every field.
+/// These defaults apply only to drives created in code. FromXml overwrites every field.
 /// </summary>
 internal sealed class LimitOptions
 {

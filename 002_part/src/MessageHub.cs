@@ -15,7 +15,7 @@ internal sealed class MessageHub : ProtocolBase
 
 	public static EventHandler<ErrorEventArgs> ErrorLogged;
 
-	public static EventHandler<ProfileListEventArgs> DrivesListed;
+	public static EventHandler<MappedDrivesArgs> DrivesListed;
 
 	public static EventHandler SignalReceived;
 
@@ -120,7 +120,7 @@ internal sealed class MessageHub : ProtocolBase
 			}
 			else if (command == DrivesCode)
 			{
-				DrivesListed?.Invoke(null, ProfileListEventArgs.FromXml(data));
+				DrivesListed?.Invoke(null, MappedDrivesArgs.FromXml(data));
 			}
 			else if (command == FileOpenedCode)
 			{
@@ -285,14 +285,14 @@ internal sealed class MessageHub : ProtocolBase
 		Send(WriteSettingsCode, config.Serialize());
 	}
 
-	public static void SendOpenItem(Profile profile)
+	public static void SendOpenItem(MappedDrive drive)
 	{
-		Send(OpenItemCode, profile.ToReport());
+		Send(OpenItemCode, drive.ToReport());
 	}
 
-	public static void SendCloseItem(Profile profile)
+	public static void SendCloseItem(MappedDrive drive)
 	{
-		Send(CloseItemCode, profile.ToReport());
+		Send(CloseItemCode, drive.ToReport());
 	}
 
 	public static void SendSearch(string text)

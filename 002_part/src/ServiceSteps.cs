@@ -96,7 +96,7 @@ internal sealed class ReadSettingsStep : ServiceStepBase
 
 internal sealed class PrefixFilterStep : ServiceStepBase
 {
-    public EventHandler<ProfileListEventArgs> Filtered;
+    public EventHandler<MappedDrivesArgs> Filtered;
 
     private string pattern = ResourceLookup.LookupString(30609);
 
@@ -112,12 +112,12 @@ internal sealed class PrefixFilterStep : ServiceStepBase
         MessageHub.ListDrives();
     }
 
-    private void OnDrivesListed(object sender, ProfileListEventArgs e)
+    private void OnDrivesListed(object sender, MappedDrivesArgs e)
     {
         MessageHub.DrivesListed -= OnDrivesListed;
         var matcher = new PatternMatcher(this.pattern, RegexOptions.IgnoreCase);
-        IEnumerable<Profile> profiles = e.Profiles.Where(profile => matcher.IsMatch(profile.Command));
-        Filtered?.Invoke(null, new ProfileListEventArgs(profiles.ToArray()));
+        IEnumerable<MappedDrive> drives = e.Drives.Where(drive => matcher.IsMatch(drive.Command));
+        Filtered?.Invoke(null, new MappedDrivesArgs(drives.ToArray()));
         this.DoneSignal.Set();
     }
 }

@@ -5,6 +5,6 @@ public class DriveTests
     [Fact]
     public void ADriveWithNoNameOrLocationHasAnEmptyPath()
     {
-        Assert.Equal("", new Profile { Name = "" }.Path);
+        Assert.Equal("", new MappedDrive { Name = "" }.Path);
     }
 }

@@ -5,10 +5,10 @@ using System.Text;
 using System.Xml;
 
 /// <summary>
-/// One mounted drive. FromXml reads a profile, ToReport writes it with values XML-escaped where
+/// One mounted drive. FromXml reads a drive, ToReport writes it with values XML-escaped where
 /// shown, and ToSummary writes readable lines.
 /// </summary>
-internal sealed class Profile
+internal sealed class MappedDrive
 {
     public string Description;
     public bool IsActive;
@@ -18,7 +18,7 @@ internal sealed class Profile
     private string _Path;
 
     /// <summary>
-    /// Each new profile gets a random name and a fresh Guid. FromXml replaces both, and replaces Id
+    /// Each new drive gets a random name and a fresh Guid. FromXml replaces both, and replaces Id
     /// only when its element is present.
     /// </summary>
     public string Name = GenerateName();
@@ -26,7 +26,7 @@ internal sealed class Profile
     public DriveLocation Location = DriveLocation.Default;
     public ReadOptions Flags = new ReadOptions();
     public bool IsEnabled = true;
-    public DriveType Drive = DriveType.Network;
+    public DriveType DriveKind = DriveType.Network;
     public LimitOptions Limits = new LimitOptions();
 
     public string Path
@@ -68,8 +68,8 @@ internal sealed class Profile
         xSB.AppendFormat(ResourceLookup.LookupString(20269), ResourceLookup.LookupString(20327), SecurityElement.Escape(Location.Text));
         xSB.Append(Flags.Describe());
         xSB.AppendFormat(ResourceLookup.LookupString(20269), ResourceLookup.LookupString(20304), IsActive);
-        // Drive is written as its integer, which matches the int parse and cast in FromXml.
-        xSB.AppendFormat(ResourceLookup.LookupString(20269), ResourceLookup.LookupString(20317), (int)Drive);
+        // DriveKind is written as its integer, which matches the int parse and cast in FromXml.
+        xSB.AppendFormat(ResourceLookup.LookupString(20269), ResourceLookup.LookupString(20317), (int)DriveKind);
         xSB.AppendFormat(ResourceLookup.LookupString(20269), ResourceLookup.LookupString(20302), IsHidden);
         // Description, Location, Command and Path are escaped here, and FromXml gets them back
         // unescaped through InnerText.
@@ -89,7 +89,7 @@ internal sealed class Profile
         xSB.AppendLine(ResourceLookup.LookupString(21049) + Name);
         xSB.AppendLine(string.Format(ResourceLookup.LookupString(21429), IsActive));
         // DriveTypeMap names only Removable and Network.
-        xSB.AppendLine(ResourceLookup.LookupString(21413) + DriveTypeMap.Instance[Drive]);
+        xSB.AppendLine(ResourceLookup.LookupString(21413) + DriveTypeMap.Instance[DriveKind]);
         xSB.AppendLine(ResourceLookup.LookupString(21399) + Command);
         xSB.AppendLine(ResourceLookup.LookupString(21383) + Path);
         xSB.AppendLine(string.Format(ResourceLookup.LookupString(21503), IsEnabled));
@@ -112,10 +112,10 @@ internal sealed class Profile
         return xSB.ToString();
     }
 
-    public static Profile FromXml(string xmlString)
+    public static MappedDrive FromXml(string xmlString)
     {
         XmlElement xRootNode = SecureXmlDocument.Parse(xmlString).RootElement;
-        var xResult = new Profile
+        var xResult = new MappedDrive
         {
             Name = xRootNode[ResourceLookup.LookupString(20482)].InnerText,
             Id = xRootNode[ResourceLookup.LookupString(20574)] == null ? Guid.NewGuid() : Guid.Parse(xRootNode[ResourceLookup.LookupString(20574)].InnerText),
@@ -126,7 +126,7 @@ internal sealed class Profile
             Command = xRootNode[ResourceLookup.LookupString(20965)].InnerText,
             Path = xRootNode[ResourceLookup.LookupString(20950)].InnerText,
             IsEnabled = bool.Parse(xRootNode[ResourceLookup.LookupString(20931)].InnerText),
-            Drive = (DriveType)int.Parse(xRootNode[ResourceLookup.LookupString(20940)].InnerText),
+            DriveKind = (DriveType)int.Parse(xRootNode[ResourceLookup.LookupString(20940)].InnerText),
             IsHidden = bool.Parse(xRootNode[ResourceLookup.LookupString(20793)].InnerText),
             Limits = LimitOptions.FromXml(xRootNode[ResourceLookup.LookupString(20778)].OuterXml)
         };
