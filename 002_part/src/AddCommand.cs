@@ -240,7 +240,7 @@ sealed class AddCommand : RouteCommandBase
             ;
         if
         (
-            (BatchItem)null
+            null
             ==
             route
         )

@@ -66,7 +66,7 @@ abstract class CommandGroup : NamedCommand
             );
         if
         (
-            (CommandBase)null
+            null
             ==
             selected
         )

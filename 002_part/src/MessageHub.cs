@@ -472,11 +472,11 @@ internal class ProtocolBase
 		{
 			return new byte[1] { code };
 		}
-		byte[] bytes = new UTF8Encoding().GetBytes(data);
-		byte[] array = new byte[bytes.Length + 1];
-		array[0] = code;
-		Array.Copy(bytes, 0, array, 1, bytes.Length);
-		return array;
+		byte[] textBytes = new UTF8Encoding().GetBytes(data);
+		byte[] frame = new byte[textBytes.Length + 1];
+		frame[0] = code;
+		Array.Copy(textBytes, 0, frame, 1, textBytes.Length);
+		return frame;
 	}
 
 	/// <summary>
@@ -613,40 +613,40 @@ internal sealed class PipeClient : IDisposable
 
 	private void ReadLoop()
 	{
-		byte[] array = new byte[4096];
+		byte[] buffer = new byte[4096];
 		while (true)
 		{
-			int num = 0;
-			using (MemoryStream memoryStream = new MemoryStream())
+			int received = 0;
+			using (MemoryStream message = new MemoryStream())
 			{
 				try
 				{
 					// A zero-byte read means the other end closed the pipe, so the loop ends and
 					// the client closes itself.
-					int num2 = stream.Read(array, 0, 4);
-					if (num2 == 0)
+					int length = stream.Read(buffer, 0, 4);
+					if (length == 0)
 					{
 						break;
 					}
 					// The first four bytes are a little-endian Int32 length prefix, matching what
 					// TrySend writes; a 10-byte message arrives as 0A 00 00 00 followed by the 10
 					// payload bytes.
-					num2 = BitConverter.ToInt32(array, 0);
+					length = BitConverter.ToInt32(buffer, 0);
 					do
 					{
 						// Reads in chunks of at most 4096 bytes until the announced length is
 						// reached; a 10000-byte message takes three reads of 4096, 4096 and 1808
 						// bytes.
-						int num3 = stream.Read(array, 0, Math.Min(num2 - num, 4096));
+						int count = stream.Read(buffer, 0, Math.Min(length - received, 4096));
 						// The pipe closed before the announced bytes arrived.
-						if (num3 == 0)
+						if (count == 0)
 						{
 							throw new EndOfStreamException();
 						}
-						memoryStream.Write(array, 0, num3);
-						num += num3;
+						message.Write(buffer, 0, count);
+						received += count;
 					}
-					while (num < num2);
+					while (received < length);
 				}
 				catch
 				{
@@ -654,13 +654,13 @@ internal sealed class PipeClient : IDisposable
 				}
 				// A message whose length prefix is zero also ends the loop, so an empty frame
 				// counts as a disconnect rather than an empty message.
-				if (num == 0)
+				if (received == 0)
 				{
 					break;
 				}
 				// Handlers run on this reader thread, so a slow handler delays reading of every
 				// following message.
-				MessageReceived?.Invoke(this, new RawMessageEventArgs(memoryStream.ToArray()));
+				MessageReceived?.Invoke(this, new RawMessageEventArgs(message.ToArray()));
 			}
 		}
 		// Close runs only once; IsOpen is cleared inside Close, so a second pass through here does

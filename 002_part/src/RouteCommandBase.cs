@@ -208,7 +208,7 @@ abstract class RouteCommandBase : CommandBase
             ;
         // The single match must also be non-null to count as a success.
         return
-            (BatchItem)null != route;
+            null != route;
     }
 
     /// <summary>
