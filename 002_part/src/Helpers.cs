@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography;
 using System.Text;
 using System.Xml;
 #pragma warning disable RECS0135
@@ -268,7 +269,7 @@ internal static class HashUtil {
             // hex string.
             return new byte[0];
         }
-        using (var hasher = new Md5Hasher()) {
+        using (var hasher = MD5.Create()) {
             // ASCII encoding turns each non-ASCII character into '?', so inputs that differ only
             // in such characters hash the same.
             return hasher.ComputeHash(Encoding.ASCII.GetBytes(input));
