@@ -24,8 +24,8 @@ sealed class AddCommand : RouteCommandBase
     /// </summary>
     protected override void PrintDetails()
     {
-        RouteTypeMap pages;
-        StatusNames names;
+        RouteTypeMap types;
+        FieldNames names;
         int[] keys;
         int index;
         int key;
@@ -38,12 +38,12 @@ sealed class AddCommand : RouteCommandBase
             ResourceLookup.LookupString(28574)
         )
         ;
-        pages =
+        types =
             RouteTypeMap.Instance;
         names =
-            StatusNames.Instance;
+            FieldNames.Instance;
         keys =
-            pages.Keys;
+            types.Keys;
         index =
             0
             ;
@@ -68,7 +68,7 @@ sealed class AddCommand : RouteCommandBase
                         ? ResourceLookup.LookupString(28668)
                         : "",
                     key,
-                    pages[
+                    types[
                         key
                     ]
                 )
@@ -85,7 +85,7 @@ sealed class AddCommand : RouteCommandBase
             var
             groups =
                 Enumerable.GroupBy(
-                    RouteGroups,
+                    RouteFields,
                     kvp =>
                         kvp.Value,
                     new IntArrayComparer()
@@ -112,7 +112,7 @@ sealed class AddCommand : RouteCommandBase
                         in
                         @group
                             select
-                                pages[
+                                types[
                                     entry.Key
                                 ]
                     )
@@ -130,7 +130,7 @@ sealed class AddCommand : RouteCommandBase
                         from
                             field
                         in
-                        RouteGroups[
+                        RouteFields[
                             Enumerable.First(
                                 @group
                             ).Key
@@ -153,39 +153,36 @@ sealed class AddCommand : RouteCommandBase
     }
 
     /// <summary>
-    /// Usage for one known type: a summary row, then one line per field with its ErrorMessages
-    /// text. Each listed field needs an ErrorMessages entry.
+    /// Usage for one known type: a summary row, then one line per field with its FieldHelp
+    /// text. Each listed field needs a FieldHelp entry.
     /// </summary>
     void PrintRoute(
         int routeType
     )
     {
-        string page =
+        string typeName =
             RouteTypeMap.Instance[routeType]
-            ;
-        int key =
-            routeType
             ;
 
         System.Console.WriteLine(
             rowFormat,
-            page
+            typeName
             +
             ResourceLookup.LookupString(29866),
-            key,
+            routeType,
             string.Join(
                 ResourceLookup.LookupString(29866),
                 from
                     field
                 in
-                RouteGroups[routeType]
+                RouteFields[routeType]
                     select
-                        StatusNames.Instance[field]
+                        FieldNames.Instance[field]
             ),
             string.Format(
                 ResourceLookup.LookupString(29864),
-                key,
-                page
+                routeType,
+                typeName
             )
         )
         ;
@@ -194,15 +191,15 @@ sealed class AddCommand : RouteCommandBase
                 from
                     field
                 in
-                RouteGroups[routeType]
+                RouteFields[routeType]
                     select
                         ResourceLookup.LookupString(24620)
                         +
-                        StatusNames.Instance[field]
+                        FieldNames.Instance[field]
                         +
                         ResourceLookup.LookupString(28579)
                         +
-                        ErrorMessages[field]
+                        FieldHelp[field]
                         +
                         ResourceLookup.LookupString(28583)
             )

@@ -4,7 +4,7 @@ using System.Linq;
 
 /// <summary>
 /// Shared tables and entry lookups for the route subcommands. Field numbers mean the same thing in
-/// ErrorMessages, RouteGroups and StatusNames.
+/// FieldHelp, RouteFields and FieldNames.
 /// </summary>
 abstract class RouteCommandBase : CommandBase
 {
@@ -12,7 +12,7 @@ abstract class RouteCommandBase : CommandBase
     /// Per-field help text, keyed by field number from 1 to 11. PrintRoute indexes this directly
     /// for each field of a type.
     /// </summary>
-    protected static readonly Dictionary<int, string> ErrorMessages =
+    protected static readonly Dictionary<int, string> FieldHelp =
         new Dictionary<int, string>
         {
             {
@@ -79,7 +79,7 @@ abstract class RouteCommandBase : CommandBase
     /// Maps each route type to the field numbers it takes, in argument order. Types with equal
     /// arrays share one group in the table listing.
     /// </summary>
-    protected static readonly Dictionary<int, int[]> RouteGroups;
+    protected static readonly Dictionary<int, int[]> RouteFields;
 
     static RouteCommandBase()
     {
@@ -100,7 +100,7 @@ abstract class RouteCommandBase : CommandBase
         groups.Add(5, new[] { 12 });
         groups.Add(44, new[] { 7, 8, 9 });
         groups.Add(6, new[] { 10, 11 });
-        RouteGroups = groups;
+        RouteFields = groups;
     }
 
     /// <summary>
@@ -215,23 +215,23 @@ abstract class RouteCommandBase : CommandBase
     /// Field-number names. The 13 passed to the base is the value FindKey treats as no match; it is
     /// one past the last key.
     /// </summary>
-    internal class StatusNames :
+    internal class FieldNames :
         StrictLookup<int>
     {
-        static readonly Lazy<StatusNames>
+        static readonly Lazy<FieldNames>
             lazyInstance =
-            new Lazy<StatusNames>(
+            new Lazy<FieldNames>(
                 () =>
                     new
-                    StatusNames()
+                    FieldNames()
             )
             ;
 
-        public static StatusNames Instance =>
+        public static FieldNames Instance =>
             lazyInstance.Value
             ;
 
-        private StatusNames()
+        private FieldNames()
             : base(
                 new Dictionary<int, string>
                 {

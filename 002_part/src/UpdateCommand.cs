@@ -121,13 +121,13 @@ sealed class UpdateCommand : RouteCommandBase
     )
     {
         field =
-            StatusNames.Instance[name]
+            FieldNames.Instance[name]
             ;
         if
         (
             !
             Enumerable.Concat(
-                RouteGroups[route.RouteType],
+                RouteFields[route.RouteType],
                 new[] { 0, 6 }
             ).Contains(field)
         )
@@ -250,7 +250,7 @@ sealed class UpdateCommand : RouteCommandBase
                 string.Format(
                     ResourceLookup.LookupString(29983),
                     field,
-                    StatusNames.Instance[field]
+                    FieldNames.Instance[field]
                 )
             )
             ;
