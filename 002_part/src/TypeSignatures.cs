@@ -10,11 +10,7 @@ sealed class ArrayType : ElementType {
 	int rank;
 	string suffix;
 
-	/// <summary>
-	/// Hides the inherited Token, so the rank is seen only through an ArrayType reference; through
-	/// a base reference Token means something else.
-	/// </summary>
-	public new int Token {
+	public int Rank {
 		get { return rank; }
 	}
 
@@ -57,7 +53,7 @@ sealed class ConstantType : TypeRef {
 	object value;
 	int table_kind;
 
-	public new object Token {
+	public object Value {
 		get { return value; }
 		set { this.value = value; }
 	}
@@ -96,7 +92,7 @@ sealed class GenericType : ElementType {
 		get { return true; }
 	}
 
-	public new bool Token {
+	public bool HasGenericArguments {
 		get { return GenericArguments != null && GenericArguments.Length != 0; }
 	}
 
@@ -111,7 +107,7 @@ sealed class GenericType : ElementType {
 	string GetArgumentsSuffix ()
 	{
 		if (arguments_suffix == null)
-			arguments_suffix = Token ? FormatArguments (GenericArguments) : "";
+			arguments_suffix = HasGenericArguments ? FormatArguments (GenericArguments) : "";
 		return arguments_suffix;
 	}
 }
@@ -158,18 +154,14 @@ abstract class ElementType : TypeRef {
 
 	TypeRef element_type;
 
-	/// <summary>
-	/// Several classes declare Token with new and different types; which member is used depends on
-	/// the static type of the reference.
-	/// </summary>
-	public new TypeRef Token {
+	public TypeRef Element {
 		get { return element_type; }
 		set { element_type = value; }
 	}
 
 	public override string Name {
 		get {
-			var element_type = this.Token;
+			var element_type = this.Element;
 			// A missing element type gives a null Name, so wrappers of nothing have no name.
 			if (element_type == null)
 				return null;
@@ -193,7 +185,7 @@ abstract class ElementType : TypeRef {
 
 	public override AssemblyRef AssemblyInfo {
 		get {
-			var element_type = this.Token;
+			var element_type = this.Element;
 			if (element_type == null)
 				return null;
 
@@ -201,12 +193,12 @@ abstract class ElementType : TypeRef {
 		}
 		// The setter writes through to the element type and throws if it is null; the assembly is
 		// shared with the element.
-		set { Token.AssemblyInfo = value; }
+		set { Element.AssemblyInfo = value; }
 	}
 
 	internal ElementType (TypeRef element_type)
 	{
-		this.Token = element_type;
+		this.Element = element_type;
 	}
 }
 
@@ -214,14 +206,14 @@ sealed class GenericParameterType : TypeRef {
 
 	int position;
 
-	public new int Token {
+	public int Position {
 		get { return position; }
 		set { position = value; }
 	}
 
 	public GenericParameterType (int position)
 	{
-		this.Token = position;
+		this.Position = position;
 	}
 
 	public override bool IsGenericParameter {
@@ -243,7 +235,7 @@ class TypeRef : MetadataEntry {
 	/// <summary>
 	/// True when at least one argument is present; it decides whether the argument suffix is built.
 	/// </summary>
-	public new bool Token {
+	public bool HasArguments {
 		get { return Arguments != null && Arguments.Length != 0; }
 	}
 
@@ -326,7 +318,7 @@ class TypeRef : MetadataEntry {
 	string GetArgumentsText ()
 	{
 		if (arguments_text == null)
-			arguments_text = Token ? FormatArguments (Arguments) : "";
+			arguments_text = HasArguments ? FormatArguments (Arguments) : "";
 		return arguments_text;
 	}
 }
