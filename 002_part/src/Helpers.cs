@@ -98,14 +98,14 @@ internal sealed class TextUtils {
 }
 
 internal static class Extensions {
-    public static void ForEach<T>(this IEnumerable<T> t, Action<T> a) {
-        foreach(var value in t) {
-            a(value);
+    public static void ForEach<T>(this IEnumerable<T> source, Action<T> action) {
+        foreach(var value in source) {
+            action(value);
         }
     }
 
-    public static bool IsNullOrEmpty(this Array t) {
-        return t == null || t.Length == 0;
+    public static bool IsNullOrEmpty(this Array array) {
+        return array == null || array.Length == 0;
     }
 
     public static string GetHostAuthority(this Uri uri) {
@@ -127,32 +127,32 @@ internal class BidirectionalMap<T0, T1> {
         get { return Items.Values.ToArray(); }
     }
 
-    public BidirectionalMap(Dictionary<T0,T1> _t,T0 _def,T1 _defMsg) {
-        Items = _t;
-        DefaultKey = _def;
-        DefaultValue = _defMsg;
+    public BidirectionalMap(Dictionary<T0,T1> items,T0 defaultKey,T1 defaultValue) {
+        Items = items;
+        DefaultKey = defaultKey;
+        DefaultValue = defaultValue;
     }
 
-    public T1 this[T0 _type] {
-        get { return GetOrDefault(_type); }
+    public T1 this[T0 key] {
+        get { return GetOrDefault(key); }
     }
 
-    public virtual T1 GetOrDefault(T0 _type) {
-        return !Items.ContainsKey(_type) ? DefaultValue : Items[_type];
+    public virtual T1 GetOrDefault(T0 key) {
+        return !Items.ContainsKey(key) ? DefaultValue : Items[key];
     }
 
-    public T0 this[T1 _t] {
-        get { return FindKey(_t); }
+    public T0 this[T1 value] {
+        get { return FindKey(value); }
     }
 
     /// <summary>
     /// This is a linear scan in dictionary enumeration order. If values repeat, which key is
     /// returned is not defined, and a null stored value throws here.
     /// </summary>
-    public virtual T0 FindKey(T1 _t) {
-        foreach(var _tp in Items) {
-            if(_tp.Value.Equals(_t)) {
-                return _tp.Key;
+    public virtual T0 FindKey(T1 value) {
+        foreach(var entry in Items) {
+            if(entry.Value.Equals(value)) {
+                return entry.Key;
             }
             
         }
@@ -168,38 +168,38 @@ internal class StrictLookup<T0> : BidirectionalMap<T0,string> {
     /// <summary>
     /// When ThrowOnMissing is off, a missing key falls through to DefaultValue.
     /// </summary>
-    public override string GetOrDefault(T0 _type) {
-        if (!Items.ContainsKey(_type)) {
+    public override string GetOrDefault(T0 key) {
+        if (!Items.ContainsKey(key)) {
             if(ThrowOnMissing) {
                 throw new Exception(string.Format(
                      ResourceLookup.LookupString(18266),
-                     _type));
+                     key));
             }
         }
-        return base.GetOrDefault(_type);
+        return base.GetOrDefault(key);
     }
 
     /// <summary>
     /// Only the case-insensitive path honours ThrowOnMissing. The case-sensitive base lookup
     /// returns DefaultKey instead.
     /// </summary>
-    public override T0 FindKey(string _t) {
+    public override T0 FindKey(string value) {
         if (CaseInsensitive) {
-            foreach(var _tp in Items) {
-                if(_tp.Value.Equals(_t,StringComparison.InvariantCultureIgnoreCase)) {
-                    return _tp.Key;
+            foreach(var entry in Items) {
+                if(entry.Value.Equals(value,StringComparison.InvariantCultureIgnoreCase)) {
+                    return entry.Key;
                 }
             
             }
             if (ThrowOnMissing) {
-                throw new Exception(ResourceLookup.LookupString(18597) + _t);
+                throw new Exception(ResourceLookup.LookupString(18597) + value);
             }
             return DefaultKey;
         }
-        return base.FindKey(_t);
+        return base.FindKey(value);
     }
 
-    public StrictLookup(Dictionary<T0, string> _t, T0 _def, string _defMsg) : base(_t, _def, _defMsg) { }
+    public StrictLookup(Dictionary<T0, string> items, T0 defaultKey, string defaultValue) : base(items, defaultKey, defaultValue) { }
 }
 
 internal abstract class ChoiceBase<T0> {
@@ -207,8 +207,8 @@ internal abstract class ChoiceBase<T0> {
     protected abstract T0 FalseValue { get; }
 
     [System.Runtime.CompilerServices.IndexerName(@"Item")]
-    public T0 this[bool _b] {
-        get { return Select(_b); }
+    public T0 this[bool value] {
+        get { return Select(value); }
     }
     protected abstract T0 Select(bool value);
     protected abstract bool Matches(T0 value);
@@ -241,8 +241,8 @@ internal sealed class SimpleChoice : StringChoice {
 }
 
 internal sealed class CodeLookup : StrictLookup<int> {
-    public static CodeLookup Instance { get { return value.Value; } }
-    private static readonly Lazy<CodeLookup> value = new Lazy<CodeLookup>(() => new CodeLookup());
+    public static CodeLookup Instance { get { return instance.Value; } }
+    private static readonly Lazy<CodeLookup> instance = new Lazy<CodeLookup>(() => new CodeLookup());
 
     /// <summary>
     /// An unknown code maps to null and an unknown name maps to -1.

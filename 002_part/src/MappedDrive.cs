@@ -96,7 +96,7 @@ internal sealed class MappedDrive
         xSB.AppendLine(string.Format(ResourceLookup.LookupString(21486), IsHidden));
         xSB.AppendLine(ResourceLookup.LookupString(21444));
         // Flags.Status is shown through its name in StatusMap.
-        xSB.AppendLine(ResourceLookup.LookupString(21306) + StatusMap.Values[Flags.Status]);
+        xSB.AppendLine(ResourceLookup.LookupString(21306) + StatusMap.Instance[Flags.Status]);
         xSB.AppendLine(string.Format(ResourceLookup.LookupString(21264), Flags.Recursive));
         xSB.AppendLine(string.Format(ResourceLookup.LookupString(21360), Flags.Hidden));
         xSB.AppendLine(string.Format(ResourceLookup.LookupString(21671), Flags.Strict));

@@ -18,7 +18,7 @@ internal sealed class ReadOptions
         xSB.Append(ResourceLookup.LookupString(17256));
         xSB.AppendFormat(ResourceLookup.LookupString(17224), ResourceLookup.LookupString(17595), Recursive);
         xSB.AppendFormat(ResourceLookup.LookupString(17224), ResourceLookup.LookupString(17574), Hidden);
-        xSB.AppendFormat(ResourceLookup.LookupString(17224), ResourceLookup.LookupString(17572), StatusMap.Values[Status]);
+        xSB.AppendFormat(ResourceLookup.LookupString(17224), ResourceLookup.LookupString(17572), StatusMap.Instance[Status]);
         xSB.AppendFormat(ResourceLookup.LookupString(17224), ResourceLookup.LookupString(17485), Strict);
         xSB.Append(ResourceLookup.LookupString(17843));
         return xSB.ToString();
@@ -29,7 +29,7 @@ internal sealed class ReadOptions
         XmlElement xRootNode = SecureXmlDocument.Parse(xmlString).RootElement;
         return new ReadOptions
         {
-            Status = StatusMap.Values[xRootNode[ResourceLookup.LookupString(18631)].InnerText],
+            Status = StatusMap.Instance[xRootNode[ResourceLookup.LookupString(18631)].InnerText],
             Recursive = bool.Parse(xRootNode[ResourceLookup.LookupString(18851)].InnerText),
             Hidden = bool.Parse(xRootNode[ResourceLookup.LookupString(18849)].InnerText),
             Strict = bool.Parse(xRootNode[ResourceLookup.LookupString(18855)].InnerText)

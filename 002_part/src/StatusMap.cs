@@ -12,7 +12,7 @@ internal sealed class StatusMap : StrictLookup<int>
 
     public static int[] DefaultCodes = new[] { 0, 1, 2, 4, 5, 6, 7 };
 
-    public static StatusMap Values => _Instance.Value;
+    public static StatusMap Instance => _Instance.Value;
 
     /// <summary>
     /// Codes 0 to 12 have names. The value 13 is passed to the base along with the table.
@@ -50,5 +50,5 @@ internal sealed class StatusMap : StrictLookup<int>
     /// <summary>
     /// Lists names in DefaultCodes order. Codes 3 and 8 to 12 are left out.
     /// </summary>
-    public static string[] Names => DefaultCodes.Select(i => Values[i]).ToArray();
+    public static string[] Names => DefaultCodes.Select(i => Instance[i]).ToArray();
 }
