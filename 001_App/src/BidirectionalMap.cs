@@ -6,7 +6,7 @@ namespace App
 	/// Two-way lookup over one dictionary. A miss returns the stored default key or value instead
 	/// of throwing.
 	/// </summary>
-	internal class ConfirmDialog<TKey, TValue>
+	internal class BidirectionalMap<TKey, TValue>
 	{
 		protected readonly Dictionary<TKey, TValue> entries;
 
@@ -30,7 +30,7 @@ namespace App
 			}
 		}
 
-		public ConfirmDialog(Dictionary<TKey, TValue> entries, TKey defaultKey, TValue defaultValue)
+		public BidirectionalMap(Dictionary<TKey, TValue> entries, TKey defaultKey, TValue defaultValue)
 		{
 			this.entries = entries;
 			this.defaultKey = defaultKey;

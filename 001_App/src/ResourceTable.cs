@@ -117,7 +117,7 @@ namespace App {
 	/// A singleton map from two drive kind ids to their names; the private constructor forces all
 	/// access through Instance.
 	/// </summary>
-	sealed class DriveKinds : AlignedTabPanel<int>
+	sealed class DriveKinds : StrictLookup<int>
 	{
 		// 方法
 		private DriveKinds() : base(new Dictionary<int, string> {
@@ -138,7 +138,7 @@ namespace App {
 		}
 	}
 
-	sealed class DriveTypeNames : AlignedTabPanel<int>
+	sealed class DriveTypeNames : StrictLookup<int>
 	{
 		// 方法
 		DriveTypeNames() : base(

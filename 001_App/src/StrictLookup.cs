@@ -6,11 +6,11 @@ namespace App
 	/// <summary>
 	/// String-valued lookup that can throw on misses and match values case-insensitively.
 	/// </summary>
-	internal class AlignedTabPanel<TKey> : ConfirmDialog<TKey, string>
+	internal class StrictLookup<TKey> : BidirectionalMap<TKey, string>
 	{
 		public bool ThrowOnMissing;
 
-		public AlignedTabPanel(Dictionary<TKey, string> entries, TKey defaultKey, string defaultValue)
+		public StrictLookup(Dictionary<TKey, string> entries, TKey defaultKey, string defaultValue)
 			: base(entries, defaultKey, defaultValue)
 		{
 		}
