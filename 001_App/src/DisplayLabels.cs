@@ -90,63 +90,62 @@ namespace App
     }
 
     /// <summary>
-    /// Codes 0 and 3 and unlisted codes fall back to e.ae indexed by the code itself.
+    /// Codes 0 and 3 and unlisted codes fall back to ProfileKindNames indexed by the code itself.
     /// </summary>
-    public static string GetErrorCodeText(int code)
+    public static string GetProfileKindText(int code)
     {
-      string index;
+      string key;
       switch (code)
       {
         case -1:
-          index = StringTable.cak(19822);
+          key = StringTable.cak(19822);
           break;
         case 0:
         case 3:
-          index = (string) null;
+          key = null;
           break;
         case 1:
-          index = StringTable.cak(19474);
+          key = StringTable.cak(19474);
           break;
         case 2:
-          index = StringTable.cak(19808);
+          key = StringTable.cak(19808);
           break;
         case 4:
-          index = StringTable.cak(19904);
+          key = StringTable.cak(19904);
           break;
         case 5:
-          index = StringTable.cak(19941);
+          key = StringTable.cak(19941);
           break;
         case 6:
-          index = StringTable.cak(19961);
+          key = StringTable.cak(19961);
           break;
         default:
           switch (code)
           {
             case 34:
-              index = StringTable.cak(19850);
+              key = StringTable.cak(19850);
               break;
             case 35:
-              index = StringTable.cak(19871);
+              key = StringTable.cak(19871);
               break;
             case 36:
-              index = StringTable.cak(19893);
+              key = StringTable.cak(19893);
               break;
             case 37:
-              index = StringTable.cak(19786);
+              key = StringTable.cak(19786);
               break;
             case 44:
-              index = StringTable.cak(19920);
+              key = StringTable.cak(19920);
               break;
             default:
-              index = (string) null;
+              key = null;
               break;
           }
           break;
       }
-      string key = index;
-      // Codes that are not mapped are read straight from e.ae, so the code must be a valid index
-      // there.
-      return key != null ? Strings.GetText(key) : e.ae[code];
+      // Codes that are not mapped are read straight from ProfileKindNames, so the code must be a
+      // valid index there.
+      return key != null ? Strings.GetText(key) : ProfileKindNames.Names[code];
     }
   }
 }

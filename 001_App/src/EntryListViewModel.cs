@@ -737,7 +737,7 @@ namespace App {
                 if ((null != this.Entry)) {
                     // With no profile, this returns an empty string rather than null, so bindings
                     // show blank text.
-                    return DisplayLabels.GetErrorCodeText(this.Entry.Order);
+                    return DisplayLabels.GetProfileKindText(this.Entry.Order);
                 }
                 return string.Empty;
             }

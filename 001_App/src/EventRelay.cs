@@ -237,7 +237,7 @@ namespace App
     /// <summary>
     /// Opens the pipe with the Win32 CreateFileW.
     /// </summary>
-    internal static class bb
+    internal static class FileHandleFactory
     {
         [Flags]
         public enum FileAccess : uint
@@ -247,6 +247,6 @@ namespace App
         }
 
         [DllImport("kernel32.dll", EntryPoint = "CreateFileW", CharSet = CharSet.Unicode, SetLastError = true)]
-        public static extern SafeFileHandle iu(string fileName, FileAccess desiredAccess, FileShare shareMode, IntPtr securityAttributes, FileMode creationDisposition, FileAttributes flagsAndAttributes, IntPtr templateFile);
+        public static extern SafeFileHandle CreateFileW(string fileName, FileAccess desiredAccess, FileShare shareMode, IntPtr securityAttributes, FileMode creationDisposition, FileAttributes flagsAndAttributes, IntPtr templateFile);
     }
 }

@@ -68,9 +68,9 @@ namespace App
     /// are the names that the command-line tool gives the same kinds; another code shows as its
     /// number.
     /// </summary>
-    internal static class e
+    internal static class ProfileKindNames
     {
-        public static readonly string[] ae = Enumerable.Range(0, 45).Select(code => code switch
+        public static readonly string[] Names = Enumerable.Range(0, 45).Select(code => code switch
         {
             0 => "direct",
             3 => "pattern",

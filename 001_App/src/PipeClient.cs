@@ -29,9 +29,9 @@ namespace App
                 return;
             }
             PipeName = pipeName;
-            pipeHandle = bb.iu(
+            pipeHandle = FileHandleFactory.CreateFileW(
                 PipeName,
-                bb.FileAccess.GenericRead | bb.FileAccess.GenericWrite,
+                FileHandleFactory.FileAccess.GenericRead | FileHandleFactory.FileAccess.GenericWrite,
                 FileShare.None,
                 IntPtr.Zero,
                 FileMode.Open,

@@ -19,7 +19,7 @@ namespace App
 
         public string Label
         {
-            get { return DisplayLabels.GetErrorCodeText(Code); }
+            get { return DisplayLabels.GetProfileKindText(Code); }
         }
 
         public override string ToString()
