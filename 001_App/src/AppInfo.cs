@@ -386,7 +386,7 @@ namespace App {
     /* ErrorEventArgs
      */
     sealed class ErrorEventArgs : EventArgs {
-        public CodeTableA Diagnostics = new CodeTableA();
+        public DriveRequestResult Diagnostics = new DriveRequestResult();
     }
     #endregion
 

@@ -10,15 +10,15 @@ namespace App
     /// <summary>
     /// The service's answer to a drive request: 0 for success, or an error code and its message.
     /// </summary>
-    sealed class CodeTableA
+    sealed class DriveRequestResult
     {
         public int ErrorCode;
         public string ErrorMessage = string.Empty;
 
-        public static CodeTableA FromXml(string xml)
+        public static DriveRequestResult FromXml(string xml)
         {
             XmlElement e = SecureXmlDocument.Create(xml).RootElement;
-            return new CodeTableA
+            return new DriveRequestResult
             {
                 ErrorCode = int.Parse(e["ErrorCode"].InnerText),
                 ErrorMessage = e["ErrorMessage"].InnerText
@@ -28,28 +28,28 @@ namespace App
 
 
     /// <summary>
-    /// A header rule: ju is its name, jv its description and jt the header and value it sets.
+    /// A header rule: its name, its description and the header and value it sets.
     /// </summary>
     sealed class HeaderSetting
     {
         public bool Enabled = true;
-        public string ju;
-        public string jv;
-        public KeyValuePair<string, string> jt = new KeyValuePair<string, string>(string.Empty, string.Empty);
+        public string Name;
+        public string Description;
+        public KeyValuePair<string, string> Header = new KeyValuePair<string, string>(string.Empty, string.Empty);
 
         public string ToXml()
         {
             return String.Format("<Header><Name>{0}</Name><Description>{1}</Description><Key>{2}</Key><Value>{3}</Value><Enabled>{4}</Enabled></Header>",
-                SecurityElement.Escape(ju), SecurityElement.Escape(jv), SecurityElement.Escape(jt.Key), SecurityElement.Escape(jt.Value), Enabled);
+                SecurityElement.Escape(Name), SecurityElement.Escape(Description), SecurityElement.Escape(Header.Key), SecurityElement.Escape(Header.Value), Enabled);
         }
 
         public static HeaderSetting FromXml(XmlNode node)
         {
             return new HeaderSetting
             {
-                ju = node["Name"].InnerText,
-                jv = node["Description"].InnerText,
-                jt = new KeyValuePair<string, string>(node["Key"].InnerText, node["Value"].InnerText),
+                Name = node["Name"].InnerText,
+                Description = node["Description"].InnerText,
+                Header = new KeyValuePair<string, string>(node["Key"].InnerText, node["Value"].InnerText),
                 Enabled = bool.Parse(node["Enabled"].InnerText)
             };
         }
@@ -59,13 +59,13 @@ namespace App
     /// <summary>
     /// The service's header rules, one child element each.
     /// </summary>
-    sealed class CodeTableC : EventArgs
+    sealed class HeaderRules : EventArgs
     {
-        public HeaderSetting[] jw = new HeaderSetting[0];
+        public HeaderSetting[] Rules = new HeaderSetting[0];
 
-        public static CodeTableC FromXml(string xml)
+        public static HeaderRules FromXml(string xml)
         {
-            return new CodeTableC { jw = SecureXmlDocument.Create(xml).RootChildNodes.OfType<XmlElement>().Select(HeaderSetting.FromXml).ToArray() };
+            return new HeaderRules { Rules = SecureXmlDocument.Create(xml).RootChildNodes.OfType<XmlElement>().Select(HeaderSetting.FromXml).ToArray() };
         }
 
         public static string ToXml(HeaderSetting[] settings)

@@ -45,7 +45,7 @@ namespace App
 
         public event EventHandler<SessionEventArgs> Saved;
 
-        public event EventHandler<CodeTableC> Synced;
+        public event EventHandler<HeaderRules> Synced;
 
         public event EventHandler<BatchItem[]> ProfilesListed;
 
@@ -107,13 +107,13 @@ namespace App
                 else if (code == FrameByte30)
                     Updated?.Invoke(this, new ProgressEventArgs { Details = StatusDocument.Parse(text) });
                 else if (code == FrameByte32)
-                    Cleared?.Invoke(this, new ErrorEventArgs { Diagnostics = CodeTableA.FromXml(text) });
+                    Cleared?.Invoke(this, new ErrorEventArgs { Diagnostics = DriveRequestResult.FromXml(text) });
                 else if (code == FrameByte34)
                     Loaded?.Invoke(this, new SessionEventArgs { Data = ServerStatus.FromXml(text) });
                 else if (code == FrameByte36)
                     Saved?.Invoke(this, new SessionEventArgs { Data = ServerStatus.FromXml(text) });
                 else if (code == FrameByte43)
-                    Synced?.Invoke(this, CodeTableC.FromXml(text));
+                    Synced?.Invoke(this, HeaderRules.FromXml(text));
                 else if (code == FrameByte54)
                     ProfilesListed?.Invoke(this, SecureXmlDocument.Create(text).RootChildNodes.OfType<XmlElement>().Select(node => BatchItem.FromXml(node.OuterXml)).ToArray());
                 else if (code == FrameByte13)
@@ -199,7 +199,7 @@ namespace App
         /// </summary>
         public void Refresh() => Send(FrameByte44);
 
-        public void Import(HeaderSetting[] settings) => Send(FrameByte45, CodeTableC.ToXml(settings));
+        public void Import(HeaderSetting[] settings) => Send(FrameByte45, HeaderRules.ToXml(settings));
 
         /// <summary>
         /// The profiles; answered by ProfilesListed.

@@ -46,9 +46,9 @@ namespace App
 		/// </summary>
 		public HeaderSetting Result => new HeaderSetting
 		{
-			ju = NameTextBox.Text,
-			jv = DescriptionTextBox.Text,
-			jt = new KeyValuePair<string, string>(KeyTextBox.Text, HeaderValue),
+			Name = NameTextBox.Text,
+			Description = DescriptionTextBox.Text,
+			Header = new KeyValuePair<string, string>(KeyTextBox.Text, HeaderValue),
 			Enabled = EnabledCheckBox.IsChecked.GetValueOrDefault()
 		};
 
@@ -70,10 +70,10 @@ namespace App
 			if (val == null)
 			{
 				val = new HeaderSetting();
-				val.ju = "";
-				val.jv = "";
+				val.Name = "";
+				val.Description = "";
 				// New headers start with a default key and value from the string table.
-				val.jt = new KeyValuePair<string, string>(StringTable.cak(20699), StringTable.cak(20662));
+				val.Header = new KeyValuePair<string, string>(StringTable.cak(20699), StringTable.cak(20662));
 			}
 			if (isEditing)
 			{
@@ -83,10 +83,10 @@ namespace App
 			TitleText.Text = isEditing ? Strings.GetText(StringTable.cak(20749)) : Strings.GetText(StringTable.cak(22151));
 			CaptionText.Text = isEditing ? Strings.GetText(StringTable.cak(18313)) : Strings.GetText(StringTable.cak(22204));
 			FooterText.Text = isEditing ? Strings.GetText(StringTable.cak(17753)) : Strings.GetText(StringTable.cak(18303));
-			NameTextBox.Text = val.ju;
-			DescriptionTextBox.Text = val.jv;
-			KeyTextBox.Text = val.jt.Key;
-			HeaderValueTextBox.Text = val.jt.Value;
+			NameTextBox.Text = val.Name;
+			DescriptionTextBox.Text = val.Description;
+			KeyTextBox.Text = val.Header.Key;
+			HeaderValueTextBox.Text = val.Header.Value;
 			EnabledCheckBox.IsChecked = val.Enabled;
 			// Called after the key and value are filled in so the date picker and OK state reflect
 			// them; no suggestion list opens on load.

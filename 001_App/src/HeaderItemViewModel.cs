@@ -57,11 +57,11 @@ namespace App
             {
                 // An empty or null name, or one equal to the placeholder string, falls back to
                 // localized default text.
-                if ((!string.IsNullOrEmpty(this.setting.ju) ? 0 : 1) == 0)
+                if ((!string.IsNullOrEmpty(this.setting.Name) ? 0 : 1) == 0)
                 {
-                    if ((!(StringTable.cak(22225) == this.setting.ju) ? 0 : 1) == 0)
+                    if ((!(StringTable.cak(22225) == this.setting.Name) ? 0 : 1) == 0)
                     {
-                        return this.setting.ju;
+                        return this.setting.Name;
                     }
                 }
                 return Strings.GetText(StringTable.cak(22237));
@@ -74,11 +74,11 @@ namespace App
             {
                 // Same fallback as DisplayName: empty, null or the placeholder string yields
                 // localized default text.
-                if ((!string.IsNullOrEmpty(this.setting.jv) ? 0 : 1) == 0)
+                if ((!string.IsNullOrEmpty(this.setting.Description) ? 0 : 1) == 0)
                 {
-                    if ((!(StringTable.cak(22144) == this.setting.jv) ? 0 : 1) == 0)
+                    if ((!(StringTable.cak(22144) == this.setting.Description) ? 0 : 1) == 0)
                     {
-                        return this.setting.jv;
+                        return this.setting.Description;
                     }
                 }
                 return Strings.GetText(StringTable.cak(21676));
@@ -89,7 +89,7 @@ namespace App
         {
             get
             {
-                return this.setting.jt.Key;
+                return this.setting.Header.Key;
             }
         }
 
@@ -97,7 +97,7 @@ namespace App
         {
             get
             {
-                return this.setting.jt.Value;
+                return this.setting.Header.Value;
             }
         }
     }

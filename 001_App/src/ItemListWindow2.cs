@@ -84,8 +84,8 @@ namespace App
 
 			// Removing before adding keeps exactly one subscription when LoadItems runs again from
 			// both Loaded and Opened.
-			this.eventRelay.Synced -= new EventHandler<CodeTableC>( this.OnRelaySynced );
-			this.eventRelay.Synced += new EventHandler<CodeTableC>( this.OnRelaySynced );
+			this.eventRelay.Synced -= new EventHandler<HeaderRules>( this.OnRelaySynced );
+			this.eventRelay.Synced += new EventHandler<HeaderRules>( this.OnRelaySynced );
 			this.ShowMessage( Strings.GetText( StringTable.cak( 22490 ) ) );
 			this.eventRelay.Refresh();
 		}
@@ -96,7 +96,7 @@ namespace App
 		{
 			// Unhooks relay events so the relay no longer holds or calls into a closed window.
 			this.eventRelay.Opened -= new EventHandler<System.EventArgs>( this.OnRelayOpened );
-			this.eventRelay.Synced -= new EventHandler<CodeTableC>( this.OnRelaySynced );
+			this.eventRelay.Synced -= new EventHandler<HeaderRules>( this.OnRelaySynced );
 		}
 
 
@@ -154,18 +154,18 @@ namespace App
 
 
 
-		private void OnRelaySynced( object sender, CodeTableC e )
+		private void OnRelaySynced( object sender, HeaderRules e )
 		{
 			// One-shot handler: later syncs must not rebuild the list and throw away the user's
 			// unsaved edits.
-			this.eventRelay.Synced -= new EventHandler<CodeTableC>( this.OnRelaySynced );
+			this.eventRelay.Synced -= new EventHandler<HeaderRules>( this.OnRelaySynced );
 
 			this.RunOnUiThread( () =>
 			{
 				// Clearing first stops a repeated sync from appending duplicates.
 				this.items.Clear();
 
-				HeaderSetting[] settings = e.jw;
+				HeaderSetting[] settings = e.Rules;
 
 				// A null payload is treated as an empty list, so the dialog still becomes usable.
 				if( settings == null )
@@ -486,9 +486,9 @@ namespace App
 			return new HeaderSetting()
 			{
 				Enabled = setting.Enabled,
-				ju = setting.ju,
-				jv = setting.jv,
-				jt = setting.jt
+				Name = setting.Name,
+				Description = setting.Description,
+				Header = setting.Header
 			};
 		}
 

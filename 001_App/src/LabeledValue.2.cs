@@ -546,7 +546,7 @@ namespace App
 			{
 				// A send failure becomes a result with code -1, so it goes through the same error
 				// prompt as a reported failure.
-				CodeTableA result					= new CodeTableA();
+				DriveRequestResult result					= new DriveRequestResult();
 				result.ErrorCode					= -1;
 				result.ErrorMessage					= Strings.GetFormattedText("ConfigModelSendMountRequestFailed", new object[] { ex.Message });
 
@@ -559,7 +559,7 @@ namespace App
 			// and show dialogs, so they run on the UI dispatcher.
 			RunOnUiThread(() => HandleConnectResult(e.Diagnostics));
 		}
-		private void HandleConnectResult(CodeTableA result)
+		private void HandleConnectResult(DriveRequestResult result)
 		{
 			// A null callback means the attempt has already finished. A late service event or
 			// timer tick after that is ignored, so each attempt completes only once.
@@ -598,7 +598,7 @@ namespace App
 			else
 				CompleteConnect(false);
 		}
-		private void ShowConnectError(CodeTableA result)
+		private void ShowConnectError(DriveRequestResult result)
 		{
 			string errorText						= 2 == result.ErrorCode
 														? Strings.GetFormattedText("DriveInUse", new object[] { pendingRequest.Source.Head })
@@ -901,7 +901,7 @@ namespace App
 
 		private void ReportConnectTimeout()
 		{
-			HandleConnectResult(new CodeTableA() { ErrorCode = -1, ErrorMessage = Strings.GetText("ConnectTimedOut") });
+			HandleConnectResult(new DriveRequestResult() { ErrorCode = -1, ErrorMessage = Strings.GetText("ConnectTimedOut") });
 		}
 
 		private void ReportDisconnectTimeout()

@@ -41,7 +41,7 @@ public class RelayTests
         using var relay = new EventRelay();
         EntryDescriptor licence = null, expiry = null;
         StatusDocument listing = null;
-        CodeTableA result = null;
+        DriveRequestResult result = null;
         ServerStatus status = null;
         HeaderSetting[] headers = null;
         UpdateManifest manifest = null;
@@ -50,7 +50,7 @@ public class RelayTests
         relay.Added += (sender, e) => listing = e.Details;
         relay.Cleared += (sender, e) => result = e.Diagnostics;
         relay.Saved += (sender, e) => status = e.Data;
-        relay.Synced += (sender, e) => headers = e.jw;
+        relay.Synced += (sender, e) => headers = e.Rules;
         EventHandler<ManifestEventArgs> notice = (sender, e) => manifest = e.Manifest;
         EventRelay.GlobalNotice += notice;
 
@@ -59,7 +59,7 @@ public class RelayTests
         Receive(relay, 128, "<r><BasicInformation><Updated>true</Updated><Status>5</Status><UpdatedVersion>n</UpdatedVersion><UpdateChangeList>d</UpdateChangeList></BasicInformation><License><Message>docs/</Message><Other>x</Other></License></r>");
         Receive(relay, 132, "<r><ErrorCode>2</ErrorCode><ErrorMessage>in use</ErrorMessage></r>");
         Receive(relay, 136, "<BasicInformation><Updated>false</Updated><Status>1</Status><UpdatedVersion/><UpdateChangeList>denied</UpdateChangeList></BasicInformation>");
-        Receive(relay, 143, CodeTableC.ToXml(new[] { new HeaderSetting { ju = "n", jv = "d", jt = new("Cache-Control", "no-cache"), Enabled = false } }));
+        Receive(relay, 143, HeaderRules.ToXml(new[] { new HeaderSetting { Name = "n", Description = "d", Header = new("Cache-Control", "no-cache"), Enabled = false } }));
         Receive(relay, 120, "<m><str29769>n</str29769><str29771>u</str29771><str29773>c</str29773><str29775>6.5</str29775></m>");
         EventRelay.GlobalNotice -= notice;
 
@@ -68,7 +68,7 @@ public class RelayTests
         Assert.Equal((true, 5, "docs/"), (listing.Status.Enabled, listing.Status.StatusCode, string.Join(" ", listing.Items)));
         Assert.Equal((2, "in use"), (result.ErrorCode, result.ErrorMessage));
         Assert.Equal((false, "denied"), (status.Enabled, status.Description));
-        Assert.Equal(("n", "d", "Cache-Control", "no-cache", false), (headers[0].ju, headers[0].jv, headers[0].jt.Key, headers[0].jt.Value, headers[0].Enabled));
+        Assert.Equal(("n", "d", "Cache-Control", "no-cache", false), (headers[0].Name, headers[0].Description, headers[0].Header.Key, headers[0].Header.Value, headers[0].Enabled));
         Assert.Equal("6.5", manifest.Version);
     }
 
