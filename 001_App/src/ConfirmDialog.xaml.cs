@@ -6,13 +6,13 @@ namespace App;
 
 internal sealed partial class ConfirmDialog : DialogWindowBase
 {
-	private readonly LabeledValue controller;
+	private readonly DriveMountViewModel controller;
 
 	protected override string HelpUrl => Messages.Notices.Notice;
 
 	protected override bool HandlesEnterKey => true;
 
-	public ConfirmDialog(LabeledValue controller)
+	public ConfirmDialog(DriveMountViewModel controller)
 	{
 		InitializeComponent();
 		this.controller = controller;

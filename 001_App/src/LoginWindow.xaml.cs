@@ -93,7 +93,7 @@ namespace App
 		}
 		private void OnForgotPasswordClick(object sender, RoutedEventArgs e)
 		{
-			AboutWindow2 dialog = new AboutWindow2(viewModel);
+			PasswordHelpWindow dialog = new PasswordHelpWindow(viewModel);
 			dialog.ShowDialog();
 		}
 	}

@@ -128,7 +128,7 @@ namespace App
         /// </summary>
         private void MountDrive(int mode, MappedDrive request)
         {
-            LabeledValue mount = new LabeledValue(relay, mode, request, Profiles, Items.Select(item => item.Drive).ToArray(), EditProfiles, false);
+            DriveMountViewModel mount = new DriveMountViewModel(relay, mode, request, Profiles, Items.Select(item => item.Drive).ToArray(), EditProfiles, false);
             if (new ConfirmDialog(mount) { Owner = Owner }.ShowDialog() == true)
                 relay.ListDrives();
         }
@@ -275,7 +275,7 @@ namespace App
         /// </summary>
         public void RunPrimaryAction()
         {
-            new ItemListWindow2(relay) { Owner = Owner }.ShowDialog();
+            new HeaderRulesWindow(relay) { Owner = Owner }.ShowDialog();
         }
 
         public Task StartServiceAsync() => RunService(ServiceManager.StartOrElevate);

@@ -19,9 +19,9 @@ internal sealed partial class TabbedWindow
         Messages.Notices.Details.Footer
     ];
 
-    private readonly LabeledValue model;
+    private readonly DriveMountViewModel model;
 
-    public TabbedWindow(LabeledValue viewModel)
+    public TabbedWindow(DriveMountViewModel viewModel)
     {
         InitializeComponent();
         this.model = viewModel;

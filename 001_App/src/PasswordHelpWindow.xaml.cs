@@ -1,11 +1,11 @@
 namespace App;
 
 /// <summary>
-/// Interaction logic for AboutWindow2.xaml
+/// Interaction logic for PasswordHelpWindow.xaml
 /// </summary>
-internal sealed partial class AboutWindow2
+internal sealed partial class PasswordHelpWindow
 {
-    public AboutWindow2(ProfileEditorViewModel viewModel)
+    public PasswordHelpWindow(ProfileEditorViewModel viewModel)
     {
         InitializeComponent();
         this.DataContext = viewModel;

@@ -8,7 +8,7 @@ using tntdrive_ui_wpf;
 
 namespace App
 {
-	internal sealed partial class ItemListWindow2 : DialogWindowBase
+	internal sealed partial class HeaderRulesWindow : DialogWindowBase
 	{
 		protected override string HelpUrl => Messages.Labels.Label;
 
@@ -16,7 +16,7 @@ namespace App
 
 
 
-		public ItemListWindow2(EventRelay relay)
+		public HeaderRulesWindow(EventRelay relay)
 		{
 			InitializeComponent();
 
@@ -177,7 +177,7 @@ namespace App
 				{
 					// Each setting is copied, so edits here do not alter the relay's objects until
 					// Save imports them.
-					this.items.Add( new HeaderItemViewModel( ItemListWindow2.CloneSetting( setting ) ) );
+					this.items.Add( new HeaderItemViewModel( HeaderRulesWindow.CloneSetting( setting ) ) );
 				}
 
 				this.itemsLoaded = true;

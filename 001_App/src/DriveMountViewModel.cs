@@ -10,7 +10,7 @@ using tntdrive_ui_wpf;
 
 namespace App
 {
-	internal sealed class LabeledValue : NotifyBase
+	internal sealed class DriveMountViewModel : NotifyBase
 	{
 		private readonly EventRelay								driveService;
 		private readonly MappedDrive							request;
@@ -53,7 +53,7 @@ namespace App
 
 		#region Constructor
 
-		public LabeledValue(EventRelay providedDriveService, int providedMode, MappedDrive providedRequest, BatchItem[] providedShares, MappedDrive[] existingRequests, Func<Window, BatchItem[]> providedShareProvider, bool locked)
+		public DriveMountViewModel(EventRelay providedDriveService, int providedMode, MappedDrive providedRequest, BatchItem[] providedShares, MappedDrive[] existingRequests, Func<Window, BatchItem[]> providedShareProvider, bool locked)
 		{
 			driveService	= providedDriveService;
 			mode			= providedMode;

@@ -12,7 +12,7 @@ using WinForms = System.Windows.Forms;
 
 namespace App;
 
-internal sealed partial class MainWindow2 : DialogWindowBase {
+internal sealed partial class MainWindow : DialogWindowBase {
   private readonly MainViewModel viewModel;
 
   private WinForms.NotifyIcon? notifyIcon;
@@ -51,7 +51,7 @@ internal sealed partial class MainWindow2 : DialogWindowBase {
     }
   }
 
-  public MainWindow2() {
+  public MainWindow() {
     InitializeComponent();
 
     viewModel = new();
