@@ -104,7 +104,7 @@ namespace App
                 case 1: return new ProtocolProfile();
                 case 4: return new DisabledSettings();
                 case 5: return new EmptySettings();
-                case 6: return new HostSettings();
+                case 6: return new CacheSettings();
                 case 35: return new SharedAccountSettings();
                 case 37: return new FallbackSettings();
                 case 44: return new AccountSettings();

@@ -47,14 +47,14 @@ namespace App
         #region Keys
         readonly static string frameKey;
         readonly static string usernameKey;
-        readonly static string hostKey;
+        readonly static string passwordKey;
         readonly static string tokenKey;
         #endregion
 
 
         #region Data members
         public string Username;
-        public string Host;
+        public string Password;
         public string Token;
         #endregion
 
@@ -76,7 +76,7 @@ namespace App
         {
             // The password and token are printed only for a secret projection.
             return "User=" + Username 
-                + (isSecretValueProjection ? ", UserPassword=" + Host 
+                + (isSecretValueProjection ? ", UserPassword=" + Password 
                 + ", UserDisplayName=" + Token : string.Empty);
         }
 
@@ -91,7 +91,7 @@ namespace App
             // Escape protects &, <, > and quotes inside values; a null field yields an empty
             // element, which reads back as "" rather than null.
             xml.Append(String.Format("<{0}>{1}</{0}>", usernameKey, SecurityElement.Escape(Username)));
-            xml.Append(String.Format("<{0}>{1}</{0}>", hostKey, SecurityElement.Escape(Host)));
+            xml.Append(String.Format("<{0}>{1}</{0}>", passwordKey, SecurityElement.Escape(Password)));
             xml.Append(String.Format("<{0}>{1}</{0}>", tokenKey, SecurityElement.Escape(Token)));
             xml.Append(String.Format("</{0}>", frameKey));
 
@@ -116,8 +116,8 @@ namespace App
             if (e[usernameKey] != null)
                 Username = e[usernameKey].InnerText;
 
-            if (e[hostKey] != null)
-                Host = e[hostKey].InnerText;
+            if (e[passwordKey] != null)
+                Password = e[passwordKey].InnerText;
 
             if (e[tokenKey] != null)
                 Token = e[tokenKey].InnerText;
@@ -131,7 +131,7 @@ namespace App
         {
             frameKey = "UI";
             usernameKey = "User";
-            hostKey = "Password";
+            passwordKey = "Password";
             // The token element name comes from the string table and must stay equal on both write
             // and read or the token will not load back.
             tokenKey = StringTable.Get(22785);
@@ -142,23 +142,23 @@ namespace App
 
 
 
-    #region HostSettings
-    /* Host settings
+    #region CacheSettings
+    /* Cache settings
      */
-    class HostSettings : EncodedSettingsBase
+    class CacheSettings : EncodedSettingsBase
     {
         #region Keys
         readonly static string frameKey;
-        readonly static string hostKey;
-        readonly static string addressKey;
+        readonly static string logFilePathKey;
+        readonly static string cacheFolderPathKey;
         #endregion
 
 
         #region Data members
         private DateTime lastChangedDateTime = DateTime.MinValue;
 
-        private string hostOverride;
-        public string AddressOverride;
+        private string logFilePathOverride;
+        public string CacheFolderPathOverride;
         #endregion
 
 
@@ -172,14 +172,14 @@ namespace App
         }
 
 
-        public string Host
+        public string LogFilePath
         {
             get
             {
                 // Lookup order: explicit value, then the cache variable, then the general
                 // variable; the result is null if none of them is set.
-                if (!String.IsNullOrEmpty(hostOverride))
-                    return hostOverride;
+                if (!String.IsNullOrEmpty(logFilePathOverride))
+                    return logFilePathOverride;
 
                 string path = Environment.GetEnvironmentVariable("TNT_DRIVE_CACHE_LOGFILEPATH");
                 if (!String.IsNullOrEmpty(path))
@@ -190,7 +190,7 @@ namespace App
 
             set
             {
-                hostOverride = value;
+                logFilePathOverride = value;
                 // Any assignment, including one made by Deserialize, stamps the change time.
                 lastChangedDateTime = DateTime.Now;
             }
@@ -198,12 +198,12 @@ namespace App
 
 
 
-        public string Address
+        public string CacheFolderPath
         {
             get
             {
-                if (!String.IsNullOrEmpty(AddressOverride))
-                    return AddressOverride;
+                if (!String.IsNullOrEmpty(CacheFolderPathOverride))
+                    return CacheFolderPathOverride;
 
                 if (!String.IsNullOrEmpty(Environment.GetEnvironmentVariable("TNT_DRIVE_CACHE_VIRTUALCACHEFOLDERPATH")))
                     return Environment.GetEnvironmentVariable("TNT_DRIVE_CACHE_VIRTUALCACHEFOLDERPATH");
@@ -214,7 +214,7 @@ namespace App
 
             set
             {
-                AddressOverride = value;
+                CacheFolderPathOverride = value;
                 lastChangedDateTime = DateTime.Now;
             }
         }
@@ -225,7 +225,7 @@ namespace App
 
         override public string Describe(bool isSecretValueProjection)
         {
-            return "LogFilePath=" + Host + ", CacheFolderPath=" + Address;
+            return "LogFilePath=" + LogFilePath + ", CacheFolderPath=" + CacheFolderPath;
         }
 
         override protected string Serialize()
@@ -233,10 +233,10 @@ namespace App
             StringBuilder xml = new StringBuilder();
 
             xml.Append(String.Format(@"<{0} xml:space=""preserve"">", frameKey));
-            // Host and Address are written as resolved, so environment values at save time become
+            // Both paths are written as resolved, so environment values at save time become
             // fixed overrides after the next load.
-            xml.Append(String.Format("<{0}>{1}</{0}>", hostKey, SecurityElement.Escape(Host)));
-            xml.Append(String.Format("<{0}>{1}</{0}>", addressKey, SecurityElement.Escape(Address)));
+            xml.Append(String.Format("<{0}>{1}</{0}>", logFilePathKey, SecurityElement.Escape(LogFilePath)));
+            xml.Append(String.Format("<{0}>{1}</{0}>", cacheFolderPathKey, SecurityElement.Escape(CacheFolderPath)));
             xml.Append(String.Format("</{0}>", frameKey));
 
             return Convert.ToBase64String(new UTF8Encoding().GetBytes(xml.ToString()));
@@ -252,20 +252,20 @@ namespace App
             XmlElement e = SecureXmlDocument.Create(xml).RootElement;
 
             // Loading goes through the setters, which also update the change time.
-            if (e[hostKey] != null)
-                Host = e[hostKey].InnerText;
+            if (e[logFilePathKey] != null)
+                LogFilePath = e[logFilePathKey].InnerText;
 
-            if (e[addressKey] != null)
-                Address = e[addressKey].InnerText;
+            if (e[cacheFolderPathKey] != null)
+                CacheFolderPath = e[cacheFolderPathKey].InnerText;
         }
 
 
         #region Constructors
-        static HostSettings()
+        static CacheSettings()
         {
             frameKey = "ParaCache";
-            hostKey = "LogFilePath";
-            addressKey = "CacheFolderPath";
+            logFilePathKey = "LogFilePath";
+            cacheFolderPathKey = "CacheFolderPath";
         }
         #endregion
     }
@@ -276,7 +276,7 @@ namespace App
     #region FallbackSettings
     /* Fallback settings
      */
-    sealed class FallbackSettings : HostSettings
+    sealed class FallbackSettings : CacheSettings
     {
         #region Getter-Setter
         public override Int32 Order

@@ -481,7 +481,7 @@ namespace App
 
             AccountSettings account = model as AccountSettings;
             this.ServerName = account == null ? null : account.Username;
-            this.ServerCode = account == null ? null : account.Host;
+            this.ServerCode = account == null ? null : account.Password;
 
             // A missing or stale linked-profile id falls back to the first other profile. If none
             // exist, the selection stays null.
@@ -491,9 +491,9 @@ namespace App
 
             SelectedProfileItem = profileItem;
 
-            HostSettings hostSettings = model as HostSettings;
-            this.UserName = hostSettings != null ? hostSettings.Host : null;
-            string password = hostSettings != null ? hostSettings.Address : null;
+            CacheSettings cacheSettings = model as CacheSettings;
+            this.UserName = cacheSettings != null ? cacheSettings.LogFilePath : null;
+            string password = cacheSettings != null ? cacheSettings.CacheFolderPath : null;
             // A null value is replaced by a fixed string table entry, so Password is never left
             // null by loading.
             if (password == null)
@@ -540,16 +540,16 @@ namespace App
             if (account != null)
             {
                 account.Username = (this.ServerName == null ? null : ServerName.Trim());
-                account.Host = (this.ServerCode == null ? null : ServerCode.Trim());
+                account.Password = (this.ServerCode == null ? null : ServerCode.Trim());
                 ProfileItem profileItem = this.SelectedProfileItem;
                 account.Token = (profileItem == null ? null : profileItem.ProfileId);
             }
 
-            HostSettings hostSettings = model as HostSettings;
-            if (hostSettings != null)
+            CacheSettings cacheSettings = model as CacheSettings;
+            if (cacheSettings != null)
             {
-                hostSettings.Host = (this.UserName == null ? null : UserName.Trim());
-                hostSettings.Address = (this.Password == null ? null : Password.Trim());
+                cacheSettings.LogFilePath = (this.UserName == null ? null : UserName.Trim());
+                cacheSettings.CacheFolderPath = (this.Password == null ? null : Password.Trim());
             }
 
             return model;

@@ -34,10 +34,10 @@ public class ProfileTests
         var protocol = Reparse(new ProtocolProfile { AccessToken = "t", AuthMode = 2, SourceMode = 1, Settings = new ProtocolSettings { RootPath = "/r" } });
         Assert.Equal(("t", 2, 1, "/r"), (protocol.AccessToken, protocol.AuthMode, protocol.SourceMode, protocol.Settings.RootPath));
         Assert.Null(Reparse(new ProtocolProfile { AccessToken = "t" }).Settings);
-        var account = Reparse(new SharedAccountSettings { Username = "u", Host = "p", Token = "other" });
-        Assert.Equal((35, "u", "p", "other"), (account.Order, account.Username, account.Host, account.Token));
-        var host = Reparse(new FallbackSettings { Host = "log", Address = "cache" });
-        Assert.Equal((37, "log", "cache"), (host.Order, host.Host, host.Address));
+        var account = Reparse(new SharedAccountSettings { Username = "u", Password = "p", Token = "other" });
+        Assert.Equal((35, "u", "p", "other"), (account.Order, account.Username, account.Password, account.Token));
+        var cache = Reparse(new FallbackSettings { LogFilePath = "log", CacheFolderPath = "cache" });
+        Assert.Equal((37, "log", "cache"), (cache.Order, cache.LogFilePath, cache.CacheFolderPath));
     }
 
     [Fact]
@@ -47,7 +47,7 @@ public class ProfileTests
         Assert.Equal(("section", "p", true), (imported.Name, imported.Label, imported.IsActive));
         Assert.Equal("HostAddress=h", imported.Describe(false));
         Assert.Equal("HostAddress=h, AlternateAddress=a", imported.Describe(true));
-        var account = new AccountSettings { Username = "u", Host = "p", Token = "t" };
+        var account = new AccountSettings { Username = "u", Password = "p", Token = "t" };
         Assert.Equal("User=u", account.Describe(false));
         Assert.Equal("User=u, UserPassword=p, UserDisplayName=t", account.Describe(true));
     }
