@@ -30,7 +30,7 @@ namespace App
     /// Passes straight through to the section, so ConcurrencySection must be set before this is
     /// used.
     /// </summary>
-    public int MaxConcurrency
+    public int ThemeMode
     {
       get => this.ConcurrencySection.IntValue;
       set => this.ConcurrencySection.IntValue = value;

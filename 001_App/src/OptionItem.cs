@@ -827,7 +827,7 @@ namespace App
             AppConfig.Instance.UpdateSection.BoolValue = this.PauseOnBattery;
             AppConfig.Instance.NetworkSection.BoolValue = this.PauseOnMetered;
             AppConfig.Instance.GeneralSection.BoolValue = this.VerifyChecksums;
-            AppConfig.Instance.MaxConcurrency = (this.SelectedLogLevel == null ? 2 : this.SelectedLogLevel.Value);
+            AppConfig.Instance.ThemeMode = (this.SelectedLogLevel == null ? 2 : this.SelectedLogLevel.Value);
             // Only AppConfig.Instance is persisted here. this.config keeps receiving values after
             // this call, and nothing in this method saves it.
             AppConfig.Instance.Save();
@@ -880,7 +880,7 @@ namespace App
             this.PauseOnMetered = AppConfig.Instance.NetworkSection.BoolValue;
             this.VerifyChecksums = AppConfig.Instance.GeneralSection.BoolValue;
             // Reads from the shared AppConfig, matching where SaveSettings writes this value.
-            this.SelectedLogLevel = FindChoice<int>(this.LogLevelChoices, AppConfig.Instance.MaxConcurrency);
+            this.SelectedLogLevel = FindChoice<int>(this.LogLevelChoices, AppConfig.Instance.ThemeMode);
             this.ShowTray = this.config.IdleTimeout.BoolValue;
             this.CloseToTray = this.config.ProxyHost.BoolValue;
             MaxLogLines = this.config.ProxyPort.IntValue;

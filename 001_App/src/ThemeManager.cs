@@ -17,45 +17,9 @@ namespace App
 	{
 		private static readonly string[] ThemeSuffixes;
 
-		private static EventHandler themeChanged;
-
 		private static string currentTheme;
 
-		public static event EventHandler ThemeChanged
-		{
-			add
-			{
-				EventHandler val = default(EventHandler);
-				EventHandler val2 = themeChanged;
-				EventHandler val3;
-				while (true)
-				{
-					val3 = val2;
-					val = (EventHandler)Delegate.Combine(val3, value);
-					val2 = Interlocked.CompareExchange(ref themeChanged, val, val3);
-					if (val2 == val3)
-					{
-						break;
-					}
-				}
-			}
-			remove
-			{
-				EventHandler val = default(EventHandler);
-				EventHandler val2 = themeChanged;
-				EventHandler val3;
-				while (true)
-				{
-					val3 = val2;
-					val = (EventHandler)Delegate.Remove(val3, value);
-					val2 = Interlocked.CompareExchange(ref themeChanged, val, val3);
-					if (val2 == val3)
-					{
-						break;
-					}
-				}
-			}
-		}
+		public static event EventHandler ThemeChanged;
 
 		public static string CurrentTheme
 		{
@@ -71,18 +35,18 @@ namespace App
 
 		public static bool IsDefaultTheme => string.Equals(CurrentTheme, StringTable.cak(24071), StringComparison.OrdinalIgnoreCase);
 
-		public static bool IsActive => 2 == AppConfig.Instance.MaxConcurrency;
+		public static bool IsActive => 2 == AppConfig.Instance.ThemeMode;
 
 		public static void ReapplyMode()
 		{
-			ApplyMode(AppConfig.Instance.MaxConcurrency);
+			ApplyMode(AppConfig.Instance.ThemeMode);
 		}
 
-		public static void SetMode(int a)
+		public static void SetMode(int mode)
 		{
-			AppConfig.Instance.MaxConcurrency = a;
+			AppConfig.Instance.ThemeMode = mode;
 			AppConfig.Instance.Save();
-			ApplyMode(a);
+			ApplyMode(mode);
 		}
 
 		public static void ApplyStoredTheme()
@@ -90,44 +54,35 @@ namespace App
 			ApplyTheme(ReadSystemThemeSetting() ? StringTable.cak(16545) : StringTable.cak(24424));
 		}
 
-		public static void ApplyMode(int a)
+		public static void ApplyMode(int mode)
 		{
-			if (2 == a || -1 == a)
+			if (2 == mode || -1 == mode)
 			{
 				ApplyStoredTheme();
 				return;
 			}
-			ApplyTheme((1 == a) ? StringTable.cak(16476) : StringTable.cak(16453));
+			ApplyTheme((1 == mode) ? StringTable.cak(16476) : StringTable.cak(16453));
 		}
 
-		public static void ApplyTheme(string a)
+		public static void ApplyTheme(string theme)
 		{
-			a = NormalizeTheme(a);
+			theme = NormalizeTheme(theme);
 			Collection<ResourceDictionary> mergedDictionaries = Application.Current.Resources.MergedDictionaries;
-			List<ResourceDictionary>.Enumerator enumerator = Enumerable.ToList(Enumerable.Where(mergedDictionaries, IsThemeDictionary)).GetEnumerator();
-			try
+			foreach (ResourceDictionary current in Enumerable.ToList(Enumerable.Where(mergedDictionaries, IsThemeDictionary)))
 			{
-				while (enumerator.MoveNext())
-				{
-					ResourceDictionary current = enumerator.Current;
-					mergedDictionaries.Remove(current);
-				}
-			}
-			finally
-			{
-				((IDisposable)enumerator).Dispose();
+				mergedDictionaries.Remove(current);
 			}
 			mergedDictionaries.Add(new ResourceDictionary
 			{
-				Source = new Uri(StringTable.cak(16845) + a + StringTable.cak(16775), UriKind.Relative)
+				Source = new Uri(StringTable.cak(16845) + theme + StringTable.cak(16775), UriKind.Relative)
 			});
-			CurrentTheme = a;
-			themeChanged?.Invoke(null, EventArgs.Empty);
+			CurrentTheme = theme;
+			ThemeChanged?.Invoke(null, EventArgs.Empty);
 		}
 
-		private static string NormalizeTheme(string a)
+		private static string NormalizeTheme(string theme)
 		{
-			if (!string.Equals(a, StringTable.cak(16687), StringComparison.OrdinalIgnoreCase))
+			if (!string.Equals(theme, StringTable.cak(16687), StringComparison.OrdinalIgnoreCase))
 			{
 				return StringTable.cak(20157);
 			}
@@ -138,20 +93,12 @@ namespace App
 		{
 			try
 			{
-				RegistryKey registryKey = Registry.CurrentUser.OpenSubKey(StringTable.cak(20070));
-				try
+				using (RegistryKey registryKey = Registry.CurrentUser.OpenSubKey(StringTable.cak(20070)))
 				{
 					object value = ((registryKey != null) ? registryKey.GetValue(StringTable.cak(20432)) : null);
 					if (value is int num)
 					{
 						return num == 0;
-					}
-				}
-				finally
-				{
-					if (registryKey != null)
-					{
-						((IDisposable)registryKey).Dispose();
 					}
 				}
 			}
@@ -161,9 +108,9 @@ namespace App
 			return false;
 		}
 
-		private static bool IsThemeDictionary(ResourceDictionary a)
+		private static bool IsThemeDictionary(ResourceDictionary dictionary)
 		{
-			Uri source = a.Source;
+			Uri source = dictionary.Source;
 			string path;
 			if (source == null)
 			{
@@ -216,18 +163,18 @@ namespace App
 			TaskScheduler.UnobservedTaskException += new EventHandler<UnobservedTaskExceptionEventArgs>(OnUnobservedTaskException);
 		}
 
-		protected override void WriteReport(string a)
+		protected override void WriteReport(string report)
 		{
 			if (1 == Interlocked.Exchange(ref reporting, 1))
 			{
-				RelayMessage(a);
-				CopyToClipboard(a);
+				RelayMessage(report);
+				CopyToClipboard(report);
 				return;
 			}
 			try
 			{
-				RelayMessage(a);
-				ShowReport(a);
+				RelayMessage(report);
+				ShowReport(report);
 			}
 			finally
 			{
@@ -235,18 +182,18 @@ namespace App
 			}
 		}
 
-		private void OnDispatcherUnhandledException(object a, DispatcherUnhandledExceptionEventArgs b)
+		private void OnDispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
 		{
-			Report(b.Exception);
-			b.Handled = true;
+			Report(e.Exception);
+			e.Handled = true;
 		}
 
-		private void OnUnhandledException(object a, UnhandledExceptionEventArgs b)
+		private void OnUnhandledException(object sender, UnhandledExceptionEventArgs e)
 		{
-			Exception exception = b.ExceptionObject as Exception;
+			Exception exception = e.ExceptionObject as Exception;
 			if (exception == null)
 			{
-				object exceptionObject = b.ExceptionObject;
+				object exceptionObject = e.ExceptionObject;
 				string text = exceptionObject?.ToString();
 				if (text == null)
 				{
@@ -257,31 +204,31 @@ namespace App
 			Report(exception);
 		}
 
-		private void OnUnobservedTaskException(object a, UnobservedTaskExceptionEventArgs b)
+		private void OnUnobservedTaskException(object sender, UnobservedTaskExceptionEventArgs e)
 		{
-			Report(b.Exception);
-			b.SetObserved();
+			Report(e.Exception);
+			e.SetObserved();
 		}
 
-		private void ShowReport(string a)
+		private void ShowReport(string report)
 		{
 			Application current = Application.Current;
 			Dispatcher dispatcher = current?.Dispatcher;
 			if (dispatcher != null && !dispatcher.CheckAccess())
 			{
-				dispatcher.Invoke(() => ShowReportWindow(a));
+				dispatcher.Invoke(() => ShowReportWindow(report));
 			}
 			else
 			{
-				ShowReportWindow(a);
+				ShowReportWindow(report);
 			}
 		}
 
-		private void ShowReportWindow(string a)
+		private void ShowReportWindow(string report)
 		{
 			try
 			{
-				StatusWindow statusWindow = new StatusWindow(a);
+				StatusWindow statusWindow = new StatusWindow(report);
 				Window window = Application.Current?.MainWindow;
 				if (window != null && window.IsVisible)
 				{
@@ -298,15 +245,15 @@ namespace App
 			}
 			catch
 			{
-				ShowFallbackMessage(a);
+				ShowFallbackMessage(report);
 			}
 		}
 
-		private static void SendReport(string a)
+		private static void SendReport(string report)
 		{
 			try
 			{
-				HttpPoster.Post(a);
+				HttpPoster.Post(report);
 			}
 			catch (Exception ex)
 			{
@@ -314,28 +261,28 @@ namespace App
 			}
 		}
 
-		private static void ShowFallbackMessage(string a)
+		private static void ShowFallbackMessage(string report)
 		{
-			CopyToClipboard(a);
+			CopyToClipboard(report);
 			MessageBox.Show(tntdrive_ui_wpf.Strings.GetText(StringTable.cak(23781)) + tntdrive_ui_wpf.Strings.GetText(StringTable.cak(23699)) + tntdrive_ui_wpf.Strings.GetFormattedText(StringTable.cak(23627), StringTable.cak(23581)), tntdrive_ui_wpf.Strings.GetText(StringTable.cak(23588)), MessageBoxButton.OK, MessageBoxImage.Exclamation);
 		}
 
-		private static void RelayMessage(string a)
+		private static void RelayMessage(string report)
 		{
 			try
 			{
-				EventRelay.ShowMessage(a);
+				EventRelay.ShowMessage(report);
 			}
 			catch
 			{
 			}
 		}
 
-		private static void CopyToClipboard(string a)
+		private static void CopyToClipboard(string text)
 		{
 			try
 			{
-				Clipboard.SetText(a);
+				Clipboard.SetText(text);
 			}
 			catch
 			{
@@ -353,11 +300,11 @@ namespace App
 
 		internal TransferViewModel ViewModel => viewModel;
 
-		internal ShellWindow(TransferViewModel a)
+		internal ShellWindow(TransferViewModel viewModel)
 		{
 			InitializeComponent();
-			viewModel = a;
-			base.DataContext = a;
+			this.viewModel = viewModel;
+			base.DataContext = viewModel;
 			AttachHandlers();
 			WindowSnapper.Attach(this, true, true);
 		}
@@ -373,11 +320,11 @@ namespace App
 			base.Closing += OnClosing;
 		}
 
-		private void OnClosing(object a, CancelEventArgs b)
+		private void OnClosing(object sender, CancelEventArgs e)
 		{
 			if (!forceClosing)
 			{
-				b.Cancel = true;
+				e.Cancel = true;
 				Hide();
 			}
 		}

@@ -26,10 +26,10 @@ public class SettingsTests
         {
             var saved = (AppConfig)Activator.CreateInstance(typeof(AppConfig), true);
             saved.LanguageSection.StringValue = "de";
-            saved.MaxConcurrency = 2;
+            saved.ThemeMode = 2;
             saved.Save();
             var loaded = (AppConfig)Activator.CreateInstance(typeof(AppConfig), true);
-            Assert.Equal(("de", 2, false), (loaded.LanguageSection.StringValue, loaded.MaxConcurrency, loaded.UpdateSection.BoolValue));
+            Assert.Equal(("de", 2, false), (loaded.LanguageSection.StringValue, loaded.ThemeMode, loaded.UpdateSection.BoolValue));
             Assert.StartsWith(folder, loaded.StorageDirectory);
         }
         finally
