@@ -57,9 +57,9 @@ namespace App
             {
                 // An empty or null name, or one equal to the placeholder string, falls back to
                 // localized default text.
-                if ((!string.IsNullOrEmpty(this.setting.Name) ? 0 : 1) == 0)
+                if (!string.IsNullOrEmpty(this.setting.Name))
                 {
-                    if ((!(StringTable.cak(22225) == this.setting.Name) ? 0 : 1) == 0)
+                    if (StringTable.cak(22225) != this.setting.Name)
                     {
                         return this.setting.Name;
                     }
@@ -74,9 +74,9 @@ namespace App
             {
                 // Same fallback as DisplayName: empty, null or the placeholder string yields
                 // localized default text.
-                if ((!string.IsNullOrEmpty(this.setting.Description) ? 0 : 1) == 0)
+                if (!string.IsNullOrEmpty(this.setting.Description))
                 {
-                    if ((!(StringTable.cak(22144) == this.setting.Description) ? 0 : 1) == 0)
+                    if (StringTable.cak(22144) != this.setting.Description)
                     {
                         return this.setting.Description;
                     }

@@ -153,8 +153,8 @@ namespace App
     /// <summary>
     /// The method whose generic arguments a type signature may name.
     /// </summary>
-    internal sealed class fj
+    internal sealed class GenericContext
     {
-        public MethodBase caw;
+        public MethodBase Method;
     }
 }

@@ -195,7 +195,7 @@ namespace App
 			}
 		}
 
-		public override int RowIndex
+		public override int Kind
 		{
 			get
 			{
@@ -230,7 +230,7 @@ namespace App
 		/// </summary>
 		private string BuildRankSuffix()
 		{
-			if ((rankSuffix == null ? 0 : 1) == 0)
+			if (rankSuffix == null)
 			{
 				System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
 				stringBuilder.Append("[");
@@ -249,23 +249,23 @@ namespace App
 	}
 	internal sealed class GenericParameterType : TypeSignature
 	{
-		private object token;
+		private object scope;
 
 		private int position;
 
-		public object Token
+		public object Scope
 		{
 			get
 			{
-				return token;
+				return scope;
 			}
 			set
 			{
-				token = value;
+				scope = value;
 			}
 		}
 
-		public int TableKind
+		public int Position
 		{
 			get
 			{
@@ -277,7 +277,7 @@ namespace App
 			}
 		}
 
-		public override int RowIndex
+		public override int Kind
 		{
 			get
 			{
@@ -299,23 +299,23 @@ namespace App
 	}
 	internal sealed class ConstantType : TypeSignature
 	{
-		private int token;
+		private int value;
 
-		public int Token
+		public int Value
 		{
 			get
 			{
-				return token;
+				return this.value;
 			}
 			set
 			{
-				token = value;
+				this.value = value;
 			}
 		}
 
-		public ConstantType(int token)
+		public ConstantType(int value)
 		{
-			Token = token;
+			Value = value;
 		}
 
 		public override bool IsConstant
@@ -351,7 +351,7 @@ namespace App
 
 		public TypeSignature[] TypeArguments;
 
-		public override int RowIndex
+		public override int Kind
 		{
 			get
 			{
@@ -389,18 +389,18 @@ namespace App
 
 		private string GetArgumentsSuffix()
 		{
-			if ((argumentsSuffix == null ? 0 : 1) == 0)
+			if (argumentsSuffix == null)
 			{
 				// This is cached on first read, so TypeArguments set after Name was first read are
 				// not reflected. No arguments give an empty suffix.
-				argumentsSuffix = (((!this.HasTypeArguments) ? 0 : 1) != 0) ? this.FormatArguments(TypeArguments) : "";
+				argumentsSuffix = this.HasTypeArguments ? this.FormatArguments(TypeArguments) : "";
 			}
 			return argumentsSuffix;
 		}
 	}
 	internal sealed class ByRefType : ElementType
 	{
-		public override int RowIndex
+		public override int Kind
 		{
 			get
 			{
@@ -469,7 +469,7 @@ namespace App
 		{
 		}
 
-		public override int RowIndex
+		public override int Kind
 		{
 			get
 			{
@@ -497,7 +497,7 @@ namespace App
 	{
 		private TypeSignature elementType;
 
-		public TypeSignature Token
+		public TypeSignature Element
 		{
 			get
 			{
@@ -513,7 +513,7 @@ namespace App
 		{
 			get
 			{
-				TypeSignature signature = Token;
+				TypeSignature signature = Element;
 				if (signature == null)
 				{
 					return null;
@@ -536,7 +536,7 @@ namespace App
 			{
 				// Unlike the base class, this is not cached, because Name is derived from the
 				// element type.
-				if ((Assembly == null ? 0 : 1) != 0)
+				if (Assembly != null)
 				{
 					return this.Name + ", " + Assembly.Name;
 				}
@@ -548,18 +548,18 @@ namespace App
 		{
 			get
 			{
-				return Token?.Assembly;
+				return Element?.Assembly;
 			}
 			set
 			{
 				// This writes through to the element signature and throws if there is none.
-				Token.Assembly = value;
+				Element.Assembly = value;
 			}
 		}
 
 		internal ElementType(TypeSignature elementType)
 		{
-			Token = elementType;
+			Element = elementType;
 		}
 	}
 	internal class TypeSignature : MetadataEntity
@@ -570,7 +570,7 @@ namespace App
 
 		public TypeSignature[] GenericArguments;
 
-		public virtual int RowIndex
+		public virtual int Kind
 		{
 			get
 			{
@@ -668,9 +668,9 @@ namespace App
 			{
 				// This is computed once from base.Name. Later changes to Name or Assembly are not
 				// picked up.
-				if ((assemblyQualifiedName == null ? 0 : 1) == 0)
+				if (assemblyQualifiedName == null)
 				{
-					if ((Assembly == null ? 0 : 1) == 0)
+					if (Assembly == null)
 					{
 						assemblyQualifiedName = base.Name;
 					}
@@ -987,46 +987,44 @@ namespace App
 			moduleHandle = module.ModuleHandle;
 		}
 
-		internal static System.Type ResolveType(TypeSignature a, fj b = null)
+		internal static System.Type ResolveType(TypeSignature signature, GenericContext context = null)
 		{
 			System.Type type = null;
-			// RowIndex is virtual here, so a nonzero value marks a composed signature (generic
+			// Kind is virtual here, so a nonzero value marks a composed signature (generic
 			// instance 2, generic parameter 1, array 4, by-ref 5, pointer 3) that is built from
-			// its parts. Zero marks a plain named or token-backed type. This hides the token-based
-			// RowIndex on MetadataEntity.
-			if (a.RowIndex != 0)
+			// its parts. Zero marks a plain named or token-backed type.
+			if (signature.Kind != 0)
 			{
-				if (a.IsGenericInstance)
+				if (signature.IsGenericInstance)
 				{
-					GenericInstanceType genericInstance = (GenericInstanceType)a;
-					type = TypeResolver.ResolveType(genericInstance.Token, b).MakeGenericType(TypeResolver.ResolveTypes(genericInstance.TypeArguments, b));
+					GenericInstanceType genericInstance = (GenericInstanceType)signature;
+					type = TypeResolver.ResolveType(genericInstance.Element, context).MakeGenericType(TypeResolver.ResolveTypes(genericInstance.TypeArguments, context));
 				}
-				else if (a.IsGenericParameter)
+				else if (signature.IsGenericParameter)
 				{
 					// A generic parameter can only be resolved inside a generic context, so there
 					// is no fallback when none is supplied.
-					if (b == null || b.caw == null)
+					if (context == null || context.Method == null)
 					{
-						throw new System.InvalidOperationException(string.Format("babel e8 {0}", a.AssemblyQualifiedName));
+						throw new System.InvalidOperationException(string.Format("babel e8 {0}", signature.AssemblyQualifiedName));
 					}
-					GenericParameterType genericParameter = (GenericParameterType)a;
-					// What the parameter's Token holds decides its scope. A TypeSignature selects
-					// the declaring type's generic arguments, and a TypeDefinition selects the
-					// method's own. TableKind is the index into that list. If Token is neither,
-					// type stays null.
-					if (genericParameter.Token is TypeSignature)
+					GenericParameterType genericParameter = (GenericParameterType)signature;
+					// The parameter's Scope decides where it is looked up. A TypeSignature selects the
+					// declaring type's generic arguments, and a TypeDefinition selects the method's
+					// own. Position is the index into that list. If Scope is neither, type stays null.
+					if (genericParameter.Scope is TypeSignature)
 					{
-						type = b.caw.DeclaringType.GetGenericArguments()[genericParameter.TableKind];
+						type = context.Method.DeclaringType.GetGenericArguments()[genericParameter.Position];
 					}
-					else if (genericParameter.Token is TypeDefinition)
+					else if (genericParameter.Scope is TypeDefinition)
 					{
-						type = b.caw.GetGenericArguments()[genericParameter.TableKind];
+						type = context.Method.GetGenericArguments()[genericParameter.Position];
 					}
 				}
-				else if (a.IsArray)
+				else if (signature.IsArray)
 				{
-					ArrayType arrayType = (ArrayType)a;
-					type = TypeResolver.ResolveType(arrayType.Token, b);
+					ArrayType arrayType = (ArrayType)signature;
+					type = TypeResolver.ResolveType(arrayType.Element, context);
 					// MakeArrayType(1) would produce a multi-dimensional array of rank 1 (T[*])
 					// rather than a vector (T[]), so rank 1 must use the parameterless overload.
 					if (arrayType.Rank > 1)
@@ -1038,55 +1036,55 @@ namespace App
 						type = type.MakeArrayType();
 					}
 				}
-				else if (a.IsByRef)
+				else if (signature.IsByRef)
 				{
-					type = TypeResolver.ResolveType(((ByRefType)a).Token, b).MakeByRefType();
+					type = TypeResolver.ResolveType(((ByRefType)signature).Element, context).MakeByRefType();
 				}
-				else if (a.IsPointer)
+				else if (signature.IsPointer)
 				{
-					type = TypeResolver.ResolveType(((PointerType)a).Token, b).MakePointerType();
+					type = TypeResolver.ResolveType(((PointerType)signature).Element, context).MakePointerType();
 				}
 			}
-			else if (((MetadataEntity)a).Token == 0)
+			else if (signature.Token == 0)
 			{
-				type = TypeResolver.ResolveNamedType(a);
+				type = TypeResolver.ResolveNamedType(signature);
 			}
 			else
 			{
 				// Nonzero tokens are resolved against this assembly's manifest module only, so a
 				// token taken from another module would resolve to the wrong type or fail.
-				type = System.Type.GetTypeFromHandle(moduleHandle.ResolveTypeHandle(((MetadataEntity)a).Token));
+				type = System.Type.GetTypeFromHandle(moduleHandle.ResolveTypeHandle(signature.Token));
 			}
 			return type;
 		}
 
-		internal static System.Type ResolveNamedType(TypeSignature a)
+		internal static System.Type ResolveNamedType(TypeSignature signature)
 		{
 			// The assembly-qualified name is tried first. The bare name is the fallback, which
 			// Type.GetType only finds in the calling assembly or mscorlib.
-			object obj = System.Type.GetType(a.AssemblyQualifiedName);
-			if ((obj == null ? 0 : 1) == 0)
+			System.Type type = System.Type.GetType(signature.AssemblyQualifiedName);
+			if (type == null)
 			{
-				obj = System.Type.GetType(a.Name);
-				if (obj == null)
+				type = System.Type.GetType(signature.Name);
+				if (type == null)
 				{
 					// The module's global type is allowed to fail lookup, and the method then
 					// returns null instead of throwing.
-					if (a.Name != "<Module>")
+					if (signature.Name != "<Module>")
 					{
-						throw new System.InvalidOperationException(string.Format("babel e9 {0}", a.AssemblyQualifiedName));
+						throw new System.InvalidOperationException(string.Format("babel e9 {0}", signature.AssemblyQualifiedName));
 					}
 				}
 			}
-			return (System.Type)obj;
+			return type;
 		}
 
-		internal static System.Type[] ResolveTypes(TypeSignature[] a, fj b = null)
+		internal static System.Type[] ResolveTypes(TypeSignature[] signatures, GenericContext context = null)
 		{
-			System.Type[] array = new System.Type[a.Length];
-			for (int i = 0; i < a.Length; i++)
+			System.Type[] array = new System.Type[signatures.Length];
+			for (int i = 0; i < signatures.Length; i++)
 			{
-				array[i] = TypeResolver.ResolveType(a[i], b);
+				array[i] = TypeResolver.ResolveType(signatures[i], context);
 			}
 			return array;
 		}
@@ -1094,12 +1092,12 @@ namespace App
 		/// <summary>
 		/// Each element must be non-null, or reading TypeHandle throws.
 		/// </summary>
-		internal static System.RuntimeTypeHandle[] GetTypeHandles(System.Type[] a)
+		internal static System.RuntimeTypeHandle[] GetTypeHandles(System.Type[] types)
 		{
-			System.RuntimeTypeHandle[] array = new System.RuntimeTypeHandle[a.Length];
-			for (int i = 0; i < a.Length; i++)
+			System.RuntimeTypeHandle[] array = new System.RuntimeTypeHandle[types.Length];
+			for (int i = 0; i < types.Length; i++)
 			{
-				array[i] = a[i].TypeHandle;
+				array[i] = types[i].TypeHandle;
 			}
 			return array;
 		}
