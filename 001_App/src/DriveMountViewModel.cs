@@ -532,15 +532,15 @@ namespace App
 		private void StartConnect()
 		{
 			StatusMessage							= Strings.GetFormattedText("ConnectingTo", new object[] { pendingRequest.Source.FullPath });
-			// Subscribes and starts the timeout before Commit. A result raised synchronously
-			// inside Commit is then still caught and clears the timer.
-			driveService.Cleared					+= OnConnectStateChanged;
+			// Subscribes and starts the timeout before Mount. A result raised synchronously
+			// inside Mount is then still caught and clears the timer.
+			driveService.Mounted					+= OnConnectStateChanged;
 
 			StartTimeout(ReportConnectTimeout);
 
 			try
 			{
-				driveService.Commit(pendingRequest);
+				driveService.Mount(pendingRequest);
 			}
 			catch (Exception ex)
 			{
@@ -568,7 +568,7 @@ namespace App
 
 			// Unsubscribes and stops the timer before any message box opens. Otherwise an event or
 			// a timeout could arrive while the modal box is shown and run this path again.
-			driveService.Cleared					-= OnConnectStateChanged;
+			driveService.Mounted					-= OnConnectStateChanged;
 			StopTimeout();
 			StatusMessage							= string.Empty;
 
@@ -613,14 +613,14 @@ namespace App
 		private void ConnectReplacingExisting()
 		{
 			StatusMessage							= Strings.GetFormattedText("DisconnectingFrom", new object[] { pendingRequest.Source.Head });
-			driveService.Loaded						+= OnDisconnectStateChanged;
+			driveService.Unmounted						+= OnDisconnectStateChanged;
 
 			StartTimeout(ReportDisconnectTimeout);
 
 			try
 			{
 				// On success the request counts as connected and is not committed again.
-				driveService.Insert(pendingRequest.Server, pendingRequest.Source);
+				driveService.Unmount(pendingRequest.Server, pendingRequest.Source);
 			}
 			catch (Exception ex)
 			{
@@ -642,7 +642,7 @@ namespace App
 			if (null == completionCallback)
 				return;
 
-			driveService.Loaded						-= OnDisconnectStateChanged;
+			driveService.Unmounted						-= OnDisconnectStateChanged;
 			StopTimeout();
 			StatusMessage							= string.Empty;
 
@@ -675,8 +675,8 @@ namespace App
 		}
 		private void UnsubscribeConnect()
 		{
-			driveService.Cleared					-= OnConnectStateChanged;
-			driveService.Loaded						-= OnDisconnectStateChanged;
+			driveService.Mounted					-= OnConnectStateChanged;
+			driveService.Unmounted						-= OnDisconnectStateChanged;
 			StopTimeout();
 			StatusMessage							= string.Empty;
 			IsBusy									= false;

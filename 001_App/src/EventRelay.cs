@@ -35,17 +35,17 @@ namespace App
 
         public event EventHandler<EntryEventArgs> Removed;
 
-        public event EventHandler<ProgressEventArgs> Added;
+        public event EventHandler<ProgressEventArgs> RootFoldersListed;
 
-        public event EventHandler<ProgressEventArgs> Updated;
+        public event EventHandler<ProgressEventArgs> FoldersListed;
 
-        public event EventHandler<ErrorEventArgs> Cleared;
+        public event EventHandler<ErrorEventArgs> Mounted;
 
-        public event EventHandler<SessionEventArgs> Loaded;
+        public event EventHandler<SessionEventArgs> Unmounted;
 
-        public event EventHandler<SessionEventArgs> Saved;
+        public event EventHandler<SessionEventArgs> FolderCreated;
 
-        public event EventHandler<HeaderRules> Synced;
+        public event EventHandler<HeaderRules> HeaderRulesListed;
 
         public event EventHandler<BatchItem[]> ProfilesListed;
 
@@ -55,7 +55,7 @@ namespace App
 
         public event EventHandler<ConnectionSet> TransfersListed;
 
-        public static event EventHandler<ManifestEventArgs> GlobalNotice;
+        public static event EventHandler<ManifestEventArgs> UpdateNoticeReceived;
 
         public EventRelay()
         {
@@ -90,37 +90,37 @@ namespace App
             {
                 if (!TryDecodeFrame(args, out byte code, out string text))
                     Logger.LogWarning("Invalid message received");
-                else if (code == FrameByte02)
+                else if (code == LicenseCode)
                     Joined?.Invoke(this, new EntryEventArgs(text));
-                else if (code == FrameByte04)
+                else if (code == ActivationResultCode)
                     Left?.Invoke(this, new EntryEventArgs(text));
-                else if (code == FrameByte06)
+                else if (code == OnlineActivationResultCode)
                     Renamed?.Invoke(this, new EntryEventArgs(text));
-                else if (code == FrameByte08)
+                else if (code == ExpiryCode)
                     Removed?.Invoke(this, new EntryEventArgs(text));
-                else if (code == FrameByte16)
+                else if (code == ErrorCode)
                     Logger.EnqueueAll(new[] { new PageEntry(3, text) });
-                else if (code == FrameByte22)
-                    GlobalNotice?.Invoke(this, new ManifestEventArgs(text));
-                else if (code == FrameByte28)
-                    Added?.Invoke(this, new ProgressEventArgs { Details = StatusDocument.Parse(text) });
-                else if (code == FrameByte30)
-                    Updated?.Invoke(this, new ProgressEventArgs { Details = StatusDocument.Parse(text) });
-                else if (code == FrameByte32)
-                    Cleared?.Invoke(this, new ErrorEventArgs { Diagnostics = DriveRequestResult.FromXml(text) });
-                else if (code == FrameByte34)
-                    Loaded?.Invoke(this, new SessionEventArgs { Data = ServerStatus.FromXml(text) });
-                else if (code == FrameByte36)
-                    Saved?.Invoke(this, new SessionEventArgs { Data = ServerStatus.FromXml(text) });
-                else if (code == FrameByte43)
-                    Synced?.Invoke(this, HeaderRules.FromXml(text));
-                else if (code == FrameByte54)
+                else if (code == UpdateNoticeCode)
+                    UpdateNoticeReceived?.Invoke(this, new ManifestEventArgs(text));
+                else if (code == RootFoldersCode)
+                    RootFoldersListed?.Invoke(this, new ProgressEventArgs { Details = StatusDocument.Parse(text) });
+                else if (code == FoldersCode)
+                    FoldersListed?.Invoke(this, new ProgressEventArgs { Details = StatusDocument.Parse(text) });
+                else if (code == MountResultCode)
+                    Mounted?.Invoke(this, new ErrorEventArgs { Diagnostics = DriveRequestResult.FromXml(text) });
+                else if (code == UnmountResultCode)
+                    Unmounted?.Invoke(this, new SessionEventArgs { Data = ServerStatus.FromXml(text) });
+                else if (code == FolderCreatedCode)
+                    FolderCreated?.Invoke(this, new SessionEventArgs { Data = ServerStatus.FromXml(text) });
+                else if (code == RulesCode)
+                    HeaderRulesListed?.Invoke(this, HeaderRules.FromXml(text));
+                else if (code == EntriesCode)
                     ProfilesListed?.Invoke(this, SecureXmlDocument.Create(text).RootChildNodes.OfType<XmlElement>().Select(node => BatchItem.FromXml(node.OuterXml)).ToArray());
-                else if (code == FrameByte13)
+                else if (code == DrivesCode)
                     DrivesListed?.Invoke(this, MappedDrivesArgs.FromXml(text));
-                else if (code == FrameByte25)
+                else if (code == SettingsCode)
                     SettingsRead?.Invoke(this, AppSettings.Load(text));
-                else if (code == FrameByte26)
+                else if (code == TransfersCode)
                     TransfersListed?.Invoke(this, ConnectionSet.FromXml(text));
             }
             catch (Exception ex)
@@ -146,86 +146,86 @@ namespace App
         /// <summary>
         /// The licence; answered by Joined.
         /// </summary>
-        public void Stop() => Send(FrameByte01);
+        public void Stop() => Send(LicenseRequestCode);
 
         /// <summary>
         /// An activation key; answered by Left.
         /// </summary>
-        public void SendText(string key) => Send(FrameByte03, key);
+        public void SendText(string key) => Send(ActivationKeyCode, key);
 
         /// <summary>
         /// Online activation; answered by Renamed.
         /// </summary>
-        public void Flush() => Send(FrameByte05);
+        public void Flush() => Send(OnlineActivationCode);
 
         /// <summary>
         /// The licence's expiry; answered by Removed.
         /// </summary>
-        public void Close() => Send(FrameByte07);
+        public void Close() => Send(ExpiryRequestCode);
 
         /// <summary>
-        /// The folders at the root of a share; answered by Added.
+        /// The folders at the root of a share; answered by RootFoldersListed.
         /// </summary>
-        public void Open(string shareId) => Send(FrameByte27, shareId);
+        public void ListRootFolders(string shareId) => Send(RootFoldersRequestCode, shareId);
 
         /// <summary>
-        /// The folders in a folder of a share; answered by Updated.
+        /// The folders in a folder of a share; answered by FoldersListed.
         /// </summary>
-        public void Add(string shareId, KeyValuePath path) => Send(FrameByte29, PathRequest(shareId, path));
+        public void ListFolders(string shareId, KeyValuePath path) => Send(FoldersRequestCode, PathRequest(shareId, path));
 
         /// <summary>
-        /// Mounts a drive; answered by Cleared.
+        /// Mounts a drive; answered by Mounted.
         /// </summary>
-        public void Commit(MappedDrive drive) => Send(FrameByte31, drive.Serialize());
+        public void Mount(MappedDrive drive) => Send(MountRequestCode, drive.Serialize());
 
         /// <summary>
-        /// Replaces the drive mounted at a path; answered by Loaded.
+        /// Unmounts the drive mounted at a path; answered by Unmounted.
         /// </summary>
-        public void Insert(string server, KeyValuePath source) => Send(FrameByte33, PathRequest(server, source));
+        public void Unmount(string server, KeyValuePath source) => Send(UnmountRequestCode, PathRequest(server, source));
 
         /// <summary>
-        /// Creates a folder; answered by Saved.
+        /// Creates a folder; answered by FolderCreated.
         /// </summary>
-        public void Replace(string shareId, KeyValuePath path) => Send(FrameByte35, PathRequest(shareId, path));
+        public void CreateFolder(string shareId, KeyValuePath path) => Send(CreateFolderRequestCode, PathRequest(shareId, path));
 
-        public void Select(string driveId) => Send(FrameByte39, driveId);
+        public void PauseTransfers(string driveId) => Send(SearchCode, driveId);
 
-        public void Mark(string driveId) => Send(FrameByte40, driveId);
+        public void CancelTransfers(string driveId) => Send(FilterCode, driveId);
 
-        public void Hide(string driveId) => Send(FrameByte41, driveId);
+        public void RetryTransfers(string driveId) => Send(LabelCode, driveId);
 
         /// <summary>
-        /// The header rules; answered by Synced.
+        /// The header rules; answered by HeaderRulesListed.
         /// </summary>
-        public void Refresh() => Send(FrameByte44);
+        public void ListHeaderRules() => Send(RulesRequestCode);
 
-        public void Import(HeaderSetting[] settings) => Send(FrameByte45, HeaderRules.ToXml(settings));
+        public void WriteHeaderRules(HeaderSetting[] settings) => Send(WriteRulesCode, HeaderRules.ToXml(settings));
 
         /// <summary>
         /// The profiles; answered by ProfilesListed.
         /// </summary>
-        public void ListProfiles() => Send(FrameByte52);
+        public void ListProfiles() => Send(ListEntriesCode);
 
         /// <summary>
         /// The drive mappings; answered by DrivesListed.
         /// </summary>
-        public void ListDrives() => Send(FrameByte12);
+        public void ListDrives() => Send(ListDrivesCode);
 
         /// <summary>
         /// The service's settings; answered by SettingsRead.
         /// </summary>
-        public void ReadSettings() => Send(FrameByte23);
+        public void ReadSettings() => Send(ReadSettingsCode);
 
-        public void WriteSettings(AppSettings settings) => Send(FrameByte24, settings.ToXml());
+        public void WriteSettings(AppSettings settings) => Send(WriteSettingsCode, settings.ToXml());
 
-        public void SubmitAll(BatchItem[] items) => Send(FrameByte53, "<Profiles>" + string.Concat(items.Select(item => item.ToXml())) + "</Profiles>");
+        public void SubmitAll(BatchItem[] items) => Send(WriteEntriesCode, "<Profiles>" + string.Concat(items.Select(item => item.ToXml())) + "</Profiles>");
 
         /// <summary>
-        /// The update notice; answered by GlobalNotice.
+        /// The update notice; answered by UpdateNoticeReceived.
         /// </summary>
-        public static void Reset() => current?.Send(FrameByte46);
+        public static void RequestUpdateNotice() => current?.Send(UpdateNoticeRequestCode);
 
-        public static void ShowMessage(string text) => current?.Send(FrameByte50, text);
+        public static void ReportError(string text) => current?.Send(ErrorReportCode, text);
 
         public void Dispose()
         {

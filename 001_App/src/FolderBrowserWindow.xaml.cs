@@ -109,14 +109,14 @@ namespace App
 
     void Window_Loaded()
     {
-      mManager.Added += Manager_Added;
+      mManager.RootFoldersListed += Manager_RootFoldersListed;
 
       SetLoadingState(true);
       SetStatus(Strings.GetText(StringTable.Get(28484)));
 
       try
       {
-        mManager.Open(mDriveId);
+        mManager.ListRootFolders(mDriveId);
       }
       catch (Exception ex)
       {
@@ -124,7 +124,7 @@ namespace App
       }
     }
 
-    void Manager_Added(object sender, ProgressEventArgs e)
+    void Manager_RootFoldersListed(object sender, ProgressEventArgs e)
     {
       RunOnUiThread(() => EndLoadRoots(e.Details));
     }
@@ -133,7 +133,7 @@ namespace App
     {
       // Unsubscribe first so a late or repeated notification cannot rebuild the root list a second
       // time.
-      mManager.Added -= Manager_Added;
+      mManager.RootFoldersListed -= Manager_RootFoldersListed;
 
       SetLoadingState(false);
       SetStatus(null);
@@ -175,7 +175,7 @@ namespace App
       }
 
       // Subscribe before starting the request so a completion raised during Add is not missed.
-      mManager.Updated += Manager_Updated;
+      mManager.FoldersListed += Manager_FoldersListed;
 
       mLoadingNode = node;
       // The placeholder keeps the expander visible while the listing is fetched.
@@ -186,7 +186,7 @@ namespace App
 
       try
       {
-        mManager.Add(mDriveId, KeyValuePath.Parse(node.Label));
+        mManager.ListFolders(mDriveId, KeyValuePath.Parse(node.Label));
       }
       catch (Exception ex)
       {
@@ -194,7 +194,7 @@ namespace App
       }
     }
 
-    void Manager_Updated(object sender, ProgressEventArgs e)
+    void Manager_FoldersListed(object sender, ProgressEventArgs e)
     {
       // Completion can arrive off the UI thread, so the tree and status are touched only through
       // the dispatcher.
@@ -205,7 +205,7 @@ namespace App
     {
       GroupNode node;
 
-      mManager.Updated -= Manager_Updated;
+      mManager.FoldersListed -= Manager_FoldersListed;
 
       node = mLoadingNode;
       mLoadingNode = null;
@@ -266,8 +266,8 @@ namespace App
 
     void Window_Closing()
     {
-      mManager.Added -= Manager_Added;
-      mManager.Updated -= Manager_Updated;
+      mManager.RootFoldersListed -= Manager_RootFoldersListed;
+      mManager.FoldersListed -= Manager_FoldersListed;
       mLoadingNode = null;
       SetStatus(null);
     }

@@ -84,10 +84,10 @@ namespace App
 
 			// Removing before adding keeps exactly one subscription when LoadItems runs again from
 			// both Loaded and Opened.
-			this.eventRelay.Synced -= new EventHandler<HeaderRules>( this.OnRelaySynced );
-			this.eventRelay.Synced += new EventHandler<HeaderRules>( this.OnRelaySynced );
+			this.eventRelay.HeaderRulesListed -= new EventHandler<HeaderRules>( this.OnHeaderRulesListed );
+			this.eventRelay.HeaderRulesListed += new EventHandler<HeaderRules>( this.OnHeaderRulesListed );
 			this.ShowMessage( Strings.GetText( StringTable.cak( 22490 ) ) );
-			this.eventRelay.Refresh();
+			this.eventRelay.ListHeaderRules();
 		}
 
 
@@ -96,7 +96,7 @@ namespace App
 		{
 			// Unhooks relay events so the relay no longer holds or calls into a closed window.
 			this.eventRelay.Opened -= new EventHandler<System.EventArgs>( this.OnRelayOpened );
-			this.eventRelay.Synced -= new EventHandler<HeaderRules>( this.OnRelaySynced );
+			this.eventRelay.HeaderRulesListed -= new EventHandler<HeaderRules>( this.OnHeaderRulesListed );
 		}
 
 
@@ -154,11 +154,11 @@ namespace App
 
 
 
-		private void OnRelaySynced( object sender, HeaderRules e )
+		private void OnHeaderRulesListed( object sender, HeaderRules e )
 		{
 			// One-shot handler: later syncs must not rebuild the list and throw away the user's
 			// unsaved edits.
-			this.eventRelay.Synced -= new EventHandler<HeaderRules>( this.OnRelaySynced );
+			this.eventRelay.HeaderRulesListed -= new EventHandler<HeaderRules>( this.OnHeaderRulesListed );
 
 			this.RunOnUiThread( () =>
 			{
@@ -335,7 +335,7 @@ namespace App
 			}
 
 			// Sends a snapshot of the current order. List position is the order that gets saved.
-			this.eventRelay.Import( this.items.Select( item => item.Item ).ToArray() );
+			this.eventRelay.WriteHeaderRules( this.items.Select( item => item.Item ).ToArray() );
 			this.CloseWithResult( true );
 		}
 

@@ -184,21 +184,21 @@ namespace App
         }
 
         /// <summary>
-        /// Unmounts the drive; the service answers with Loaded.
+        /// Unmounts the drive; the service answers with Unmounted.
         /// </summary>
         private void Unmount(MappedDrive drive)
         {
-            SendDriveRequest<SessionEventArgs>(handler => relay.Loaded += handler, handler => relay.Loaded -= handler, () => relay.Insert(drive.Server, drive.Source),
+            SendDriveRequest<SessionEventArgs>(handler => relay.Unmounted += handler, handler => relay.Unmounted -= handler, () => relay.Unmount(drive.Server, drive.Source),
                 e => e.Data.Enabled ? null : Strings.GetFormattedText("DisconnectFailed", new object[] { drive.Source.Head, e.Data.Description }));
         }
 
         /// <summary>
-        /// Mounts the drive; the service answers with Cleared, 0 for success and 2 for a drive
+        /// Mounts the drive; the service answers with Mounted, 0 for success and 2 for a drive
         /// letter in use.
         /// </summary>
         private void Mount(MappedDrive drive)
         {
-            SendDriveRequest<ErrorEventArgs>(handler => relay.Cleared += handler, handler => relay.Cleared -= handler, () => relay.Commit(drive), e =>
+            SendDriveRequest<ErrorEventArgs>(handler => relay.Mounted += handler, handler => relay.Mounted -= handler, () => relay.Mount(drive), e =>
                 0 == e.Diagnostics.ErrorCode ? null
                 : 2 == e.Diagnostics.ErrorCode ? Strings.GetFormattedText("DriveInUse", new object[] { drive.Source.Head })
                 : string.Concat(Strings.GetFormattedText("ConnectFailed", new object[] { drive.Source.Head }), Strings.GetFormattedText("ErrorCreatingDrive", new object[] { e.Diagnostics.ErrorMessage })));

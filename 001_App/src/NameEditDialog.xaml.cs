@@ -55,7 +55,7 @@ namespace App
 		private void OnClosing(object sender, System.ComponentModel.CancelEventArgs e)
 		{
 			// Drops the handler if the dialog closes while a rename is pending.
-			UnsubscribeSaved();
+			UnsubscribeFolderCreated();
 		}
 
 		private void OnNameTextChanged(object sender, TextChangedEventArgs e)
@@ -86,13 +86,13 @@ namespace App
 
 			// Subscribe before calling Replace so a completion raised during the call is not
 			// missed.
-			provider.Saved += OnSaved;
+			provider.FolderCreated += OnFolderCreated;
 			SetBusy(true);
 			SetStatus(Strings.GetFormattedText(StringTable.Get(27687), new object[] { renamedItem.FullPath }));
 
 			try
 			{
-				provider.Replace(folderPath, renamedItem);
+				provider.CreateFolder(folderPath, renamedItem);
 			}
 			catch (Exception ex)
 			{
@@ -106,16 +106,16 @@ namespace App
 			}
 		}
 
-		private void OnSaved(object sender, SessionEventArgs e)
+		private void OnFolderCreated(object sender, SessionEventArgs e)
 		{
-			// Saved may arrive off the UI thread; the controls must only be touched on it.
+			// FolderCreated may arrive off the UI thread; the controls must only be touched on it.
 			RunOnUiThread(() => CompleteRename(e.Data));
 		}
 
 		private void CompleteRename(ServerStatus error)
 		{
-			// Unsubscribe first so a second Saved event cannot complete the same rename twice.
-			provider.Saved -= OnSaved;
+			// Unsubscribe first so a second FolderCreated event cannot complete the same rename twice.
+			provider.FolderCreated -= OnFolderCreated;
 
 			SetBusy(false);
 			SetStatus(null);
@@ -154,9 +154,9 @@ namespace App
 			StatusText.Text = text ?? string.Empty;
 		}
 
-		private void UnsubscribeSaved()
+		private void UnsubscribeFolderCreated()
 		{
-			provider.Saved -= OnSaved;
+			provider.FolderCreated -= OnFolderCreated;
 		}
 	}
 }

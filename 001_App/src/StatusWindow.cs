@@ -8,9 +8,9 @@ namespace App
 {
     internal sealed partial class StatusWindow : DialogWindowBase
     {
-        private static readonly string JumpTargetControllerUrl = Strings.GetText("GitHub project page");
+        private static readonly string NoticeHeader = Strings.GetText("GitHub project page");
         private readonly string _title;
-        private string _text = JumpTargetControllerUrl;
+        private string _text = NoticeHeader;
         private DispatcherTimer _closeTimer;
 
         public StatusWindow(string text)
@@ -75,7 +75,7 @@ namespace App
 
         private string GetAdditionalInfo(string detail)
         {
-            return JumpTargetControllerUrl + Environment.NewLine + detail;
+            return NoticeHeader + Environment.NewLine + detail;
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
@@ -87,10 +87,10 @@ namespace App
                 return;
             }
 
-            // The handler and timer must be in place before Reset, which may raise the notice at
-            // once; and if Reset throws, CloseUpdate only unsubscribes when _closeTimer is set.
+            // The handler and timer must be in place before RequestUpdateNotice, which may raise the
+            // notice at once; and if it throws, CloseUpdate only unsubscribes when _closeTimer is set.
             SetUpdateInProgress(true);
-            EventRelay.GlobalNotice += OnUpdatingJumpTargetRulesFinished;
+            EventRelay.UpdateNoticeReceived += OnUpdateNoticeReceived;
             _closeTimer = new DispatcherTimer
             {
                 Interval = TimeSpan.FromSeconds(4.0)
@@ -101,7 +101,7 @@ namespace App
 
             try
             {
-                EventRelay.Reset();
+                EventRelay.RequestUpdateNotice();
             }
             catch (Exception ex)
             {
@@ -110,7 +110,7 @@ namespace App
             }
         }
 
-        private void OnUpdatingJumpTargetRulesFinished(object sender, ManifestEventArgs args)
+        private void OnUpdateNoticeReceived(object sender, ManifestEventArgs args)
         {
             // The notice may be raised off the UI thread, so the handler marshals to it before
             // touching controls or _closeTimer.
@@ -144,11 +144,11 @@ namespace App
 
         private void CloseUpdate()
         {
-            // Safe to call repeatedly: the notice, the timer tick, a Reset failure and window
+            // Safe to call repeatedly: the notice, the timer tick, a request failure and window
             // close can all end the update, but only the first call does the cleanup.
             if (_closeTimer != null)
             {
-                EventRelay.GlobalNotice -= OnUpdatingJumpTargetRulesFinished;
+                EventRelay.UpdateNoticeReceived -= OnUpdateNoticeReceived;
                 _closeTimer.Stop();
                 _closeTimer.Tick -= OnCloseTimerTick;
                 _closeTimer = null;

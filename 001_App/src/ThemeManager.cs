@@ -271,7 +271,7 @@ namespace App
 		{
 			try
 			{
-				EventRelay.ShowMessage(report);
+				EventRelay.ReportError(report);
 			}
 			catch
 			{

@@ -139,7 +139,7 @@ namespace App
     /// </summary>
     private void ExecutePause(object parameter)
     {
-      this.relay.Select(this.drive.Id);
+      this.relay.PauseTransfers(this.drive.Id);
     }
     private bool CanExecutePause(object parameter)
     {
@@ -147,7 +147,7 @@ namespace App
     }
     private void ExecuteCancel(object parameter)
     {
-      this.relay.Mark(this.drive.Id);
+      this.relay.CancelTransfers(this.drive.Id);
     }
     private bool CanExecuteCancel(object parameter)
     {
@@ -155,7 +155,7 @@ namespace App
     }
     private void ExecuteRetry(object parameter)
     {
-      this.relay.Hide(this.drive.Id);
+      this.relay.RetryTransfers(this.drive.Id);
     }
     private bool CanExecuteRetry(object parameter)
     {

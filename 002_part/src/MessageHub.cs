@@ -19,35 +19,35 @@ internal sealed class MessageHub : ProtocolBase
 
 	public static EventHandler SignalReceived;
 
-	public static EventHandler<StatusEventArgs> StatusReceived;
+	public static EventHandler<StatusEventArgs> UpdateNoticeReceived;
 
 	public static EventHandler<ProgressEventArgs> ProgressReceived;
 
 	public static EventHandler<NotificationEventArgs> NotificationReceived;
 
-	public static EventHandler<SourceEventArgs> FileOpened;
+	public static EventHandler<SourceEventArgs> LicenseReceived;
 
-	public static EventHandler<SourceEventArgs> FileClosed;
+	public static EventHandler<SourceEventArgs> ActivationResultReceived;
 
-	public static EventHandler<SourceEventArgs> FileRenamed;
+	public static EventHandler<SourceEventArgs> OnlineActivationResultReceived;
 
-	public static EventHandler<SourceEventArgs> FileDeleted;
+	public static EventHandler<SourceEventArgs> ExpiryReceived;
 
 	public static EventHandler<SourceEventArgs> FileChanged;
 
 	public static EventHandler<AppConfigEventArgs> SettingsRead;
 
-	public static EventHandler<ItemEventArgs> ItemAdded;
+	public static EventHandler<ItemEventArgs> RootFoldersListed;
 
-	public static EventHandler<ItemEventArgs> ItemRemoved;
+	public static EventHandler<ItemEventArgs> FoldersListed;
 
-	public static EventHandler<RecordEventArgs> EndpointReceived;
+	public static EventHandler<RecordEventArgs> Mounted;
 
-	public static EventHandler<PageEventArgs> DetailAdded;
+	public static EventHandler<PageEventArgs> Unmounted;
 
-	public static EventHandler<PageEventArgs> DetailRemoved;
+	public static EventHandler<PageEventArgs> FolderCreated;
 
-	public static EventHandler<ItemGroupEventArgs> MetadataReceived;
+	public static EventHandler<ItemGroupEventArgs> TransfersListed;
 
 	public static EventHandler<RouteEventArgs> RulesReceived;
 
@@ -122,21 +122,21 @@ internal sealed class MessageHub : ProtocolBase
 			{
 				DrivesListed?.Invoke(null, MappedDrivesArgs.FromXml(data));
 			}
-			else if (command == FileOpenedCode)
+			else if (command == LicenseCode)
 			{
-				FileOpened?.Invoke(null, new SourceEventArgs(data));
+				LicenseReceived?.Invoke(null, new SourceEventArgs(data));
 			}
-			else if (command == FileClosedCode)
+			else if (command == ActivationResultCode)
 			{
-				FileClosed?.Invoke(null, new SourceEventArgs(data));
+				ActivationResultReceived?.Invoke(null, new SourceEventArgs(data));
 			}
-			else if (command == FileRenamedCode)
+			else if (command == OnlineActivationResultCode)
 			{
-				FileRenamed?.Invoke(null, new SourceEventArgs(data));
+				OnlineActivationResultReceived?.Invoke(null, new SourceEventArgs(data));
 			}
-			else if (command == FileDeletedCode)
+			else if (command == ExpiryCode)
 			{
-				FileDeleted?.Invoke(null, new SourceEventArgs(data));
+				ExpiryReceived?.Invoke(null, new SourceEventArgs(data));
 			}
 			else if (command == FileChangedCode)
 			{
@@ -150,9 +150,9 @@ internal sealed class MessageHub : ProtocolBase
 			{
 				SettingsRead?.Invoke(null, new AppConfigEventArgs(data));
 			}
-			else if (command == StatusCode)
+			else if (command == UpdateNoticeCode)
 			{
-				StatusReceived?.Invoke(null, new StatusEventArgs(data));
+				UpdateNoticeReceived?.Invoke(null, new StatusEventArgs(data));
 			}
 			else if (command == ProgressCode)
 			{
@@ -166,44 +166,44 @@ internal sealed class MessageHub : ProtocolBase
 			{
 				ErrorLogged?.Invoke(null, ErrorEventArgs.FromText(data));
 			}
-			else if (command == ItemAddedCode)
+			else if (command == RootFoldersCode)
 			{
-				ItemAdded?.Invoke(null, new ItemEventArgs
+				RootFoldersListed?.Invoke(null, new ItemEventArgs
 				{
 					Item = ParsedDocument.ParseDocument(data)
 				});
 			}
-			else if (command == ItemRemovedCode)
+			else if (command == FoldersCode)
 			{
-				ItemRemoved?.Invoke(null, new ItemEventArgs
+				FoldersListed?.Invoke(null, new ItemEventArgs
 				{
 					Item = ParsedDocument.ParseDocument(data)
 				});
 			}
-			else if (command == EndpointCode)
+			else if (command == MountResultCode)
 			{
-				EndpointReceived?.Invoke(null, new RecordEventArgs
+				Mounted?.Invoke(null, new RecordEventArgs
 				{
 					Record = EndpointInfo.FromXml(data)
 				});
 			}
-			else if (command == DetailAddedCode)
+			else if (command == UnmountResultCode)
 			{
-				DetailAdded?.Invoke(null, new PageEventArgs
+				Unmounted?.Invoke(null, new PageEventArgs
 				{
 					Page = SettingsEntry.ParseSettings(data)
 				});
 			}
-			else if (command == DetailRemovedCode)
+			else if (command == FolderCreatedCode)
 			{
-				DetailRemoved?.Invoke(null, new PageEventArgs
+				FolderCreated?.Invoke(null, new PageEventArgs
 				{
 					Page = SettingsEntry.ParseSettings(data)
 				});
 			}
-			else if (command == MetadataCode)
+			else if (command == TransfersCode)
 			{
-				MetadataReceived?.Invoke(null, ItemGroupEventArgs.FromXml(data));
+				TransfersListed?.Invoke(null, ItemGroupEventArgs.FromXml(data));
 			}
 			else if (command == RulesCode)
 			{
@@ -352,21 +352,21 @@ internal class ProtocolBase
 
 	protected static readonly byte DefaultCode;
 
-	protected static readonly byte ReservedCodeOne;
+	protected static readonly byte LicenseRequestCode;
 
-	protected static readonly byte FileOpenedCode;
+	protected static readonly byte LicenseCode;
 
-	protected static readonly byte ReservedCodeFive;
+	protected static readonly byte ActivationKeyCode;
 
-	protected static readonly byte FileClosedCode;
+	protected static readonly byte ActivationResultCode;
 
-	protected static readonly byte ReservedCodeSeven;
+	protected static readonly byte OnlineActivationCode;
 
-	protected static readonly byte FileRenamedCode;
+	protected static readonly byte OnlineActivationResultCode;
 
-	protected static readonly byte ReservedCodeNine;
+	protected static readonly byte ExpiryRequestCode;
 
-	protected static readonly byte FileDeletedCode;
+	protected static readonly byte ExpiryCode;
 
 	protected static readonly byte ReservedCodeEleven;
 
@@ -394,7 +394,7 @@ internal class ProtocolBase
 
 	protected static readonly byte NotificationCode;
 
-	protected static readonly byte StatusCode;
+	protected static readonly byte UpdateNoticeCode;
 
 	protected static readonly byte ReadSettingsCode;
 
@@ -402,27 +402,27 @@ internal class ProtocolBase
 
 	protected static readonly byte SettingsCode;
 
-	protected static readonly byte MetadataCode;
+	protected static readonly byte TransfersCode;
 
-	protected static readonly byte ReservedCode127;
+	protected static readonly byte RootFoldersRequestCode;
 
-	protected static readonly byte ItemAddedCode;
+	protected static readonly byte RootFoldersCode;
 
-	protected static readonly byte ReservedCode129;
+	protected static readonly byte FoldersRequestCode;
 
-	protected static readonly byte ItemRemovedCode;
+	protected static readonly byte FoldersCode;
 
-	protected static readonly byte ReservedCode131;
+	protected static readonly byte MountRequestCode;
 
-	protected static readonly byte EndpointCode;
+	protected static readonly byte MountResultCode;
 
-	protected static readonly byte ReservedCode133;
+	protected static readonly byte UnmountRequestCode;
 
-	protected static readonly byte DetailAddedCode;
+	protected static readonly byte UnmountResultCode;
 
-	protected static readonly byte ReservedCode135;
+	protected static readonly byte CreateFolderRequestCode;
 
-	protected static readonly byte DetailRemovedCode;
+	protected static readonly byte FolderCreatedCode;
 
 	protected static readonly byte OpenItemCode;
 
@@ -438,11 +438,11 @@ internal class ProtocolBase
 
 	protected static readonly byte RulesCode;
 
-	protected static readonly byte ReservedCode144;
+	protected static readonly byte RulesRequestCode;
 
-	protected static readonly byte ReservedCode145;
+	protected static readonly byte WriteRulesCode;
 
-	protected static readonly byte ReservedCode146;
+	protected static readonly byte UpdateNoticeRequestCode;
 
 	protected static readonly byte ReservedCode147;
 
@@ -450,7 +450,7 @@ internal class ProtocolBase
 
 	protected static readonly byte TextHandlerCode;
 
-	protected static readonly byte ReservedCode152;
+	protected static readonly byte ErrorReportCode;
 
 	protected static readonly byte PayloadCode;
 
@@ -500,14 +500,14 @@ internal class ProtocolBase
 	{
 		PipePath = @"\\.\pipe\38904DA3-232E-47F0-B0C3-E8710F9C8FC4";
 		DefaultCode = 0;
-		ReservedCodeOne = 1;
-		FileOpenedCode = 2;
-		ReservedCodeFive = 5;
-		FileClosedCode = 6;
-		ReservedCodeSeven = 7;
-		FileRenamedCode = 8;
-		ReservedCodeNine = 9;
-		FileDeletedCode = 10;
+		LicenseRequestCode = 1;
+		LicenseCode = 2;
+		ActivationKeyCode = 5;
+		ActivationResultCode = 6;
+		OnlineActivationCode = 7;
+		OnlineActivationResultCode = 8;
+		ExpiryRequestCode = 9;
+		ExpiryCode = 10;
 		ReservedCodeEleven = 11;
 		ReservedCodeTwelve = 12;
 		FileChangedCode = 13;
@@ -521,21 +521,21 @@ internal class ProtocolBase
 		ReservedCode117 = 117;
 		ProgressCode = 118;
 		NotificationCode = 119;
-		StatusCode = 120;
+		UpdateNoticeCode = 120;
 		ReadSettingsCode = 121;
 		WriteSettingsCode = 122;
 		SettingsCode = 123;
-		MetadataCode = 124;
-		ReservedCode127 = 127;
-		ItemAddedCode = 128;
-		ReservedCode129 = 129;
-		ItemRemovedCode = 130;
-		ReservedCode131 = 131;
-		EndpointCode = 132;
-		ReservedCode133 = 133;
-		DetailAddedCode = 134;
-		ReservedCode135 = 135;
-		DetailRemovedCode = 136;
+		TransfersCode = 124;
+		RootFoldersRequestCode = 127;
+		RootFoldersCode = 128;
+		FoldersRequestCode = 129;
+		FoldersCode = 130;
+		MountRequestCode = 131;
+		MountResultCode = 132;
+		UnmountRequestCode = 133;
+		UnmountResultCode = 134;
+		CreateFolderRequestCode = 135;
+		FolderCreatedCode = 136;
 		OpenItemCode = 137;
 		CloseItemCode = 138;
 		SearchCode = 139;
@@ -543,13 +543,13 @@ internal class ProtocolBase
 		LabelCode = 141;
 		TagCode = 142;
 		RulesCode = 143;
-		ReservedCode144 = 144;
-		ReservedCode145 = 145;
-		ReservedCode146 = 146;
+		RulesRequestCode = 144;
+		WriteRulesCode = 145;
+		UpdateNoticeRequestCode = 146;
 		ReservedCode147 = 147;
 		ReservedCode148 = 148;
 		TextHandlerCode = 151;
-		ReservedCode152 = 152;
+		ErrorReportCode = 152;
 		PayloadCode = 153;
 		ListEntriesCode = 154;
 		WriteEntriesCode = 155;

@@ -44,8 +44,8 @@ internal sealed class PayloadEventArgs : EventArgs
 }
 
 /// <summary>
-/// The document the service sends when one of its files is opened, closed, renamed, deleted or
-/// changed.
+/// The document the service sends with its licence, activation and expiry answers and with
+/// FileChangedCode.
 /// </summary>
 internal sealed class SourceInfo
 {

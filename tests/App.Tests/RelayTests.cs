@@ -47,12 +47,12 @@ public class RelayTests
         UpdateManifest manifest = null;
         relay.Joined += (sender, e) => licence = e.Entry;
         relay.Removed += (sender, e) => expiry = e.Entry;
-        relay.Added += (sender, e) => listing = e.Details;
-        relay.Cleared += (sender, e) => result = e.Diagnostics;
-        relay.Saved += (sender, e) => status = e.Data;
-        relay.Synced += (sender, e) => headers = e.Rules;
+        relay.RootFoldersListed += (sender, e) => listing = e.Details;
+        relay.Mounted += (sender, e) => result = e.Diagnostics;
+        relay.FolderCreated += (sender, e) => status = e.Data;
+        relay.HeaderRulesListed += (sender, e) => headers = e.Rules;
         EventHandler<ManifestEventArgs> notice = (sender, e) => manifest = e.Manifest;
-        EventRelay.GlobalNotice += notice;
+        EventRelay.UpdateNoticeReceived += notice;
 
         Receive(relay, 2, "<e><Index>4</Index><Priority>1</Priority><Revision>9</Revision><Hidden>false</Hidden><Active>true</Active><Name>S-1</Name><Path>buy</Path><Arguments/><Tags><Tag>a</Tag><Tag>b</Tag></Tags></e>");
         Receive(relay, 10, "<e><Index>0</Index><Priority>0</Priority><Revision>2</Revision><Hidden>true</Hidden><Active>false</Active><Name/><Path/><Arguments/><Tags/></e>");
@@ -61,7 +61,7 @@ public class RelayTests
         Receive(relay, 136, "<BasicInformation><Updated>false</Updated><Status>1</Status><UpdatedVersion/><UpdateChangeList>denied</UpdateChangeList></BasicInformation>");
         Receive(relay, 143, HeaderRules.ToXml(new[] { new HeaderSetting { Name = "n", Description = "d", Header = new("Cache-Control", "no-cache"), Enabled = false } }));
         Receive(relay, 120, "<m><str29769>n</str29769><str29771>u</str29771><str29773>c</str29773><str29775>6.5</str29775></m>");
-        EventRelay.GlobalNotice -= notice;
+        EventRelay.UpdateNoticeReceived -= notice;
 
         Assert.Equal((4, 9u, true, false, "S-1", "a b"), (licence.Index, licence.Revision, licence.IsActive, licence.IsHidden, licence.Name, string.Join(" ", licence.Tags)));
         Assert.Equal((2u, true, false), (expiry.Revision, expiry.IsHidden, expiry.IsActive));
