@@ -48,13 +48,13 @@ namespace App
 
         public BatchItem[] Profiles { get; private set; } = new BatchItem[0];
 
-        public ObservableCollection<DriveViewModel> Items { get; } = new ObservableCollection<DriveViewModel>();
+        public ObservableCollection<DriveViewModel> Drives { get; } = new ObservableCollection<DriveViewModel>();
 
         public ICommand StartCommand { get; }
 
         public bool CanUseService => relay.IsReady;
 
-        public bool CanSignIn => relay.IsReady;
+        public bool CanShowHeaderRules => relay.IsReady;
 
         public bool CanStartService => !relay.IsReady;
 
@@ -70,9 +70,9 @@ namespace App
 
         private void ShowDrives(MappedDrive[] drives)
         {
-            Items.Clear();
+            Drives.Clear();
             foreach (MappedDrive drive in drives)
-                Items.Add(new DriveViewModel(drive));
+                Drives.Add(new DriveViewModel(drive));
             StateChanged?.Invoke(this, EventArgs.Empty);
         }
 
@@ -128,24 +128,24 @@ namespace App
         /// </summary>
         private void MountDrive(int mode, MappedDrive request)
         {
-            DriveMountViewModel mount = new DriveMountViewModel(relay, mode, request, Profiles, Items.Select(item => item.Drive).ToArray(), EditProfiles, false);
+            DriveMountViewModel mount = new DriveMountViewModel(relay, mode, request, Profiles, Drives.Select(item => item.Drive).ToArray(), EditProfiles, false);
             if (new ConfirmDialog(mount) { Owner = Owner }.ShowDialog() == true)
                 relay.ListDrives();
         }
 
-        public bool IsEntryAvailable(DriveViewModel drive) => relay.IsReady;
+        public bool IsDriveAvailable(DriveViewModel drive) => relay.IsReady;
 
-        public bool IsEntryEnabled(DriveViewModel drive) => relay.IsReady && drive.Enabled;
+        public bool IsDriveEnabled(DriveViewModel drive) => relay.IsReady && drive.Enabled;
 
-        public void OpenEntryLink(DriveViewModel drive) => MountDrive(1, drive.Drive);
+        public void OpenDrive(DriveViewModel drive) => MountDrive(1, drive.Drive);
 
-        public void ApplyEntryFromProfile(DriveViewModel drive) => MountDrive(0, MappedDrive.Duplicate(drive.Drive));
+        public void CopyDrive(DriveViewModel drive) => MountDrive(0, MappedDrive.Duplicate(drive.Drive));
 
-        public void ResetEntry(DriveViewModel drive) => MountDrive(2, drive.Drive);
+        public void ShowDriveList(DriveViewModel drive) => MountDrive(2, drive.Drive);
 
-        public void OpenSelectedItem() => MountDrive(0, null);
+        public void NewDrive() => MountDrive(0, null);
 
-        public void ResetAll() => MountDrive(2, null);
+        public void ShowDriveList() => MountDrive(2, null);
 
         /// <summary>
         /// Sends a drive request and takes the service's next answer of its kind: a failure that
@@ -207,7 +207,7 @@ namespace App
         /// <summary>
         /// Unmounts the drive.
         /// </summary>
-        public void ApplyEntry(DriveViewModel drive)
+        public void UnmountDrive(DriveViewModel drive)
         {
             Unmount(drive.Drive);
         }
@@ -215,17 +215,17 @@ namespace App
         /// <summary>
         /// Unmounts the drive and takes it off the list.
         /// </summary>
-        public void RemoveEntry(DriveViewModel drive)
+        public void RemoveDrive(DriveViewModel drive)
         {
             Unmount(drive.Drive);
-            Items.Remove(drive);
+            Drives.Remove(drive);
             StateChanged?.Invoke(this, EventArgs.Empty);
         }
 
         /// <summary>
         /// Picks another folder of the drive's share and mounts the drive there.
         /// </summary>
-        public void ConfigureSelectedEntry(DriveViewModel drive)
+        public void ChangeDriveFolder(DriveViewModel drive)
         {
             FolderBrowserWindow browser = new FolderBrowserWindow(relay, drive.Drive.Server, drive.Drive.Source) { Owner = Owner };
             if (browser.ShowDialog() != true)
@@ -234,7 +234,7 @@ namespace App
             Mount(drive.Drive);
         }
 
-        public void ToggleEntry(DriveViewModel drive)
+        public void ToggleDrive(DriveViewModel drive)
         {
             drive.Drive.Enabled = !drive.Drive.Enabled;
             Mount(drive.Drive);
@@ -244,7 +244,7 @@ namespace App
         /// The transfer window of the drive; it hides when closed and is fed from the service's
         /// transfer replies.
         /// </summary>
-        public void TrackEntry(DriveViewModel drive)
+        public void ShowTransfers(DriveViewModel drive)
         {
             transfers.SetSelectedDrive(drive.Drive);
             if (null == transferWindow)
@@ -273,7 +273,7 @@ namespace App
         /// <summary>
         /// The header rules.
         /// </summary>
-        public void RunPrimaryAction()
+        public void ShowHeaderRules()
         {
             new HeaderRulesWindow(relay) { Owner = Owner }.ShowDialog();
         }
@@ -282,7 +282,7 @@ namespace App
 
         public Task StopServiceAsync() => RunService(ServiceManager.StopOrElevate);
 
-        public Task RunSecondaryAction() => RunService(ServiceManager.RestartOrElevate);
+        public Task RestartServiceAsync() => RunService(ServiceManager.RestartOrElevate);
 
         private async Task RunService(Action action)
         {
@@ -300,7 +300,7 @@ namespace App
         /// <summary>
         /// At start the log window opens if the Show Log setting says so.
         /// </summary>
-        public void ToggleLog()
+        public void ShowLogAtStart()
         {
             if (AppConfig.Instance.GeneralSection.BoolValue)
                 ShowLog();

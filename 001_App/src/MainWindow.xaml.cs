@@ -62,16 +62,16 @@ internal sealed partial class MainWindow : DialogWindowBase {
 
     RegisterEvents();
 
-    RebuildRecentMenu();
-    RebuildSessionsMenu();
+    RebuildProfilesMenu();
+    RebuildDrivesMenu();
 
     UpdateOptionsMenu();
 
     UpdateLanguageChecks();
 
     // The pseudo-language entry appears only while pseudo-localization is active.
-    rescanMenuItem.Visibility = Localization.IsPseudoLocalized ? Visibility.Visible : Visibility.Collapsed;
-    hiddenMenuItem.Visibility = Visibility.Collapsed;
+    pseudoLanguageMenuItem.Visibility = Localization.IsPseudoLocalized ? Visibility.Visible : Visibility.Collapsed;
+    diagnosticsMenuItem.Visibility = Visibility.Collapsed;
   }
 
   private void RegisterEvents() {
@@ -90,41 +90,41 @@ internal sealed partial class MainWindow : DialogWindowBase {
     optionsMenu.SubmenuOpened += OnOptionsMenuOpened;
     statusBarMenuItem.Click += OnStatusBarClicked;
     logMenuItem.Click += OnLogMenuClicked;
-    recentMenu.SubmenuOpened += OnRecentMenuOpened;
-    sessionsMenu.SubmenuOpened += OnSessionsMenuOpened;
-    editMenu.SubmenuOpened += OnEditMenuOpened;
-    openMenuItem.Click += OnOpenClicked;
-    undoMenuItem.Click += OnUndoClicked;
-    redoMenuItem.Click += OnRedoClicked;
-    copyMenuItem.Click += OnCopyClicked;
-    pasteMenuItem.Click += OnPasteClicked;
-    lockMenuItem.Click += OnLockClicked;
+    profilesMenu.SubmenuOpened += OnProfilesMenuOpened;
+    drivesMenu.SubmenuOpened += OnDrivesMenuOpened;
+    serviceMenu.SubmenuOpened += OnServiceMenuOpened;
+    syncMenuItem.Click += OnSyncClicked;
+    headerRulesMenuItem.Click += OnHeaderRulesClicked;
+    restartServiceMenuItem.Click += OnRestartServiceClicked;
+    settingsMenuItem.Click += OnSettingsClicked;
+    stopServiceMenuItem.Click += OnStopServiceClicked;
+    showLogMenuItem.Click += OnShowLogClicked;
     statusBar.MouseLeftButtonUp += OnStatusBarMouseUp;
     helpTopicItem.Click += OnHelpTopicClicked;
     helpIndexItem.Click += OnHelpIndexClicked;
-    refreshMenuItem.Click += OnRefreshClicked;
-    helpAboutItem.Click += OnHelpAboutClicked;
-    settingsMenuItem.Click += OnSettingsClicked;
-    updatesLink.Click += OnUpdatesLinkClicked;
-    settingsLink.Click += OnSettingsLinkClicked;
-    refreshLink.Click += OnRefreshLinkClicked;
+    supportMenuItem.Click += OnSupportClicked;
+    websiteMenuItem.Click += OnWebsiteClicked;
+    accountMenuItem.Click += OnAccountClicked;
+    helpLink.Click += OnHelpLinkClicked;
+    accountLink.Click += OnAccountLinkClicked;
+    supportLink.Click += OnSupportLinkClicked;
     aboutMenuItem.Click += delegate { new AboutWindow().ShowDialog(); };
-    startupMenuItem.Click += delegate {
+    themeMenuItem.Click += delegate {
       // Each click switches between the two theme modes.
       ThemeManager.SetMode(ThemeManager.IsDefaultTheme ? 0 : 1);
     };
-    placeholderMenuItem.Click += OnPlaceholderClicked;
-    restartMenuItem.Click += OnRestartClicked;
-    launchHomepageItem.Click += OnHomepageClicked;
-    launchForumItem.Click += OnForumClicked;
-    launchDocsItem.Click += OnDocsClicked;
-    launchWikiItem.Click += OnWikiClicked;
-    launchSupportItem.Click += OnSupportClicked;
-    launchDonateItem.Click += OnDonateClicked;
-    launchFaqItem.Click += OnFaqClicked;
-    launchChangelogItem.Click += OnChangelogClicked;
-    launchNewsItem.Click += OnNewsClicked;
-    rescanMenuItem.Click += OnRescanClicked;
+    checkUpdatesMenuItem.Click += OnCheckUpdatesClicked;
+    defaultLanguageMenuItem.Click += OnDefaultLanguageClicked;
+    language1MenuItem.Click += OnLanguage1Clicked;
+    language2MenuItem.Click += OnLanguage2Clicked;
+    language3MenuItem.Click += OnLanguage3Clicked;
+    language4MenuItem.Click += OnLanguage4Clicked;
+    language5MenuItem.Click += OnLanguage5Clicked;
+    language6MenuItem.Click += OnLanguage6Clicked;
+    language7MenuItem.Click += OnLanguage7Clicked;
+    language8MenuItem.Click += OnLanguage8Clicked;
+    language9MenuItem.Click += OnLanguage9Clicked;
+    pseudoLanguageMenuItem.Click += OnPseudoLanguageClicked;
   }
 
   private void ToggleStatusBar() {
@@ -148,17 +148,17 @@ internal sealed partial class MainWindow : DialogWindowBase {
   }
 
   private void UpdateLanguageChecks() {
-    restartMenuItem.IsChecked = Localization.IsCurrentLanguage("");
-    launchHomepageItem.IsChecked = Localization.IsCurrentLanguage("aekernel47");
-    launchForumItem.IsChecked = Localization.IsCurrentLanguage("aekernel7");
-    launchDocsItem.IsChecked = Localization.IsCurrentLanguage("aekernel83");
-    launchWikiItem.IsChecked = Localization.IsCurrentLanguage("&");
-    launchSupportItem.IsChecked = Localization.IsCurrentLanguage("aekernel63");
-    launchDonateItem.IsChecked = Localization.IsCurrentLanguage("pgo");
-    launchFaqItem.IsChecked = Localization.IsCurrentLanguage("aekernel39");
-    launchChangelogItem.IsChecked = Localization.IsCurrentLanguage("invalid");
-    launchNewsItem.IsChecked = Localization.IsCurrentLanguage("pass");
-    rescanMenuItem.IsChecked = Localization.IsCurrentLanguage("unknown-filesystem");
+    defaultLanguageMenuItem.IsChecked = Localization.IsCurrentLanguage("");
+    language1MenuItem.IsChecked = Localization.IsCurrentLanguage("aekernel47");
+    language2MenuItem.IsChecked = Localization.IsCurrentLanguage("aekernel7");
+    language3MenuItem.IsChecked = Localization.IsCurrentLanguage("aekernel83");
+    language4MenuItem.IsChecked = Localization.IsCurrentLanguage("&");
+    language5MenuItem.IsChecked = Localization.IsCurrentLanguage("aekernel63");
+    language6MenuItem.IsChecked = Localization.IsCurrentLanguage("pgo");
+    language7MenuItem.IsChecked = Localization.IsCurrentLanguage("aekernel39");
+    language8MenuItem.IsChecked = Localization.IsCurrentLanguage("invalid");
+    language9MenuItem.IsChecked = Localization.IsCurrentLanguage("pass");
+    pseudoLanguageMenuItem.IsChecked = Localization.IsCurrentLanguage("unknown-filesystem");
   }
 
   private void ChangeLanguage(string language) {
@@ -189,7 +189,7 @@ internal sealed partial class MainWindow : DialogWindowBase {
     // tray setup to a single run.
     Loaded -= OnLoaded;
 
-    viewModel.ToggleLog();
+    viewModel.ShowLogAtStart();
 
     UpdateTrayIcon();
   }
@@ -278,29 +278,29 @@ internal sealed partial class MainWindow : DialogWindowBase {
     UpdateTrayIcon();
   }
 
-  private void OnRecentMenuOpened(object sender, RoutedEventArgs e) {
+  private void OnProfilesMenuOpened(object sender, RoutedEventArgs e) {
     // SubmenuOpened bubbles up from nested submenus, so rebuild only when this menu itself opens,
     // not one of its children.
-    if (e.OriginalSource != recentMenu) return;
+    if (e.OriginalSource != profilesMenu) return;
 
-    RebuildRecentMenu();
+    RebuildProfilesMenu();
   }
 
-  private void OnSessionsMenuOpened(object sender, RoutedEventArgs e) {
-    if (e.OriginalSource != sessionsMenu) return;
+  private void OnDrivesMenuOpened(object sender, RoutedEventArgs e) {
+    if (e.OriginalSource != drivesMenu) return;
 
-    RebuildSessionsMenu();
+    RebuildDrivesMenu();
   }
 
-  private void OnEditMenuOpened(object sender, RoutedEventArgs e) {
-    if (e.OriginalSource != editMenu) return;
+  private void OnServiceMenuOpened(object sender, RoutedEventArgs e) {
+    if (e.OriginalSource != serviceMenu) return;
 
-    openMenuItem.IsEnabled = viewModel.CanUseService;
-    redoMenuItem.IsEnabled = viewModel.CanStartService;
-    undoMenuItem.IsEnabled = viewModel.CanSignIn;
+    syncMenuItem.IsEnabled = viewModel.CanUseService;
+    restartServiceMenuItem.IsEnabled = viewModel.CanStartService;
+    headerRulesMenuItem.IsEnabled = viewModel.CanShowHeaderRules;
   }
 
-  private void OnPlaceholderClicked(object sender, RoutedEventArgs e) {
+  private void OnCheckUpdatesClicked(object sender, RoutedEventArgs e) {
   }
 
   private void RegisterShortcuts() {
@@ -314,75 +314,75 @@ internal sealed partial class MainWindow : DialogWindowBase {
                        new KeyGesture(Key.S, ModifierKeys.Control | ModifierKeys.Shift)));
 
     InputBindings.Add(
-        new KeyBinding(new RelayCommand(ExecutePrimary, CanExecutePrimary),
+        new KeyBinding(new RelayCommand(ExecuteHeaderRules, CanExecuteHeaderRules),
                        new KeyGesture(Key.T, ModifierKeys.Control | ModifierKeys.Shift)));
 
     InputBindings.Add(
-        new KeyBinding(new RelayCommand(ExecuteSecondary, CanExecuteSecondary),
+        new KeyBinding(new RelayCommand(ExecuteRestartService, CanExecuteRestartService),
                        new KeyGesture(Key.R, ModifierKeys.Control | ModifierKeys.Shift)));
 
     InputBindings.Add(
         new KeyBinding(new RelayCommand(ExecuteHelp, null), new KeyGesture(Key.F1)));
   }
 
-  private void RebuildRecentMenu() {
-    recentMenu.Items.Clear();
+  private void RebuildProfilesMenu() {
+    profilesMenu.Items.Clear();
 
     // A null profile list is treated as empty.
-    foreach (BatchItem profile in viewModel.Profiles ?? Array.Empty<BatchItem>()) recentMenu.Items.Add(CreateRecentItem(profile));
+    foreach (BatchItem profile in viewModel.Profiles ?? Array.Empty<BatchItem>()) profilesMenu.Items.Add(CreateProfileItem(profile));
 
     // The separator is added only when profiles were listed, so the menu never starts with one.
-    if (recentMenu.Items.Count > 0) recentMenu.Items.Add(CreateSeparator());
+    if (profilesMenu.Items.Count > 0) profilesMenu.Items.Add(CreateSeparator());
 
-    recentMenu.Items.Add(CreateMenuItem(Strings.GetText("插入压缩包文件"), "FormIconAdd", OnAddProfileClicked, true));
-    recentMenu.Items.Add(CreateMenuItem(Strings.GetText("选择配置文件"), "FolderOpen_16x", OnChooseProfilesClicked, true));
-    recentMenu.Items.Add(CreateSeparator());
-    recentMenu.Items.Add(CreateMenuItem(Strings.GetText("关闭"), "Close_16x", OnCloseClicked, true));
+    profilesMenu.Items.Add(CreateMenuItem(Strings.GetText("插入压缩包文件"), "FormIconAdd", OnAddProfileClicked, true));
+    profilesMenu.Items.Add(CreateMenuItem(Strings.GetText("选择配置文件"), "FolderOpen_16x", OnChooseProfilesClicked, true));
+    profilesMenu.Items.Add(CreateSeparator());
+    profilesMenu.Items.Add(CreateMenuItem(Strings.GetText("关闭"), "Close_16x", OnCloseClicked, true));
   }
 
-  private void RebuildSessionsMenu() {
-    sessionsMenu.Items.Clear();
+  private void RebuildDrivesMenu() {
+    drivesMenu.Items.Clear();
 
-    // Take a snapshot so the menu is built from a fixed list even if Items changes during the
+    // Take a snapshot so the menu is built from a fixed list even if Drives changes during the
     // loop.
-    DriveViewModel[] drives = viewModel.Items.ToArray();
+    DriveViewModel[] drives = viewModel.Drives.ToArray();
 
     int index = 0;
     DriveViewModel drive;
 
     while (index < drives.Length) {
       drive = drives[index];
-      sessionsMenu.Items.Add(CreateSessionItem(drive));
+      drivesMenu.Items.Add(CreateDriveItem(drive));
       index++;
     }
 
-    if (sessionsMenu.Items.Count > 0) sessionsMenu.Items.Add(CreateSeparator());
+    if (drivesMenu.Items.Count > 0) drivesMenu.Items.Add(CreateSeparator());
 
-    sessionsMenu.Items.Add(CreateMenuItem(Strings.GetText("新建加密卷"), "action_add_16xLG", OnOpenSelectedClicked, true));
+    drivesMenu.Items.Add(CreateMenuItem(Strings.GetText("新建加密卷"), "action_add_16xLG", OnNewDriveClicked, true));
     // This entry is enabled only when at least one drive exists.
-    sessionsMenu.Items.Add(CreateMenuItem(Strings.GetText("装载已有加密卷"), "Folder_16x", OnResetAllClicked, viewModel.Items.Count > 0));
+    drivesMenu.Items.Add(CreateMenuItem(Strings.GetText("装载已有加密卷"), "Folder_16x", OnDriveListClicked, viewModel.Drives.Count > 0));
   }
 
-  private MenuItem CreateRecentItem(BatchItem profile) {
+  private MenuItem CreateProfileItem(BatchItem profile) {
     MenuItem item = CreateMenuItem(profile.Title + ": 远程文件系统", "DocumentRAR_16x", delegate { viewModel.EditProfile(profile, this); });
 
     return item;
   }
 
-  private MenuItem CreateSessionItem(DriveViewModel drive) {
-    MenuItem item = CreateMenuItem(drive.DisplayPath, "aeimage53", null, viewModel.IsEntryAvailable(drive));
+  private MenuItem CreateDriveItem(DriveViewModel drive) {
+    MenuItem item = CreateMenuItem(drive.DisplayPath, "aeimage53", null, viewModel.IsDriveAvailable(drive));
 
-    item.Items.Add(CreateMenuItem(Strings.GetText("装载"), "", delegate { viewModel.OpenEntryLink(drive); }, viewModel.IsEntryEnabled(drive)));
-    item.Items.Add(CreateMenuItem(Strings.GetText("卸载"), "", delegate { viewModel.ApplyEntry(drive); }, viewModel.IsEntryAvailable(drive)));
-    item.Items.Add(CreateMenuItem(Strings.GetText("扩展挂载"), "", delegate { viewModel.ApplyEntryFromProfile(drive); }, viewModel.IsEntryAvailable(drive)));
-    item.Items.Add(CreateMenuItem(Strings.GetText("格式化"), "", delegate { viewModel.RemoveEntry(drive); }, viewModel.IsEntryAvailable(drive)));
+    item.Items.Add(CreateMenuItem(Strings.GetText("装载"), "", delegate { viewModel.OpenDrive(drive); }, viewModel.IsDriveEnabled(drive)));
+    item.Items.Add(CreateMenuItem(Strings.GetText("卸载"), "", delegate { viewModel.UnmountDrive(drive); }, viewModel.IsDriveAvailable(drive)));
+    item.Items.Add(CreateMenuItem(Strings.GetText("扩展挂载"), "", delegate { viewModel.CopyDrive(drive); }, viewModel.IsDriveAvailable(drive)));
+    item.Items.Add(CreateMenuItem(Strings.GetText("格式化"), "", delegate { viewModel.RemoveDrive(drive); }, viewModel.IsDriveAvailable(drive)));
     item.Items.Add(CreateSeparator());
-    item.Items.Add(CreateMenuItem(Strings.GetText("更改大小"), "", delegate { viewModel.ResetEntry(drive); }, viewModel.IsEntryAvailable(drive)));
-    item.Items.Add(CreateMenuItem(Strings.GetText("更改密码"), "", delegate { viewModel.TrackEntry(drive); }, viewModel.IsEntryAvailable(drive)));
-    item.Items.Add(CreateMenuItem(Strings.GetText("证件卡链接"), "", delegate { viewModel.ConfigureSelectedEntry(drive); }, viewModel.IsEntryAvailable(drive)));
+    item.Items.Add(CreateMenuItem(Strings.GetText("更改大小"), "", delegate { viewModel.ShowDriveList(drive); }, viewModel.IsDriveAvailable(drive)));
+    item.Items.Add(CreateMenuItem(Strings.GetText("更改密码"), "", delegate { viewModel.ShowTransfers(drive); }, viewModel.IsDriveAvailable(drive)));
+    item.Items.Add(CreateMenuItem(Strings.GetText("证件卡链接"), "", delegate { viewModel.ChangeDriveFolder(drive); }, viewModel.IsDriveAvailable(drive)));
     item.Items.Add(CreateSeparator());
 
-    MenuItem toggleItem = CreateMenuItem(Strings.GetText("复制到可移除磁碟"), null, delegate { viewModel.ToggleEntry(drive); }, viewModel.IsEntryAvailable(drive));
+    MenuItem toggleItem = CreateMenuItem(Strings.GetText("复制到可移除磁碟"), null, delegate { viewModel.ToggleDrive(drive); }, viewModel.IsDriveAvailable(drive));
 
     toggleItem.IsCheckable = true;
     // The check reflects drive.Enabled when the menu is built. It stays current because the menu
@@ -484,27 +484,27 @@ internal sealed partial class MainWindow : DialogWindowBase {
     viewModel.SetLogVisible(logMenuItem.IsChecked);
   }
 
-  private void OnOpenClicked(object sender, RoutedEventArgs e) {
+  private void OnSyncClicked(object sender, RoutedEventArgs e) {
     viewModel.SyncProfiles();
   }
 
-  private void OnUndoClicked(object sender, RoutedEventArgs e) {
-    viewModel.RunPrimaryAction();
+  private void OnHeaderRulesClicked(object sender, RoutedEventArgs e) {
+    viewModel.ShowHeaderRules();
   }
 
-  private void OnRedoClicked(object sender, RoutedEventArgs e) {
-    viewModel.RunSecondaryAction();
+  private void OnRestartServiceClicked(object sender, RoutedEventArgs e) {
+    viewModel.RestartServiceAsync();
   }
 
-  private void OnCopyClicked(object sender, RoutedEventArgs e) {
+  private void OnSettingsClicked(object sender, RoutedEventArgs e) {
     viewModel.OpenSettings();
   }
 
-  private void OnPasteClicked(object sender, RoutedEventArgs e) {
+  private void OnStopServiceClicked(object sender, RoutedEventArgs e) {
     viewModel.StopServiceAsync();
   }
 
-  private void OnLockClicked(object sender, RoutedEventArgs e) {
+  private void OnShowLogClicked(object sender, RoutedEventArgs e) {
     viewModel.ShowLog();
   }
 
@@ -520,71 +520,71 @@ internal sealed partial class MainWindow : DialogWindowBase {
     OpenLink(Messages.LoadFailure);
   }
 
-  private void OnRefreshClicked(object sender, RoutedEventArgs e) {
+  private void OnSupportClicked(object sender, RoutedEventArgs e) {
     viewModel.OpenSupport();
   }
 
-  private void OnHelpAboutClicked(object sender, RoutedEventArgs e) {
+  private void OnWebsiteClicked(object sender, RoutedEventArgs e) {
     OpenLink(Messages.ItemFormats.FormatTarget("https://passvault.me/"));
   }
 
-  private void OnSettingsClicked(object sender, RoutedEventArgs e) {
+  private void OnAccountClicked(object sender, RoutedEventArgs e) {
     viewModel.OpenAccount();
   }
 
-  private void OnUpdatesLinkClicked(object sender, RoutedEventArgs e) {
+  private void OnHelpLinkClicked(object sender, RoutedEventArgs e) {
     viewModel.OpenHelp();
   }
 
-  private void OnSettingsLinkClicked(object sender, RoutedEventArgs e) {
+  private void OnAccountLinkClicked(object sender, RoutedEventArgs e) {
     viewModel.OpenAccount();
   }
 
-  private void OnRefreshLinkClicked(object sender, RoutedEventArgs e) {
+  private void OnSupportLinkClicked(object sender, RoutedEventArgs e) {
     viewModel.OpenSupport();
   }
 
-  private void OnRestartClicked(object sender, RoutedEventArgs e) {
+  private void OnDefaultLanguageClicked(object sender, RoutedEventArgs e) {
     ChangeLanguage("");
   }
 
-  private void OnHomepageClicked(object sender, RoutedEventArgs e) {
+  private void OnLanguage1Clicked(object sender, RoutedEventArgs e) {
     ChangeLanguage("aekernel87");
   }
 
-  private void OnForumClicked(object sender, RoutedEventArgs e) {
+  private void OnLanguage2Clicked(object sender, RoutedEventArgs e) {
     ChangeLanguage("aekernel81");
   }
 
-  private void OnDocsClicked(object sender, RoutedEventArgs e) {
+  private void OnLanguage3Clicked(object sender, RoutedEventArgs e) {
     ChangeLanguage("aekernel63");
   }
 
-  private void OnWikiClicked(object sender, RoutedEventArgs e) {
+  private void OnLanguage4Clicked(object sender, RoutedEventArgs e) {
     ChangeLanguage("024data");
   }
 
-  private void OnSupportClicked(object sender, RoutedEventArgs e) {
+  private void OnLanguage5Clicked(object sender, RoutedEventArgs e) {
     ChangeLanguage("aekernel24");
   }
 
-  private void OnDonateClicked(object sender, RoutedEventArgs e) {
+  private void OnLanguage6Clicked(object sender, RoutedEventArgs e) {
     ChangeLanguage("aekernel47");
   }
 
-  private void OnFaqClicked(object sender, RoutedEventArgs e) {
+  private void OnLanguage7Clicked(object sender, RoutedEventArgs e) {
     ChangeLanguage("data");
   }
 
-  private void OnChangelogClicked(object sender, RoutedEventArgs e) {
+  private void OnLanguage8Clicked(object sender, RoutedEventArgs e) {
     ChangeLanguage("efficiency");
   }
 
-  private void OnNewsClicked(object sender, RoutedEventArgs e) {
+  private void OnLanguage9Clicked(object sender, RoutedEventArgs e) {
     ChangeLanguage("reward");
   }
 
-  private void OnRescanClicked(object sender, RoutedEventArgs e) {
+  private void OnPseudoLanguageClicked(object sender, RoutedEventArgs e) {
     ChangeLanguage("unknown-filesystem");
   }
 
@@ -604,19 +604,19 @@ internal sealed partial class MainWindow : DialogWindowBase {
     return viewModel.CanUseService;
   }
 
-  private void ExecutePrimary(object parameter) {
-    viewModel.RunPrimaryAction();
+  private void ExecuteHeaderRules(object parameter) {
+    viewModel.ShowHeaderRules();
   }
 
-  private bool CanExecutePrimary(object parameter) {
-    return viewModel.CanSignIn;
+  private bool CanExecuteHeaderRules(object parameter) {
+    return viewModel.CanShowHeaderRules;
   }
 
-  private void ExecuteSecondary(object parameter) {
-    viewModel.RunSecondaryAction();
+  private void ExecuteRestartService(object parameter) {
+    viewModel.RestartServiceAsync();
   }
 
-  private bool CanExecuteSecondary(object parameter) {
+  private bool CanExecuteRestartService(object parameter) {
     return viewModel.CanStartService;
   }
 
@@ -636,11 +636,11 @@ internal sealed partial class MainWindow : DialogWindowBase {
     Close();
   }
 
-  private void OnOpenSelectedClicked(object sender, RoutedEventArgs e) {
-    viewModel.OpenSelectedItem();
+  private void OnNewDriveClicked(object sender, RoutedEventArgs e) {
+    viewModel.NewDrive();
   }
 
-  private void OnResetAllClicked(object sender, RoutedEventArgs e) {
-    viewModel.ResetAll();
+  private void OnDriveListClicked(object sender, RoutedEventArgs e) {
+    viewModel.ShowDriveList();
   }
 }

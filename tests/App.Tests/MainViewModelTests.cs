@@ -48,12 +48,12 @@ public class MainViewModelTests
 
         Assert.Equal(new[] { 44, 0 }, model.Profiles.Select(profile => profile.Order));
         Assert.Equal("account", model.Profiles[0].Name);
-        Assert.Equal(new[] { "X: bucket/docs", "Y: other" }, model.Items.Select(drive => drive.DisplayPath));
-        Assert.Equal(new[] { true, false }, model.Items.Select(drive => drive.Enabled));
+        Assert.Equal(new[] { "X: bucket/docs", "Y: other" }, model.Drives.Select(drive => drive.DisplayPath));
+        Assert.Equal(new[] { true, false }, model.Drives.Select(drive => drive.Enabled));
         Assert.Equal(1, changes);
         Assert.Equal(30, Field<AppSettings>(model, "settings").ProxyPort.IntValue);
         // Not connected: the service can be started, and nothing that needs it is offered.
-        Assert.Equal((false, false, true, false), (model.CanUseService, model.CanSignIn, model.CanStartService, model.IsEntryAvailable(model.Items[0])));
+        Assert.Equal((false, false, true, false), (model.CanUseService, model.CanShowHeaderRules, model.CanStartService, model.IsDriveAvailable(model.Drives[0])));
         Assert.True(model.StartCommand.CanExecute(null));
     }
 
@@ -80,10 +80,10 @@ public class MainViewModelTests
         pipe.IsConnected = true;
         RelayTests.Receive(relay, 101, "<Drives>" + Drive("X:", "/bucket/docs/", true) + "</Drives>");
 
-        model.ApplyEntry(model.Items[0]);
+        model.UnmountDrive(model.Drives[0]);
         Assert.Equal(new byte[] { 133 }, Sent(path));
         RelayTests.Receive(relay, 134, "<BasicInformation><Updated>true</Updated><Status>0</Status><UpdatedVersion/><UpdateChangeList/></BasicInformation>");
-        model.ToggleEntry(model.Items[0]);
+        model.ToggleDrive(model.Drives[0]);
         Assert.Equal(new byte[] { 133, 100, 131 }, Sent(path));
         RelayTests.Receive(relay, 132, "<r><ErrorCode>0</ErrorCode><ErrorMessage/></r>");
         RelayTests.Receive(relay, 132, "<r><ErrorCode>0</ErrorCode><ErrorMessage/></r>");
