@@ -329,14 +329,14 @@ namespace App
 
     internal sealed partial class SettingsWindow : DialogWindowBase
     {
-        private readonly OptionItem options;
+        private readonly SettingsViewModel options;
 
         protected override bool HandlesEnterKey
         {
             get { return true; }
         }
 
-        public SettingsWindow(OptionItem options)
+        public SettingsWindow(SettingsViewModel options)
         {
             InitializeComponent();
             this.options = options;

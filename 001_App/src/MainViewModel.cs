@@ -258,7 +258,7 @@ namespace App
         /// </summary>
         public void OpenSettings()
         {
-            OptionItem options = new OptionItem(settings);
+            SettingsViewModel options = new SettingsViewModel(settings);
             if (new SettingsWindow(options) { Owner = Owner }.ShowDialog() != true)
                 return;
             settings = options.Config;

@@ -14,7 +14,7 @@ namespace App
     /// within its limits through the property setters, and writes everything back only when
     /// SaveSettings is called.
     /// </summary>
-    internal sealed class OptionItem : NotifyBase
+    internal sealed class SettingsViewModel : NotifyBase
     {
         private readonly AppSettings config;
         private bool autoStart;
@@ -59,7 +59,7 @@ namespace App
         private readonly ObservableCollection<OptionItem<int>> sourceChoices;
         private readonly ObservableCollection<OptionItem<int>> logLevelChoices;
 
-        public OptionItem(AppSettings settings)
+        public SettingsViewModel(AppSettings settings)
         {
             AppSettings source = settings;
             if (settings == null)
