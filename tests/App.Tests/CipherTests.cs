@@ -8,6 +8,6 @@ public class CipherTests
     {
         const string text = "fifteen chars!!";
         Assert.Equal(text, PasswordCipher.DecryptWithPassword(PasswordCipher.EncryptWithPassword(text, "key"), "key"));
-        Assert.Equal(text, AesStringCipher.Decrypt(AesStringCipher.Encrypt(text, "ключ"), "ключ"));
+        Assert.Equal(text, AesGcmStringCipher.Decrypt(AesGcmStringCipher.Encrypt(text, "ключ"), "ключ"));
     }
 }

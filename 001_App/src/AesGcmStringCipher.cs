@@ -6,7 +6,7 @@ using System.Text;
 
 namespace App
 {
-	internal static class AesStringCipher
+	internal static class AesGcmStringCipher
 	{
 		public static string Encrypt(string plainText, string key)
 		{
