@@ -391,7 +391,7 @@ namespace App {
         public void Apply() {
             // The list's own profile objects are submitted, including any added, edited or
             // imported in this screen.
-            this.relay.SubmitAll(this.Entries);
+            this.relay.WriteProfiles(this.Entries);
         }
         
         /// <summary>Додає імпортовані профілі до списку й вибирає їх.</summary>

@@ -218,7 +218,7 @@ namespace App
 
         public void WriteSettings(AppSettings settings) => Send(WriteSettingsCode, settings.ToXml());
 
-        public void SubmitAll(BatchItem[] items) => Send(WriteEntriesCode, "<Profiles>" + string.Concat(items.Select(item => item.ToXml())) + "</Profiles>");
+        public void WriteProfiles(BatchItem[] items) => Send(WriteEntriesCode, "<Profiles>" + string.Concat(items.Select(item => item.ToXml())) + "</Profiles>");
 
         /// <summary>
         /// The update notice; answered by UpdateNoticeReceived.

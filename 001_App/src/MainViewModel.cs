@@ -90,7 +90,7 @@ namespace App
         private void SubmitProfiles(BatchItem[] profiles)
         {
             Profiles = profiles;
-            relay.SubmitAll(profiles);
+            relay.WriteProfiles(profiles);
         }
 
         public void EditProfile(BatchItem profile, Window owner)

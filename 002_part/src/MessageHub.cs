@@ -25,13 +25,13 @@ internal sealed class MessageHub : ProtocolBase
 
 	public static EventHandler<NotificationEventArgs> NotificationReceived;
 
-	public static EventHandler<SourceEventArgs> LicenseReceived;
+	public static EventHandler<SourceEventArgs> FileOpened;
 
-	public static EventHandler<SourceEventArgs> ActivationResultReceived;
+	public static EventHandler<SourceEventArgs> FileClosed;
 
-	public static EventHandler<SourceEventArgs> OnlineActivationResultReceived;
+	public static EventHandler<SourceEventArgs> FileRenamed;
 
-	public static EventHandler<SourceEventArgs> ExpiryReceived;
+	public static EventHandler<SourceEventArgs> FileDeleted;
 
 	public static EventHandler<SourceEventArgs> FileChanged;
 
@@ -49,7 +49,7 @@ internal sealed class MessageHub : ProtocolBase
 
 	public static EventHandler<ItemGroupEventArgs> TransfersListed;
 
-	public static EventHandler<RouteEventArgs> RulesReceived;
+	public static EventHandler<RouteEventArgs> HeaderRulesListed;
 
 	public static TextCallback TextHandler;
 
@@ -124,19 +124,19 @@ internal sealed class MessageHub : ProtocolBase
 			}
 			else if (command == LicenseCode)
 			{
-				LicenseReceived?.Invoke(null, new SourceEventArgs(data));
+				FileOpened?.Invoke(null, new SourceEventArgs(data));
 			}
 			else if (command == ActivationResultCode)
 			{
-				ActivationResultReceived?.Invoke(null, new SourceEventArgs(data));
+				FileClosed?.Invoke(null, new SourceEventArgs(data));
 			}
 			else if (command == OnlineActivationResultCode)
 			{
-				OnlineActivationResultReceived?.Invoke(null, new SourceEventArgs(data));
+				FileRenamed?.Invoke(null, new SourceEventArgs(data));
 			}
 			else if (command == ExpiryCode)
 			{
-				ExpiryReceived?.Invoke(null, new SourceEventArgs(data));
+				FileDeleted?.Invoke(null, new SourceEventArgs(data));
 			}
 			else if (command == FileChangedCode)
 			{
@@ -207,7 +207,7 @@ internal sealed class MessageHub : ProtocolBase
 			}
 			else if (command == RulesCode)
 			{
-				RulesReceived?.Invoke(null, RouteEventArgs.Load(data));
+				HeaderRulesListed?.Invoke(null, RouteEventArgs.Load(data));
 			}
 			else if (command == TextHandlerCode)
 			{
