@@ -66,16 +66,16 @@ internal static class AesCipher
 
 	private static byte[] ReadIv(Stream stream)
 	{
-		byte[] array = new byte[4];
-		if (stream.Read(array, 0, array.Length) != array.Length)
+		byte[] lengthBytes = new byte[4];
+		if (stream.Read(lengthBytes, 0, lengthBytes.Length) != lengthBytes.Length)
 		{
 			throw new SystemException(StringTable.Get(27347));
 		}
-		byte[] array2 = new byte[BitConverter.ToInt32(array, 0)];
-		if (stream.Read(array2, 0, array2.Length) != array2.Length)
+		byte[] iv = new byte[BitConverter.ToInt32(lengthBytes, 0)];
+		if (stream.Read(iv, 0, iv.Length) != iv.Length)
 		{
 			throw new SystemException(StringTable.Get(27296));
 		}
-		return array2;
+		return iv;
 	}
 }

@@ -84,18 +84,18 @@ static class RijndaelStringCipher
 
     static byte[] ReadIv(Stream stream)
     {
-        var bytes = new byte[4];
-        if (stream.Read(bytes, 0, bytes.Length) != bytes.Length)
+        var lengthBytes = new byte[4];
+        if (stream.Read(lengthBytes, 0, lengthBytes.Length) != lengthBytes.Length)
         {
             throw new SystemException(ResourceLookup.LookupString(19010));
         }
 
-        var o = new byte[BitConverter.ToInt32(bytes, 0)];
-        if (stream.Read(o, 0, o.Length) != o.Length)
+        var iv = new byte[BitConverter.ToInt32(lengthBytes, 0)];
+        if (stream.Read(iv, 0, iv.Length) != iv.Length)
         {
             throw new SystemException(ResourceLookup.LookupString(19351));
         }
 
-        return o;
+        return iv;
     }
 }
