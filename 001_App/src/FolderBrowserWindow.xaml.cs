@@ -24,16 +24,7 @@ namespace App
 
       mManager = manager;
       mDriveId = driveId;
-      KeyValuePath k;
-      if (initialPath == null)
-      {
-        k = KeyValuePath.Parse(string.Empty);
-      }
-      else
-      {
-        k = initialPath;
-      }
-      mInitialPath = k;
+      mInitialPath = initialPath ?? KeyValuePath.Parse(string.Empty);
 
       folderTree.ItemsSource = mRootItems;
 
@@ -54,34 +45,34 @@ namespace App
 
     void FolderTree_Expanded(object sender, RoutedEventArgs e)
     {
-      TreeViewItem a;
-      GroupNode b;
+      TreeViewItem item;
+      GroupNode group;
 
-      a = (e.OriginalSource as TreeViewItem);
-      if (a == null)
+      item = (e.OriginalSource as TreeViewItem);
+      if (item == null)
       {
         return;
       }
 
-      b = (a.DataContext as GroupNode);
-      if (b == null)
+      group = (item.DataContext as GroupNode);
+      if (group == null)
       {
         return;
       }
 
-      if (b.Active)
+      if (group.Active)
       {
         return;
       }
 
       // A group still holding only its placeholder has not been loaded; any other child set means
       // it was loaded or is loading, so expanding again does nothing.
-      if (b.Children.Count != 1 || !(b.Children[0] is PlaceholderNode))
+      if (group.Children.Count != 1 || !(group.Children[0] is PlaceholderNode))
       {
         return;
       }
 
-      LoadFolder(b);
+      LoadFolder(group);
     }
 
     protected override void OnAccept()

@@ -66,14 +66,13 @@ namespace App
 
 		private void Populate(HeaderSetting setting)
 		{
-			HeaderSetting val = setting;
-			if (val == null)
+			if (setting == null)
 			{
-				val = new HeaderSetting();
-				val.Name = "";
-				val.Description = "";
+				setting = new HeaderSetting();
+				setting.Name = "";
+				setting.Description = "";
 				// New headers start with a default key and value from the string table.
-				val.Header = new KeyValuePair<string, string>(StringTable.cak(20699), StringTable.cak(20662));
+				setting.Header = new KeyValuePair<string, string>(StringTable.cak(20699), StringTable.cak(20662));
 			}
 			if (isEditing)
 			{
@@ -83,11 +82,11 @@ namespace App
 			TitleText.Text = isEditing ? Strings.GetText(StringTable.cak(20749)) : Strings.GetText(StringTable.cak(22151));
 			CaptionText.Text = isEditing ? Strings.GetText(StringTable.cak(18313)) : Strings.GetText(StringTable.cak(22204));
 			FooterText.Text = isEditing ? Strings.GetText(StringTable.cak(17753)) : Strings.GetText(StringTable.cak(18303));
-			NameTextBox.Text = val.Name;
-			DescriptionTextBox.Text = val.Description;
-			KeyTextBox.Text = val.Header.Key;
-			HeaderValueTextBox.Text = val.Header.Value;
-			EnabledCheckBox.IsChecked = val.Enabled;
+			NameTextBox.Text = setting.Name;
+			DescriptionTextBox.Text = setting.Description;
+			KeyTextBox.Text = setting.Header.Key;
+			HeaderValueTextBox.Text = setting.Header.Value;
+			EnabledCheckBox.IsChecked = setting.Enabled;
 			// Called after the key and value are filled in so the date picker and OK state reflect
 			// them; no suggestion list opens on load.
 			UpdateValueControls();

@@ -42,7 +42,7 @@ namespace App
       Thread.CurrentThread.CurrentCulture = cultureInfo;
       // OverrideMetadata on FrameworkElement can only run once per type, so a second call to
       // ApplyCulture throws.
-      FrameworkElement.LanguageProperty.OverrideMetadata(typeof (FrameworkElement), (PropertyMetadata) new FrameworkPropertyMetadata((object) XmlLanguage.GetLanguage(cultureInfo.IetfLanguageTag)));
+      FrameworkElement.LanguageProperty.OverrideMetadata(typeof (FrameworkElement), new FrameworkPropertyMetadata(XmlLanguage.GetLanguage(cultureInfo.IetfLanguageTag)));
     }
 
     public static bool TrySetLanguage(string language)
@@ -102,11 +102,10 @@ namespace App
       StringBuilder builder = new StringBuilder(text.Length * 2);
       bool inPlaceholder = false;
       builder.Append(StringTable.cak(20145));
-      string str = text;
       int index = 0;
-      while (index < str.Length)
+      while (index < text.Length)
       {
-        char ch = str[index];
+        char ch = text[index];
         if ('{' == ch)
           inPlaceholder = true;
         if (inPlaceholder)
@@ -144,12 +143,12 @@ namespace App
         return StringTable.cak(14291);
       // Matching ignores case and the stored spelling is returned; an unknown code becomes the
       // empty code, meaning system default.
-      return Localization.SupportedLanguages.FirstOrDefault<string>((Func<string, bool>) (language => string.Equals(language, code, StringComparison.OrdinalIgnoreCase))) ?? "";
+      return Localization.SupportedLanguages.FirstOrDefault(language => string.Equals(language, code, StringComparison.OrdinalIgnoreCase)) ?? "";
     }
 
     private static void AppendAccented(StringBuilder builder, char ch)
     {
-      if ((int) ch <= 85)
+      if (ch <= 85)
       {
         switch (ch)
         {

@@ -20,7 +20,7 @@ namespace App
 
     public override object ProvideValue(IServiceProvider serviceProvider)
     {
-      return (object) Strings.GetText(this.key);
+      return Strings.GetText(this.key);
     }
   }
 }

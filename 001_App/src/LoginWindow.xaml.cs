@@ -57,20 +57,8 @@ namespace App
 		private void OnLoaded(object sender, RoutedEventArgs e)
 		{
 			UpdateSize();
-			PasswordBox obj = PasswordInput;
-			string hostAddress = viewModel.HostAddress;
-			if (hostAddress == null)
-			{
-				hostAddress = string.Empty;
-			}
-			obj.Password = hostAddress;
-			PasswordBox obj2 = ConfirmPasswordInput;
-			string alternateAddress = viewModel.AlternateAddress;
-			if (alternateAddress == null)
-			{
-				alternateAddress = string.Empty;
-			}
-			obj2.Password = alternateAddress;
+			PasswordInput.Password = viewModel.HostAddress ?? string.Empty;
+			ConfirmPasswordInput.Password = viewModel.AlternateAddress ?? string.Empty;
 		}
 		private void OnClosed(object sender, EventArgs e)
 		{

@@ -13,7 +13,7 @@ namespace App
     {
       return new ProcessStartInfo(Environment.ProcessPath)
       {
-        Arguments = StringTable.cak(18786) + Process.GetCurrentProcess().Id.ToString((IFormatProvider) CultureInfo.InvariantCulture),
+        Arguments = StringTable.cak(18786) + Process.GetCurrentProcess().Id.ToString(CultureInfo.InvariantCulture),
         UseShellExecute = true
       };
     }
@@ -26,7 +26,7 @@ namespace App
       if (args == null || args.Length != 2 || StringTable.cak(18691) != args[0])
         return;
       // NumberStyles.None rejects signs and whitespace, and zero or negative ids are dropped.
-      if (!int.TryParse(args[1], NumberStyles.None, (IFormatProvider) CultureInfo.InvariantCulture, out processId) || processId <= 0)
+      if (!int.TryParse(args[1], NumberStyles.None, CultureInfo.InvariantCulture, out processId) || processId <= 0)
         return;
       try
       {

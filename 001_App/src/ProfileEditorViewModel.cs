@@ -118,18 +118,17 @@ namespace App
 
             // A new profile is seeded with defaults so SelectModel can treat both cases the same
             // way.
-            BatchItem model2 = model;
-            if (null == model2)
+            if (null == model)
             {
-                model2 = new DefaultProfile();
-                model2.ProfileId = _internalId;
-                model2.Name = Strings.GetText(StringTable.Get(23600));
-                model2.IsEnabled = true;
+                model = new DefaultProfile();
+                model.ProfileId = _internalId;
+                model.Name = Strings.GetText(StringTable.Get(23600));
+                model.IsEnabled = true;
             }
 
             // The option collections must already exist here, because SelectModel looks its
             // selections up in them.
-            SelectModel(model2);
+            SelectModel(model);
         }
 
         public bool IsNewProfile

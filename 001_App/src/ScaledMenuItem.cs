@@ -21,26 +21,26 @@ namespace App
 				return;
 			}
 			// Icon side is 16 logical pixels scaled by dpi; e.g. 144 dpi gives round(24.0) = 24.
-			int num = (int)Math.Round(16.0 * dpi / 96.0);
+			int size = (int)Math.Round(16.0 * dpi / 96.0);
 			System.Drawing.Image image = this.Image;
-			if (!keepIfUnchanged || image == null || image.Width != num)
+			if (!keepIfUnchanged || image == null || image.Width != size)
 			{
 				DrawingVisual drawingVisual = new DrawingVisual();
 				using (DrawingContext drawingContext = drawingVisual.RenderOpen())
 				{
-					drawingContext.DrawImage(source, new System.Windows.Rect(0.0, 0.0, num, num));
+					drawingContext.DrawImage(source, new System.Windows.Rect(0.0, 0.0, size, size));
 				}
-				RenderTargetBitmap renderTargetBitmap = new RenderTargetBitmap(num, num, 96.0, 96.0, PixelFormats.Pbgra32);
+				RenderTargetBitmap renderTargetBitmap = new RenderTargetBitmap(size, size, 96.0, 96.0, PixelFormats.Pbgra32);
 				renderTargetBitmap.Render(drawingVisual);
-				Bitmap bitmap = new Bitmap(num, num, System.Drawing.Imaging.PixelFormat.Format32bppPArgb);
+				Bitmap bitmap = new Bitmap(size, size, System.Drawing.Imaging.PixelFormat.Format32bppPArgb);
 				try
 				{
-					System.Drawing.Imaging.BitmapData bitmapData = bitmap.LockBits(new System.Drawing.Rectangle(0, 0, num, num), System.Drawing.Imaging.ImageLockMode.WriteOnly, bitmap.PixelFormat);
+					System.Drawing.Imaging.BitmapData bitmapData = bitmap.LockBits(new System.Drawing.Rectangle(0, 0, size, size), System.Drawing.Imaging.ImageLockMode.WriteOnly, bitmap.PixelFormat);
 					try
 					{
-						// CopyPixels needs a buffer of Stride*num bytes; with Empty rect it copies
-						// the whole num x num image straight into the locked GDI+ bitmap.
-						renderTargetBitmap.CopyPixels(System.Windows.Int32Rect.Empty, bitmapData.Scan0, bitmapData.Stride * num, bitmapData.Stride);
+						// CopyPixels needs a buffer of Stride*size bytes; with Empty rect it copies
+						// the whole size x size image straight into the locked GDI+ bitmap.
+						renderTargetBitmap.CopyPixels(System.Windows.Int32Rect.Empty, bitmapData.Scan0, bitmapData.Stride * size, bitmapData.Stride);
 					}
 					finally
 					{

@@ -47,13 +47,12 @@ namespace App
                     result += Environment.NewLine + Environment.NewLine + Text;
                 }
 
-                string text = extraInput.Text;
                 // Extra text that is empty or only whitespace is left out even when its box is
                 // checked.
-                string text2 = ((text != null) ? text.Trim() : null);
-                if (includeExtraCheck.IsChecked.Value && !string.IsNullOrEmpty(text2))
+                string extra = extraInput.Text?.Trim();
+                if (includeExtraCheck.IsChecked.Value && !string.IsNullOrEmpty(extra))
                 {
-                    result += Environment.NewLine + Environment.NewLine + text2;
+                    result += Environment.NewLine + Environment.NewLine + extra;
                 }
 
                 return result;

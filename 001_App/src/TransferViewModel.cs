@@ -32,8 +32,8 @@ namespace App
     /// </summary>
     public string DisplayName => Strings.GetFormattedText(StringTable.cak(19270), new object[2]
     {
-      (object) this.drive.Source.FullPath,
-      (object) TransferViewModel.GetDriveLabel(this.drive)
+      this.drive.Source.FullPath,
+      TransferViewModel.GetDriveLabel(this.drive)
     });
     public string Status
     {
@@ -95,7 +95,7 @@ namespace App
         connections = new ConnectionInfo[0];
       // Entries whose Extras.Enabled is set are left out of the list but still count toward the status
       // and the enabled state.
-      ConnectionInfo[] array = ((IEnumerable<ConnectionInfo>) connections).Where<ConnectionInfo>((Func<ConnectionInfo, bool>) (info => !info.Extras.Enabled)).OrderBy<ConnectionInfo, int>((Func<ConnectionInfo, int>) (info => info.Extras.StatusCode)).ToArray<ConnectionInfo>();
+      ConnectionInfo[] array = connections.Where(info => !info.Extras.Enabled).OrderBy(info => info.Extras.StatusCode).ToArray();
       this.Items.Clear();
       int index = 0;
       while (index < array.Length)
@@ -117,15 +117,15 @@ namespace App
     {
       if (connections.Length < 1)
         return string.Empty;
-      long total = ((IEnumerable<ConnectionInfo>) connections).Sum<ConnectionInfo>((Func<ConnectionInfo, long>) (info => info.Capacity));
-      long done = ((IEnumerable<ConnectionInfo>) connections).Sum<ConnectionInfo>((Func<ConnectionInfo, long>) (info => info.Used));
-      long rate = ((IEnumerable<ConnectionInfo>) connections).Sum<ConnectionInfo>((Func<ConnectionInfo, long>) (info => info.Available));
+      long total = connections.Sum(info => info.Capacity);
+      long done = connections.Sum(info => info.Used);
+      long rate = connections.Sum(info => info.Available);
       // Negative when used exceeds capacity, which then carries into the time and byte texts.
       long remaining = total - done;
       // Integer division truncates, so 750 / 100 gives 7 seconds rather than 7.5; a zero rate
       // takes the localized fallback text and avoids dividing by zero.
-      string str = rate > 0L ? TimeSpan.FromSeconds((double) (remaining / rate)).ToString() : Strings.GetText(StringTable.cak(19226));
-      return Strings.GetFormattedText(StringTable.cak(19246), (object) connections.Length, total > 0L ? (object) (done * 100.0 / (double) total) : (object) 0.0, (object) ByteFormatter.Format(remaining, false), (object) ByteFormatter.Format(rate, false), (object) str);
+      string remainingTime = rate > 0L ? TimeSpan.FromSeconds((double) (remaining / rate)).ToString() : Strings.GetText(StringTable.cak(19226));
+      return Strings.GetFormattedText(StringTable.cak(19246), connections.Length, total > 0L ? done * 100.0 / (double) total : 0.0, ByteFormatter.Format(remaining, false), ByteFormatter.Format(rate, false), remainingTime);
     }
     private static string GetDriveLabel(MappedDrive drive)
     {
