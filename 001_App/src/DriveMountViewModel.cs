@@ -727,11 +727,11 @@ namespace App
 
 		private static void RunOnUiThread(Action handler)
 		{
-			Dispatcher fw							= Application.Current.Dispatcher;
-			if (fw.CheckAccess())
+			Dispatcher dispatcher					= Application.Current.Dispatcher;
+			if (dispatcher.CheckAccess())
 				handler();
 			else
-				fw.BeginInvoke(handler);
+				dispatcher.BeginInvoke(handler);
 		}
 
 		#endregion Misc

@@ -7,7 +7,6 @@ namespace App
 		/// </summary>
 		public FolderNode(string name, string label) : base(name, label)
 		{
-			return;
 		}
 	}
 }

@@ -10,7 +10,6 @@ namespace App
 		/// </summary>
 		public PlaceholderNode() : base(Strings.GetText(StringTable.Get(27767)), string.Empty)
 		{
-			return;
 		}
 		public override bool IsPlaceholder => true;
 	}

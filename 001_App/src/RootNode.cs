@@ -8,7 +8,6 @@ namespace App
 		/// </summary>
 		public RootNode(string name) : base(name, name)
 		{
-			return;
 		}
 		public override bool IsContainer => true;
 	}

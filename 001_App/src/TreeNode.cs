@@ -17,7 +17,6 @@ namespace App
 		{
 			this.name = name;
 			this.label = label;
-			return;
 		}
 		public string Name => name;
 		public string Label => label;
