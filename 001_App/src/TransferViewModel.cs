@@ -74,9 +74,9 @@ namespace App
     public TransferViewModel(EventRelay relay, MappedDrive drive)
     {
       this.relay = relay;
-      this.pauseCommand = (ICommand) new RelayCommand(new Action<object>(this.ExecutePause), new Predicate<object>(this.CanExecutePause));
-      this.cancelCommand = (ICommand) new RelayCommand(new Action<object>(this.ExecuteCancel), new Predicate<object>(this.CanExecuteCancel));
-      this.retryCommand = (ICommand) new RelayCommand(new Action<object>(this.ExecuteRetry), new Predicate<object>(this.CanExecuteRetry));
+      this.pauseCommand = new RelayCommand(this.ExecutePause, this.CanExecutePause);
+      this.cancelCommand = new RelayCommand(this.ExecuteCancel, this.CanExecuteCancel);
+      this.retryCommand = new RelayCommand(this.ExecuteRetry, this.CanExecuteRetry);
       this.items = new ObservableCollection<DownloadStatus>();
       this.drive = drive;
     }
